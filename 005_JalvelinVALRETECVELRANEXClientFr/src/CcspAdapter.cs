@@ -1,0 +1,1287 @@
+namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Text;
+    using System.Threading;
+    using System.Windows;
+    using System.Windows.Threading;
+    using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Alarms;
+    using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.AppModel;
+    using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Configs;
+    using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Devices;
+    using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Parameters;
+    using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
+    using Jalvelin.VALRETEC.VELRANEX.Client.Framework.LogService;
+    using Category = Jalvelin.VALRETEC.VELRANEX.Client.Framework.LogService.LogDictionary.Category;
+
+    /// <summary>
+    /// Adapter between the UI and a frame controller reached through CcspClient. It answers from
+    /// the shared Model cache when it can. Otherwise it queues the request and starts one helper
+    /// query per distinct key, and every waiting caller gets the helper's result on the UI
+    /// dispatcher.
+    /// </summary>
+    public class CcspAdapter : IProtocalAdapter, IProbe
+    {
+        private static int _sessionIdCounter = 1;
+        private CcspClient _ccspClient;
+        private string _uri;
+
+        private CcspSystemDiscoveryHelper _systemDiscoveryHelper;
+        private CcspDeviceDiscoveryHelper _deviceDiscoveryHelper;
+        private CcspParameterTreeBuildHelper _parameterTreeBuildHelper;
+        private CcspParameterDiscoveryHelper _parameterDiscoveryHelper;
+        private CcspPresetDiscoveryHelper _presetDiscoveryHelper;
+        private CcspAlarmDiscoveryHelper _alarmDiscoveryHelper;
+        private CcspAlarmTopologyDiscoveryHelper _alarmTopologyDiscoveryHelper;
+        private CcspMethodCallHelper _methodCallHelper;
+
+        private CcspConnection _connection = new CcspConnection();
+        private Model _dataModel = new Model();
+        /// <summary>
+        /// Pending requests keyed by (Uri, RequestType, Command). A key is present exactly while a
+        /// query for it is in flight. The list holds every caller waiting on that query, so
+        /// duplicate requests share one round trip. Always access it under lock (_requestMap),
+        /// because helpers complete on worker threads.
+        /// </summary>
+        private Dictionary<MultiKey<string, RequestType, string>, List<RequestContext>> _requestMap = new Dictionary<MultiKey<string, RequestType, string>, List<RequestContext>>();
+        private AlarmMonitor _alarmMonitor = new AlarmMonitor();
+
+        #region Constructor
+
+        public CcspAdapter(int port)
+        {
+            _ccspClient = new CcspClient(port);
+            _ccspClient.ConnectionStatusChanged += OnConnectionStatusChanged;
+            _ccspClient.PropertyChanged += OnPropertyChanged;
+
+            _systemDiscoveryHelper = new CcspSystemDiscoveryHelper(
+                    _dataModel,
+                    _ccspClient,
+                    OnSystemDiscoveryCompleted);
+
+            _deviceDiscoveryHelper = new CcspDeviceDiscoveryHelper(
+                _dataModel,
+                _ccspClient,
+                OnDeviceQueryCompleted,
+                OnQueryError);
+
+            _parameterTreeBuildHelper = new CcspParameterTreeBuildHelper(
+                _dataModel,
+                _ccspClient,
+                OnParameterTreeQueryCompleted,
+                OnQueryError);
+
+            _parameterDiscoveryHelper = new CcspParameterDiscoveryHelper(
+                _dataModel,
+                _ccspClient,
+                OnParameterQueryCompleted,
+                OnQueryError);
+
+            _alarmTopologyDiscoveryHelper = new CcspAlarmTopologyDiscoveryHelper(
+                _dataModel,
+                _ccspClient,
+                OnAlarmTopologyQueryCompleted,
+                OnQueryError);
+
+            _alarmDiscoveryHelper = new CcspAlarmDiscoveryHelper(
+                _dataModel,
+                _ccspClient,
+                OnAlarmQueryCompleted,
+                OnQueryError);
+
+            _presetDiscoveryHelper = new CcspPresetDiscoveryHelper(
+                _dataModel,
+                _ccspClient,
+                OnPresetQueryCompleted,
+                OnQueryError);
+
+            _methodCallHelper = new CcspMethodCallHelper(
+                _dataModel,
+                _ccspClient,
+                OnMethodCallCompleted);
+
+            Log.AddProbe(Category.CcspAdapter.ToString(), this);
+        }
+
+        #endregion Constructor
+
+        #region IProtocalAdapter Members
+
+        /// <summary>
+        /// Create a request session.
+        /// </summary>
+        /// <param name="callback">Callback function to handle responses.</param>
+        /// <param name="onError">Error handler.</param>
+        /// <returns>A session handler.</returns>
+        /// <remarks>
+        /// The responses generated by a session will be passed to the response callback.
+        /// </remarks>
+        public IRequestSession CreateRequestSession(ResponseCallback2 callback, ResponseErrorCallback onError)
+        {
+            // The counter is shared by all adapters. If increments wrap all the way round to zero,
+            // it is reset to 1 so a session id is never zero.
+            Interlocked.Increment(ref _sessionIdCounter);
+            if (_sessionIdCounter == 0)
+            {
+                _sessionIdCounter = 1;
+            }
+
+            return new RequestSession(_sessionIdCounter, callback, onError);
+        }
+
+        /// <summary>
+        /// Issue query reqeusts.
+        /// </summary>
+        /// <param name="rcList">A list of request context</param>
+        public void Request(List<RequestContext> rcList)
+        {
+            foreach (RequestContext rc in rcList)
+                Request(rc);
+        }
+
+        /// <summary>
+        /// Issue query request.
+        /// </summary>
+        /// <param name="rc">Request context.</param>
+        public void Request(RequestContext rc)
+        {
+            if (rc == null ||
+                rc.Argument == null)
+            {
+                return;
+            }
+
+            switch (rc.Argument.RequestType)
+            {
+                case RequestType.Connect:
+                    HandleRequestTypeConnect(rc);
+                    break;
+
+                case RequestType.Device:
+                    HandleRequestTypeDevice(rc);
+                    break;
+
+                case RequestType.Parameter:
+                    HandleRequestTypeParameter(rc);
+                    break;
+
+                case RequestType.ParameterTree:
+                    HandleRequestTypeParameterTree(rc);
+                    break;
+
+                case RequestType.MonitorObjectTree:
+                    HandleRequestMonitorObject(rc);
+                    break;
+
+                case RequestType.SystemDiscovery:
+                    HandleRequestTypeSystemDiscovery(rc);
+                    break;
+
+                case RequestType.AlarmTopologyDiscovery:
+                    HandleRequestTypeAlarmTopologyDiscovery(rc);
+                    break;
+
+                case RequestType.AlarmDiscovery:
+                    HandleRequestTypeAlarmDiscovery(rc);
+                    break;
+
+                case RequestType.Preset:
+                    HandleRequestTypePreset(rc);
+                    break;
+
+                case RequestType.Method:
+                    HandleRequestTypeMethod(rc);
+                    break;
+            }
+        }
+
+        private void HandleRequestTypeConnect(RequestContext rc)
+        {
+            if (rc == null ||
+                rc.Argument == null)
+            {
+                return;
+            }
+
+
+            // Once connected, every Connect request is answered immediately with the same shared
+            // CcspConnection object instead of reconnecting.
+            if (_connection.IsConnected)
+            {
+                SendResponse(rc, _connection, rc.UserToken);
+                return;
+            }
+
+            // The request is queued before Connect is called so that OnConnectionStatusChanged,
+            // which answers by uri and RequestType.Connect, finds it waiting.
+            QueueRequest(rc);
+            // Remember the controller uri that was last asked for.
+            _uri = rc.Argument.Uri;
+            _ccspClient.Connect(rc.Argument.Uri);
+        }
+
+        private void HandleRequestTypeSystemDiscovery(RequestContext rc)
+        {
+            if (rc == null ||
+                rc.Argument == null)
+            {
+                return;
+            }
+
+            // A cached system tree is returned only once its Tree has been filled. A monitor
+            // without a tree still triggers discovery.
+            SystemTreeMonitor stm = _dataModel.Retrieve<SystemTreeMonitor>(rc.Argument.Uri);
+            if (stm != null &&
+                stm.Tree != null)
+            {
+                SendResponse(rc, stm, rc.UserToken);
+                return;
+            }
+
+            if (QueueRequest(rc))
+            {
+                _systemDiscoveryHelper.Execute(rc.Argument.Uri);
+            }
+        }
+
+        private void HandleRequestTypeDevice(RequestContext rc)
+        {
+            if (rc == null ||
+                rc.Argument == null)
+            {
+                return;
+            }
+
+            Device device = _dataModel.Retrieve<Device>(rc.Argument.Uri);
+            if (device != null &&
+                device.QueryCompleted)
+            {
+                // A device that finished querying but is now Inactive is reported as a null result
+                // rather than an error.
+                SendResponse(rc, device.State == DeviceState.Inactive ? null : device, rc.UserToken);
+                return;
+            }
+
+            if (QueueRequest(rc))
+            {
+                _deviceDiscoveryHelper.Execute(rc.Argument.Uri);
+            }
+        }
+
+        private void HandleRequestTypeParameterTree(RequestContext rc)
+        {
+            if (rc == null ||
+                rc.Argument == null)
+            {
+                return;
+            }
+
+            // Parameter tree, preset, method and alarm requests all need the device already in the
+            // model. Callers must complete a Device request first, or they get DeviceNotFound.
+            Device device = _dataModel.Retrieve<Device>(rc.Argument.Uri);
+            if (device == null)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.DeviceNotFound), rc.UserToken);
+                return;
+            }
+
+            if (device.State == DeviceState.Inactive)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.DeviceInactive), rc.UserToken);
+                return;
+            }
+
+            if (device.ParameterFolderTree != null)
+            {
+                SendResponse(rc, device.ParameterFolderTree, rc.UserToken);
+                return;
+            }
+
+            if (QueueRequest(rc))
+            {
+                // Arg1, when it is a string, is passed through to the tree builder. Any other type
+                // reaches it as null.
+                _parameterTreeBuildHelper.Execute(rc.Argument.Uri, rc.Argument.Arg1 as string);
+            }
+        }
+
+        private void HandleRequestTypeParameter(RequestContext rc)
+        {
+            if (rc == null ||
+                rc.Argument == null)
+            {
+                return;
+            }
+
+            object parent;
+            // The parameter lookup also returns its owning object. The device check uses that
+            // parent, so it works even when the parameter itself is not cached yet.
+            Parameter parameter = _dataModel.Retrieve<Parameter>(rc.Argument.Uri, out parent);
+            Device device = parent as Device;
+            if (device == null)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.DeviceNotFound), rc.UserToken);
+                return;
+            }
+
+            if (device.State == DeviceState.Inactive)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.DeviceInactive), rc.UserToken);
+                return;
+            }
+
+            if (parameter != null)
+            {
+                object arg1 = rc.Argument.Arg1;
+                // Arg1 == true means a forced re-query. Anything else, including null or a
+                // non-bool, allows a cached parameter to be returned.
+                if (!(arg1 is bool) ||
+                    (arg1 is bool && !(bool)arg1))
+                {
+                    if (parameter.GetType() != typeof(IParameterTable))
+                    {
+                        // for all parameters, both tables and simple parameters
+                        SendResponse(rc, parameter, rc.UserToken);
+                        return;
+                    }
+                    else
+                    {
+                        // for table, if it's complete, then return, otherwise continue with re-query of the whole
+                        // table
+                        ParameterTable pt = parameter as ParameterTable;
+                        if (pt.TableQueryStatus != ParameterTable.QueryStatus.Complete)
+                        {
+                            // The caller joins the queue for a table whose query is still running,
+                            // without starting a second query.
+                            QueueRequest(rc);
+                            return;
+                        }
+                    }
+                }
+
+                // forced re-query, or some part of a table's metadata has NOT been successfully queried
+                _dataModel.Remove<Parameter>(rc.Argument.Uri);
+            }
+
+            if (QueueRequest(rc))
+            {
+                // The device uri is passed along so the helper can place the parameter under its
+                // owning device.
+                _parameterDiscoveryHelper.Execute(rc.Argument.Uri, device.Uri);
+            }
+
+        }
+
+        private void HandleRequestTypePreset(RequestContext rc)
+        {
+            if (rc == null ||
+                rc.Argument == null)
+            {
+                return;
+            }
+
+            // A preset request must name a command. The command is also part of the queue key.
+            if (String.IsNullOrEmpty(rc.Argument.Command))
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.PresetCmdNotFound), rc.UserToken);
+                return;
+            }
+
+            Device device = _dataModel.Retrieve<Device>(rc.Argument.Uri);
+            if (device == null)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.DeviceNotFound), rc.UserToken);
+                return;
+            }
+
+            if (device.State == DeviceState.Inactive)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.DeviceInactive), rc.UserToken);
+                return;
+            }
+
+            // Only a plain List request with no argument is served from the cache. Every other
+            // preset command, or a List with arguments, goes to the device.
+            if (rc.Argument.Command == PresetCommand.List &&
+                rc.Argument.Arg1 == null)
+            {
+                PresetList presetList = _dataModel.Retrieve<PresetList>(rc.Argument.Uri);
+                if (presetList != null)
+                {
+                    SendResponse(rc, presetList, rc.UserToken);
+                    return;
+                }
+            }
+
+            if (QueueRequest(rc))
+            {
+                _presetDiscoveryHelper.Execute(device.Uri, rc.Argument.Uri, rc.Argument.Command, rc.Argument.Arg1);
+            }
+        }
+
+        private void HandleRequestTypeMethod(RequestContext rc)
+        {
+            if (rc == null ||
+                rc.Argument == null ||
+                String.IsNullOrEmpty(rc.Argument.Command))
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.MethodNameNotFound), rc.UserToken);
+                return;
+            }
+
+            Device device = _dataModel.Retrieve<Device>(rc.Argument.Uri);
+            if (device == null)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.DeviceNotFound), rc.UserToken);
+                return;
+            }
+
+            if (device.State == DeviceState.Inactive)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.DeviceInactive), rc.UserToken);
+                return;
+            }
+
+            if (QueueRequest(rc))
+            {
+                // Method calls are never cached. Identical calls (same uri and command) issued
+                // while one is pending share that pending result.
+                _methodCallHelper.Execute(device.Uri, rc.Argument.Command, rc.Argument.Arg1);
+            }
+        }
+
+        private void HandleRequestMonitorObject(RequestContext rc)
+        {
+            // Arg1 must be a NotificationType when non-null, because the cast throws otherwise.
+            // Only ActiveAlarmListChanged gets an answer: the shared AlarmMonitor, which later
+            // raises OnObjectChanged on alarm updates.
+            if (rc.Argument.Arg1 == null)
+                return;
+            NotificationType notificationType = (NotificationType)rc.Argument.Arg1;
+            if (notificationType == NotificationType.ActiveAlarmListChanged)
+                SendResponse(rc, _alarmMonitor, rc.UserToken);
+        }
+
+        private void HandleRequestTypeAlarmTopologyDiscovery(RequestContext rc)
+        {
+            Device device = _dataModel.Retrieve<Device>(rc.Argument.Uri);
+            if (device == null)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.DeviceNotFound), rc.UserToken);
+                return;
+            }
+
+            if (device.State == DeviceState.Inactive)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.DeviceInactive), rc.UserToken);
+                return;
+            }
+
+            // After topology discovery, the answer is built from the device's AlarmMap values in
+            // map order.
+            if (device.QueryAlarmTopologyCompleted)
+            {
+                List<IAlarm> alarmList = new List<IAlarm>();
+                for (int i = 0; i < device.AlarmMap.Count(); ++i)
+                    alarmList.Add(device.AlarmMap.ElementAt(i).Value);
+                SendResponse(rc, alarmList, rc.UserToken);
+                return;
+            }
+
+            if (QueueRequest(rc))
+            {
+                _alarmTopologyDiscoveryHelper.Execute(device.Uri);
+            }
+        }
+
+        private void HandleRequestTypeAlarmDiscovery(RequestContext rc)
+        {
+            object parent;
+            Alarm alarm = _dataModel.Retrieve<Alarm>(rc.Argument.Uri, out parent);
+            Device device = parent as Device;
+            if (device == null)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.DeviceNotFound), rc.UserToken);
+                return;
+            }
+            if (device.State == DeviceState.Inactive)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.DeviceInactive), rc.UserToken);
+                return;
+            }
+
+            // Single-alarm discovery needs the device's alarm topology, so AlarmTopologyDiscovery
+            // must succeed first.
+            if (!device.QueryAlarmTopologyCompleted)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.AlarmTopologyNotAvailable), rc.UserToken);
+                return;
+            }
+
+            if (alarm != null &&
+                alarm.QueryCompleted)
+            {
+                SendResponse(rc, alarm, rc.UserToken);
+            }
+
+            if (QueueRequest(rc))
+            {
+                _alarmDiscoveryHelper.Execute(device.Uri, alarm.Uri);
+            }
+        }
+
+        /// <summary>
+        /// Add the requst context to a map, guarded by locking.
+        /// </summary>
+        /// <param name="rc">Request context.</param>
+        /// <returns>True if there is no pending request before the request context is added.</returns>
+        private bool QueueRequest(RequestContext rc)
+        {
+            lock (_requestMap)
+            {
+                // Command is part of the key, so two preset or method calls on the same uri with
+                // different commands run separately. Request types that carry no command key on a
+                // null command, and the worker-thread SendResponse overloads that pass no command
+                // match them.
+                MultiKey<string, RequestType, string> key = new MultiKey<string, RequestType, string>(rc.Argument.Uri, rc.Argument.RequestType, rc.Argument.Command);
+
+                List<RequestContext> rcList = null;
+                // Only the first caller for a key gets true and starts the helper. Later callers
+                // just join the list and are answered when that one query completes.
+                if (!_requestMap.TryGetValue(key, out rcList))
+                {
+                    rcList = new List<RequestContext>();
+                    _requestMap.Add(key, rcList);
+                    rcList.Add(rc);
+                    return true;
+                }
+                else
+                {
+                    if (rcList != null)
+                    {
+                        rcList.Add(rc);
+                    }
+
+                    return false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Cancel a request.
+        /// </summary>
+        /// <param name="userToken">User token of a request.</param>
+        /// <remarks>
+        /// This is called from the UI thread.
+        /// </remarks>
+        public void CancelRequest(object userToken)
+        {
+            lock (_requestMap)
+            {
+                foreach (KeyValuePair<MultiKey<string, RequestType, string>, List<RequestContext>> kv in _requestMap)
+                {
+                    List<RequestContext> requestContextList = kv.Value;
+                    IEnumerable<RequestContext> result = requestContextList.Where(p => p.UserToken == userToken).ToList();
+                    foreach (var v in result)
+                        kv.Value.Remove(v);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Send a response to UI.
+        /// </summary>
+        /// <param name="rt">Request type.</param>
+        /// <param name="uri">Device / Parameter / Alarm Uri.</param>
+        /// <param name="response">System response.</param>
+        private void SendResponse(RequestType rt, string uri, object response)
+        {
+            SendResponse(rt, uri, null, response);
+        }
+
+        /// <summary>
+        /// Send response to UI
+        /// </summary>
+        /// <param name="rt">Request type.</param>
+        /// <param name="uri">Uri.</param>
+        /// <param name="command">Command.</param>
+        /// <param name="result">Response result.</param>
+        /// <remarks>
+        /// This is called by a worker thread.
+        /// </remarks>
+        private void SendResponse(RequestType rt, string uri, string command, object result)
+        {
+            List<RequestContext> processedRequests = null;
+
+            // Runs on a helper's worker thread. The lookup and the removal of answered contexts
+            // happen under the same lock as QueueRequest, so a request queued concurrently either
+            // joins this batch or starts a fresh query.
+            lock (_requestMap)
+            {
+                MultiKey<string, RequestType, string> key = new MultiKey<string, RequestType, string>(uri, rt, command);
+
+                List<RequestContext> requestList = null;
+                // No entry means nobody is waiting, for example because the key was already
+                // answered. Unsolicited completions such as reconnect status changes are dropped
+                // here.
+                if (!_requestMap.TryGetValue(key, out requestList))
+                {
+                    return;
+                }
+
+                // A key whose list is null has no one to answer, so it is simply discarded.
+                if (requestList == null)
+                {
+                    _requestMap.Remove(key);
+                    return;
+                }
+
+                foreach (RequestContext rc in requestList)
+                {
+                    if (rc.Callback != null)
+                    {
+                        // Copy into per-iteration locals before capturing them in the lambda, so
+                        // each queued BeginInvoke sees its own context and arguments.
+                        RequestContext currentContext = rc;
+                        RequestArguments currentArguments = rc.Argument;
+                        object currentResponse = result;
+                        // Callbacks are marshalled to the UI thread with BeginInvoke. They run
+                        // after the lock is released, so a callback can issue a new request for
+                        // the same key without deadlocking.
+                        Deployment.Current.Dispatcher.BeginInvoke(() => 
+                            {
+                                currentContext.Callback(currentArguments, currentResponse, currentContext.UserToken);
+                            });
+                    }
+                    else if (rc.Rs != null)
+                    {
+                        // An Exception result goes to the session's error handler. Any other
+                        // result, including null, is wrapped in a Response tagged with the session
+                        // id.
+                        if (result is Exception)
+                        {
+                            if (rc.Rs.OnResponseError != null)
+                            {
+                                Deployment.Current.Dispatcher.BeginInvoke(() => 
+                                    {
+                                        rc.Rs.OnResponseError(rc.Argument, result as Exception);
+                                    });
+                            }
+                        }
+                        else
+                        {
+                            if (rc.Rs.OnResponseCompleted != null)
+                            {
+                                Deployment.Current.Dispatcher.BeginInvoke(() => 
+                                    {
+                                        rc.Rs.OnResponseCompleted(rc.Argument, new Response(rc.Rs.SessionId, result));
+                                    });
+                            }
+                        }
+                    }
+
+                    if (processedRequests == null)
+                    {
+                        processedRequests = new List<RequestContext>();
+                    }
+
+                    processedRequests.Add(rc);
+                }
+
+                if (processedRequests != null)
+                {
+                    foreach (RequestContext rc in processedRequests)
+                    {
+                        requestList.Remove(rc);
+                    }
+                }
+
+                // Removing the emptied key is what lets the next request for it return true from
+                // QueueRequest and start a new query. Leaving it in place would make later
+                // requests wait forever.
+                if (requestList.Count == 0)
+                {
+                    _requestMap.Remove(key);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Send response to application with a request context. Called from 
+        /// the main UI thread.
+        /// </summary>
+        /// <param name="rc">Request context.</param>
+        private void SendResponse(RequestContext rc, object result, object token)
+        {
+            // Answers a single context directly without touching _requestMap. It is used for cache
+            // hits and validation errors, where nothing was queued.
+            if (rc.Callback != null)
+            {
+                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                {
+                    rc.Callback(rc.Argument, result, token);
+                });
+            }
+            else if (rc.Rs != null)
+            {
+                if (result is Exception)
+                {
+                    if (rc.Rs.OnResponseError != null)
+                    {
+                        Deployment.Current.Dispatcher.BeginInvoke(() =>
+                        {
+                            rc.Rs.OnResponseError(rc.Argument, result as Exception);
+                        });
+                    }
+                }
+                else
+                {
+                    if (rc.Rs.OnResponseCompleted != null)
+                    {
+                        Deployment.Current.Dispatcher.BeginInvoke(() =>
+                        {
+                            rc.Rs.OnResponseCompleted(rc.Argument, new Response(rc.Rs.SessionId, result));
+                        });
+                    }
+                }
+            }
+        }
+
+
+        /// <summary>
+        /// Update parameter, advanced setting, or alarm status.
+        /// This operation is passed down to Ccsp switch.
+        /// </summary>
+        /// <param name="uri">Uri.</param>
+        /// <param name="value">New value.</param>
+        /// <param name="isRelativeValueChange">True if the new value is a relative change. (For now value is supposed to be 1)</param>
+        /// <param name="propertyName">Property name to be changed. If propertyName is null it will try to update the Value property.</param>
+        public bool Assign(string uri, object value, bool isRelativeValueChange, string propertyName = null)
+        {
+            // Null is rejected up front. The type checks below choose the protocol property from
+            // the runtime type of value.
+            if (value == null)
+            {
+                throw new ArgumentException("value cannot be null", "value");
+            }
+
+            PropType pt;
+            if (propertyName == null)
+            {
+                // Try to determine correct property based on type of value and action
+                if (isRelativeValueChange)
+                {
+                    // A relative change (Adjust) only accepts short or int. The documented value
+                    // is 1, meaning one step.
+                    if (value is short || value is int)
+                    {
+                        pt = PropType.INTVALUE;
+                    }
+                    else
+                    {
+                        throw new ArgumentException("Type of value not supported", "value");
+                    }
+                }
+                else // Absolute value change
+                {
+                    // A bool travels as an integer value. A string or a byte[] travels as a string
+                    // value.
+                    if (value is bool || value is short || value is int)
+                    {
+                        pt = PropType.INTVALUE;
+                    }
+                    else if (value is string || value is byte[])
+                    {
+                        pt = PropType.STRVALUE;
+                    }
+                    else
+                    {
+                        throw new ArgumentException("Type of value not supported", "value");
+                    }
+                }
+            }
+            else
+            {
+                // Determine correct ccsp property based on property name.
+                pt = CcspDictionary.StrToProp(propertyName);
+            }
+
+            if (Log.CanWrite(Category.CcspAdapter))
+            {
+                Log.Write(Category.CcspAdapter, String.Format("Assign()-> Uri = [{0}], Value = [{1}]", uri, value.ToString()));
+            }
+
+            // The uri is split on ':' and the parts are sent as address segments, for example
+            // "3:1.2" becomes ["3", "1.2"].
+            string[] ss = uri.Split(':');
+            CmdType ct = isRelativeValueChange ? CmdType.Adjust : CmdType.Assign;
+            // Each assignment gets its own transaction id. The reply comes back through
+            // OnAssignCompleted, not through the request map.
+            int transactionId = _ccspClient.NewTransactionId();
+            return _ccspClient.Send(transactionId, ss, ct, pt, value, OnAssignCompleted);
+        }
+
+        /// <summary>
+        /// Terminate the adapter.
+        /// </summary>
+        public void Terminate()
+        {
+            _ccspClient.Terminate();
+        }
+
+        #endregion IProtocalAdapter Members
+
+        #region Private Methods
+
+        /// <summary>
+        /// Handle discovery or assignment error.
+        /// </summary>
+        /// <param name="uri">Uri.</param>
+        /// <param name="rt">Request type.</param>
+        /// <param name="error">Error.</param>
+        private void OnQueryError(string uri, RequestType rt, string command, Exception error)
+        {
+            // Errors are routed like results. SendResponse sends Exception values to the sessions'
+            // error handlers.
+            SendResponse(rt, uri, command, error);
+        }
+
+        /// <summary>
+        /// Called when the adapter's connection status changed.
+        /// </summary>
+        /// <param name="uri">Uri.</param>
+        /// <param name="isConnected">True if connected.</param>
+        /// <param name="message">Message.</param>
+        private void OnConnectionStatusChanged(string uri, bool isConnected, string message)
+        {
+            // Set connection status and message, connection object will be sent to client
+            _connection.SetConnection(isConnected);
+            _connection.SetMessage(message);
+
+            SendResponse(RequestType.Connect, uri, _connection);
+        }
+
+        /// <summary>
+        /// Callback function for system discovery.
+        /// </summary>
+        /// <param name="uri">Uri.</param>
+        /// <param name="newSystemTree">New device tree.</param>
+        private void OnSystemDiscoveryCompleted(string uri, TreeNode<IDevice> newSystemTree)
+        {
+            // The new tree is stored first, so the response carries the updated SystemTreeMonitor
+            // and later requests hit the cache.
+            _dataModel.Update<SystemTreeMonitor>(uri, newSystemTree);
+            SendResponse(RequestType.SystemDiscovery, uri, _dataModel.Retrieve<SystemTreeMonitor>(uri));
+        }
+
+        /// <summary>
+        /// Callback function for device discovery.
+        /// </summary>
+        /// <param name="uri">Uri.</param>
+        /// <param name="device">Queried device. It's internal data will be read-only & thread safe.</param>
+        private void OnDeviceQueryCompleted(string uri, IDevice device)
+        {
+            SendResponse(RequestType.Device, uri, device);
+        }
+
+        private void OnParameterTreeQueryCompleted(string uri, TreeNode<ParameterFolder> treeNode)
+        {
+            SendResponse(RequestType.ParameterTree, uri, treeNode);
+        }
+
+        /// <summary>
+        /// Callback function for parameter discovery.
+        /// </summary>
+        /// <param name="uri">Uri.</param>
+        /// <param name="parameter">Queried parameter. It's internal data will be read-only & thread safe.</param>
+        private void OnParameterQueryCompleted(string uri, IParameter parameter)
+        {
+            SendResponse(RequestType.Parameter, uri, parameter);
+        }
+
+        private void OnAlarmTopologyQueryCompleted(string uri, RequestType rt, List<IAlarm> alarmList)
+        {
+            SendResponse(rt, uri, alarmList);
+        }
+
+        private void OnAlarmQueryCompleted(string uri, RequestType rt, IAlarm alarm)
+        {
+            SendResponse(rt, uri, alarm);
+        }
+
+        private void OnPresetQueryCompleted(string presetUri, string command, object presetResponse)
+        {
+            SendResponse(RequestType.Preset, presetUri, command, presetResponse);
+        }
+
+        private void OnMethodCallCompleted(string deviceUri, string command, object methodCallResponse)
+        {
+            SendResponse(RequestType.Method, deviceUri, command, methodCallResponse);
+        }
+
+        private void OnPropertyChanged(string uri, PropertyDictionary properties, int transactionId)
+        {
+            UpdatePropertyInformation(uri, properties);
+        }
+
+        private void UpdatePropertyInformation(string uri, PropertyDictionary properties, bool bForceUpdate = false)
+        {
+            // Handles both spontaneous property pushes and assignment replies. Which branch runs
+            // depends on how the uri relates to a cached device: unknown, the device itself, a
+            // parameter below ".0", or an alarm below ".1".
+            Device device = _dataModel.Retrieve<Device>(uri);
+            if (device == null)
+            {
+                // Property update for a device which is not in the model
+
+                // Check if a device becomes active by examining its state
+                DeviceState deviceState;
+                // An unknown device that reports an active state is discovered. The system
+                // namespace is re-polled as well, so the tree picks it up.
+                if (properties.TryGetValue<DeviceState>(BindingDictionary.Device.State, out deviceState))
+                {
+                    if (deviceState == DeviceState.Discovered ||
+                        deviceState == DeviceState.Managed ||
+                        deviceState == DeviceState.Unmanaged)
+                    {
+                        if (Log.CanWrite(Category.CcspAdapter))
+                        {
+                            Log.Write(Category.CcspAdapter, String.Format("CcspAdapter:OnPropertyChanged()-> Detect device uri = <{0}> becomes active", uri));
+                        }
+                        _deviceDiscoveryHelper.Execute(uri);
+
+                        // Poll changes under system namespace 
+                        _systemDiscoveryHelper.Execute(uri.Split(':')[0] + ":1");
+                    }
+                }
+            }
+            else if (uri == device.Uri)
+            {
+                // Device "self" properties
+                DeviceState deviceState;
+                if (properties.TryGetValue<DeviceState>(BindingDictionary.Device.State, out deviceState))
+                {
+                    // Remove stale info
+                    if (deviceState == DeviceState.Inactive)
+                    {
+                        // A device with ObjectId 0 is treated as the frame controller. Its going
+                        // inactive is raised as a socket exception rather than handled per device.
+                        if (device.ObjectId == 0)
+                        {
+                            // Check to see if the FC has gone inactive
+                            throw new LocalSocketException("Frame-Controller is inactive.");
+                        }
+
+                        // The cached state of an inactive device is dropped in each helper, so
+                        // later requests are rebuilt rather than served stale.
+                        _deviceDiscoveryHelper.HandleDeviceInactive(uri);
+                        _parameterTreeBuildHelper.HandleDeviceInactive(uri);
+                        _alarmDiscoveryHelper.HandleDeviceInactive(uri);
+                        _parameterDiscoveryHelper.HandleDeviceInactive(uri);
+
+                        if (Log.CanWrite(Category.CcspAdapter))
+                        {
+                            Log.Write(Category.CcspAdapter, String.Format("CcspAdapter:OnPropertyChanged()-> Detect device uri = <{0}> name = <{1}> becomes inactive",
+                                uri, device.DisplayName));
+                        }
+                    }
+
+                    // Here device.State is still the old cached state, because the model is
+                    // updated further down. This detects an Inactive-to-active transition. The
+                    // cache is cleared and rediscovered, and the return skips applying these
+                    // properties to the stale entry.
+                    if (device.State == DeviceState.Inactive &&
+                        (deviceState == DeviceState.Discovered || deviceState == DeviceState.Unmanaged))
+                    {
+                        if (Log.CanWrite(Category.CcspAdapter))
+                        {
+                            Log.Write(Category.CcspAdapter, String.Format("CcspAdapter:OnPropertyChanged()-> Detect device uri = <{0}> name = <{1}> becomes active from inactive",
+                                uri, device.DisplayName));
+                        }
+
+                        _deviceDiscoveryHelper.HandleDeviceInactive(uri);
+                        _parameterTreeBuildHelper.HandleDeviceInactive(uri);
+                        _alarmDiscoveryHelper.HandleDeviceInactive(uri);
+                        _parameterDiscoveryHelper.HandleDeviceInactive(uri);
+
+                        _deviceDiscoveryHelper.Execute(uri);
+
+                        // Poll changes under system namespace 
+                        _systemDiscoveryHelper.Execute(uri.Split(':')[0] + ":1");
+                        return;
+                    }
+                }
+
+                // Update device self properties.
+                _deviceDiscoveryHelper.Update(uri, properties);
+
+                _dataModel.Update<Device>(uri, properties);
+            }
+            else if (uri.Contains(device.Uri + ".0"))
+            {
+                string[] deviceUriSegments = device.Uri.Split(':')[1].Split('.');
+                string[] devicePropUriSegments = uri.Split(':')[1].Split('.');
+                if (devicePropUriSegments.Count() < deviceUriSegments.Count() + 2)
+                {
+                    return;
+                }
+
+                int objType = 0;
+                // OBJTYPE is optional, and 0 is kept when it is absent. At +4 depth it separates
+                // row-state pushes from cell-value pushes.
+                properties.TryGetValue<int>(PropType.OBJTYPE.ToString(), out objType);
+
+                if (devicePropUriSegments.Count() == deviceUriSegments.Count() + 2)
+                {
+                    // Update parameter - BSP and ParameterTable
+                    Parameter param = _dataModel.Retrieve<Parameter>(uri);
+                    bool bContinueUpdate;
+
+                    if (param != null)
+                    {
+                        bContinueUpdate = true;
+                        // An assignment reply (bForceUpdate) or a non-controller device skips the
+                        // Xc Status simulation. When the simulation has already applied the value,
+                        // Notify is skipped.
+                        if (!bForceUpdate && device.ObjectId == 0 && param is ParameterRange)
+                        {
+                            bContinueUpdate = !ProcessControllerXcStatusValueChange(ref uri, properties, param);
+                        }
+
+                        if (bContinueUpdate)
+                            (param as Parameter).Notify(uri, properties, bForceUpdate);
+                    }
+
+                    // Check to see if we need to synchronize the tree node visibility
+                    bool visible;
+                    // Visibility changes are mirrored into the parameter folder tree even when the
+                    // parameter is not cached.
+                    if (properties.TryGetValue<bool>(BindingDictionary.Parameter.IsVisible, out visible))
+                    {
+                        device.UpdateParameterTreeVisibility(uri, visible);
+                    }
+                }
+                else if (devicePropUriSegments.Count() == deviceUriSegments.Count() + 4 && objType == (int)ParameterObjectType.Parameter)
+                {
+                    // Update Parameter rowId
+                    int rowId = Convert.ToInt32(devicePropUriSegments[devicePropUriSegments.Length - 1]);
+
+                    int colIndex = Convert.ToInt32(devicePropUriSegments[devicePropUriSegments.Length - 2]);
+
+                    string tableUri = uri.Substring(0, uri.LastIndexOf('.', uri.LastIndexOf('.') - 1));
+                    Parameter param = _dataModel.Retrieve<Parameter>(tableUri);
+
+                    if (param != null)
+                    {
+                        ParameterTable pt = param as ParameterTable;
+                        bool rowAvailable, rowDisabled;
+                        if (pt != null &&
+                            properties.TryGetValue<bool>(BindingDictionary.Parameter.IsEnabled, out rowDisabled) &&
+                            properties.TryGetValue<bool>(BindingDictionary.Parameter.IsVisible, out rowAvailable))
+                        {
+                            // Both flags true marks a row becoming available. A row id the table
+                            // does not know yet is fetched. Any other combination deletes the row.
+                            if (rowDisabled == true && rowAvailable == true)
+                            {
+                                //this is a new row, and it is being made available
+                                if (!pt.HasRowId(rowId))
+                                {
+                                    //we do not know about this new row, so add it
+                                    _parameterDiscoveryHelper.ExecuteParameterTableRow(tableUri, rowId, pt);
+                                }
+                            }
+                            else
+                            {
+                                // A row is deleted at once in a complete table. While the row
+                                // topology is still being queried, the deletion is deferred, so
+                                // the row is not re-added afterwards.
+                                if (pt.TableQueryStatus == ParameterTable.QueryStatus.Complete)
+                                    pt.DispatchDeleteRow(rowId);
+                                if (pt.TableQueryStatus == ParameterTable.QueryStatus.QueryingRowTopology)
+                                    pt.AddPendingDeleteRowIdList(rowId);
+                                return;
+                            }
+                        }
+                    }
+
+                }
+                else if (devicePropUriSegments.Count() == deviceUriSegments.Count() + 4)
+                {
+                    // Update parameter table cell
+                    int rowId = Convert.ToInt32(devicePropUriSegments[devicePropUriSegments.Length - 1]);
+
+                    int colIndex = Convert.ToInt32(devicePropUriSegments[devicePropUriSegments.Length - 2]);
+
+                    string tableUri = uri.Substring(0, uri.LastIndexOf('.', uri.LastIndexOf('.') - 1));
+
+                    // The cell update goes to the helper first, then to a cached table if one
+                    // exists.
+                    _parameterDiscoveryHelper.UpdateParameterTableRowCellProperties(uri, properties, bForceUpdate);
+
+                    Parameter param = _dataModel.Retrieve<Parameter>(tableUri);
+                    if (param != null)
+                    {
+                        Log.Write(Category.CcspAdapter, string.Format("CcspParameterDiscoveryHelper Param Update", uri));
+                        ParameterTable pt = param as ParameterTable;
+                        if (pt != null)
+                        {
+                            pt.NotifyCellProperty(colIndex, rowId, properties, bForceUpdate);
+                        }
+                    }
+                }
+            }
+            else if (uri.Contains(device.Uri + ".1"))
+            {
+                Alarm alarm = _dataModel.Retrieve<Alarm>(uri);
+                if (alarm == null)
+                {
+                    Log.Write(Category.CcspAdapter, String.Format("UpdatePropertyInformation() -> Error: Didn't find alarm-object {0}", uri));
+                    return;
+                }
+
+                int nIsActive = 0;
+                // TimeIssued is derived locally. It is cleared when Active becomes 0 and stamped
+                // with the client clock otherwise. It is added to the same dictionary, so the
+                // model update below stores it.
+                if (properties.TryGetValue<int>(BindingDictionary.Alarm.Active, out nIsActive))
+                {
+                    if (nIsActive == 0) // The alarm is inactive now
+                        properties.Add(BindingDictionary.Alarm.TimeIssued, string.Empty);
+                    else
+                        properties.Add(BindingDictionary.Alarm.TimeIssued, DateTime.Now.ToString());
+                }
+
+                _dataModel.Update<Alarm>(uri, properties);
+
+                if (alarm != null && _alarmMonitor.OnObjectChanged != null)
+                {
+                    // Notify all listeners of our master list that it has been updated
+                    NotificationArguments na = new NotificationArguments(device.Uri, NotificationType.ActiveAlarmListChanged);
+
+                    // Listener notification and the active-alarm recount run on the UI thread,
+                    // after the model update.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => 
+                        {
+                            _alarmMonitor.OnObjectChanged(na, alarm);
+                            device.UpdateActiveAlarmState();
+                        });
+                }
+            }
+        }
+
+        /// <summary>
+        /// Simulate a transition from the XcStatus Mute state.
+        /// On the local system, the Mute state can not be reset as it can on a firmware tx. 
+        /// This fix changes the Mute state from true to false in two steps. First, it send a false to Mute. Last, it resends the original value to Mute.
+        /// </summary>
+        private bool ProcessControllerXcStatusValueChange(ref string uri, PropertyDictionary properties, IParameter parameter)
+        {
+            ParameterRange param = parameter as ParameterRange;
+            // Only the parameter named exactly "Xc Status" on the controller is handled. Returning
+            // false lets the caller apply the update normally.
+            if (param == null || parameter.Name != "Xc Status") // Using literal from LocalXcStatus.cs.
+                return false;
+
+            int nOriginalState = (param.Value is int) ? (int)param.Value : -1;
+            if (nOriginalState == (int)XcStatus.Mute)
+                return false;
+
+            int nNewState = -1;
+            if (properties.TryGetValue<int>(BindingDictionary.Parameter.Value, out nNewState))
+            {
+                // Going into Mute, or being in Mute already, needs no simulation.
+                if (nOriginalState != (int)XcStatus.Mute && nNewState == (int)XcStatus.Mute)
+                    return false;
+
+                if (nOriginalState != (int)XcStatus.Mute && nNewState != (int)XcStatus.Mute)
+                {
+                    // The model is first forced to Mute, then after 250 ms set to the real new
+                    // value, so listeners see the Mute transition. Sleep blocks the calling thread
+                    // for that time.
+                    PropertyDictionary prop = new PropertyDictionary();
+                    prop.Add(BindingDictionary.Parameter.Value, (int)XcStatus.Mute);
+                    _dataModel.Update<Parameter>(uri, prop);
+                    Thread.Sleep(250);
+
+                    _dataModel.Update<Parameter>(uri, properties);
+
+                    if (Log.CanWrite(Category.CcspAdapter))
+                    {
+                        string strLog = String.Format("Simulated XcStatus from Mute to Ready. Old-value: {0}, New-value: {1}.", nOriginalState,
+                            nNewState);
+                        Log.Write(Category.CcspAdapter, strLog);
+                    }
+
+                    // True tells the caller the model was already updated, so it must not Notify
+                    // again.
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        private void OnAssignCompleted(string uri, PropertyDictionary properties, int transactionId)
+        {
+            // Assignment replies are forced through, so parameters notify even if unchanged and
+            // the Xc Status simulation is skipped.
+            UpdatePropertyInformation(uri, properties, true);
+        }
+
+        private void OnHttpGetResourceRequestResponsed(string resourcePath, object response)
+        {
+            _dataModel.Update<Resource>(resourcePath, response);
+
+            SendResponse(RequestType.HttpGetResource, resourcePath, response);
+        }
+
+        private void OnHttpPostResourceRequestResponsed(string resourcePath, object response)
+        {
+            SendResponse(RequestType.HttpPostResource, resourcePath, response);
+        }
+
+        private void OnLoadXapRequestResponsed(string xapPath, object response)
+        {
+            _dataModel.Update<Resource>(xapPath, response);
+
+            SendResponse(RequestType.LoadXap, xapPath, response);
+        }
+
+        public void DumpData()
+        {
+            StringBuilder sb = new StringBuilder(2048);
+            sb.Append("Dumping CcspAdapter");
+            // The model dump runs inside the request-map lock so both are captured together.
+            lock (_requestMap)
+            {
+                sb.AppendFormat("\n\tRequest map: {0}", _requestMap.Count());
+                foreach (var v in _requestMap)
+                {
+                    sb.AppendFormat("\n\t\t Key: {0} {1} {2}. Request-count: {3}",
+                        v.Key.Key2, v.Key.Key1, v.Key.Key3, v.Value == null ? "null" : v.Value.Count().ToString());
+                }
+
+                _dataModel.DumpData(sb);
+            }
+
+            Log.Write(Category.CcspAdapter, sb.ToString());
+        }
+
+        public void Dump()
+        {
+            DumpData();
+            Log.Write(Category.CcspAdapter, _ccspClient.Dump());
+            _systemDiscoveryHelper.Dump();
+            _deviceDiscoveryHelper.Dump();
+            _parameterTreeBuildHelper.Dump();
+            _parameterDiscoveryHelper.Dump();
+            _presetDiscoveryHelper.Dump();
+            _alarmDiscoveryHelper.Dump();
+            _methodCallHelper.Dump();
+        }
+
+        #endregion Private Methods
+    }
+}

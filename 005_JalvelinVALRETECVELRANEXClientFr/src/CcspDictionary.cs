@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
+
+namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
+{
+  /// <summary>
+  /// Maps protocol property codes to display keys; only entries added through Add can also be
+  /// mapped back.
+  /// </summary>
+  internal static class CcspDictionary
+  {
+    static Dictionary<PropType, string> propToStr;
+    static Dictionary<string, PropType> strToProp;
+
+    static CcspDictionary()
+    { 
+     // Ccsp To String
+      propToStr = new Dictionary<PropType, string>();
+      strToProp = new Dictionary<string, PropType>();
+      // Device bindings
+      Add(PropType.CUSTOMNAME, BindingDictionary.Device.CustomName);
+      // These go one way only, because several codes share a key (CCSPVALUE and UNSIGNEDPARAMVAL
+      // both give Parameter.Value) and a reverse Add would throw on the duplicate.
+      propToStr.Add(PropType.DEVSTATE, BindingDictionary.Device.State);
+      propToStr.Add(PropType.DEVVER, BindingDictionary.Device.Version);
+      propToStr.Add(PropType.DEVFAMILY, BindingDictionary.Device.ProductFamily);
+      propToStr.Add(PropType.DEVID, BindingDictionary.Device.ProductId);
+      propToStr.Add(PropType.DEVSERIALNO, BindingDictionary.Device.SerialNumber);
+      propToStr.Add(PropType.DEVLICKEY, BindingDictionary.Device.LicenseKey);
+      propToStr.Add(PropType.DEVOPTS, BindingDictionary.Device.Options);
+      propToStr.Add(PropType.DEVFWARE, BindingDictionary.Device.FirmwareVersion);
+      propToStr.Add(PropType.DEVICE_INFO, BindingDictionary.Device.DeviceInfo);
+
+      // Parameter bindings
+      propToStr.Add(PropType.CCSPNAME, BindingDictionary.Parameter.Name);
+     
+      propToStr.Add(PropType.CCSPVALUE, BindingDictionary.Parameter.Value);
+      propToStr.Add(PropType.UNSIGNEDPARAMVAL, BindingDictionary.Parameter.Value);
+      propToStr.Add(PropType.VALUESPECIFIER, BindingDictionary.ParameterRange.Units);
+      propToStr.Add(PropType.MINVAL, BindingDictionary.ParameterRange.Minimum);
+      propToStr.Add(PropType.MAXVAL, BindingDictionary.ParameterRange.Maximum);
+      propToStr.Add(PropType.NUMOFDECIMALS, BindingDictionary.ParameterRange.Decimal);
+      propToStr.Add(PropType.ENUMENABLE, BindingDictionary.ParameterEnum.EnumEnable);
+      propToStr.Add(PropType.ENUMLABELS, BindingDictionary.ParameterEnum.EnumLabels);
+      propToStr.Add(PropType.TABLEKEYNAMES, BindingDictionary.ParameterTable.KeyNames);
+      propToStr.Add(PropType.TABLEKEYVALUES, BindingDictionary.ParameterTable.KeyValues);
+      propToStr.Add(PropType.MAXROWS, BindingDictionary.ParameterTable.MaxTableEntries);
+      propToStr.Add(PropType.TABLECHILDIDS, BindingDictionary.ParameterTable.ChildTableIds);
+      propToStr.Add(PropType.TABLEPARENTID, BindingDictionary.ParameterTable.ParentTableId);
+      
+      // Alarm bindings
+      Add(PropType.HYSTRIGGER, BindingDictionary.Alarm.Trigger);
+      Add(PropType.HYSCLEAR, BindingDictionary.Alarm.Clear);
+      Add(PropType.EVENTPRIORITY, BindingDictionary.Alarm.Priority);
+      Add(PropType.ALARMACK, BindingDictionary.Alarm.Acknowledge);
+      Add(PropType.DISABLEALARM, BindingDictionary.Alarm.Disable);
+      propToStr.Add(PropType.ALARMTIMESTAMP, BindingDictionary.Alarm.Data);
+      // Alarm
+      Add(PropType.MUTEOBJECT, BindingDictionary.Alarm.Mute);
+      propToStr.Add(PropType.ALARMACTIVE, BindingDictionary.Alarm.Active);
+      propToStr.Add(PropType.ALARMCOUNT, BindingDictionary.Alarm.Count);
+
+    }
+
+    // Ccsp To String
+    private static void Add(PropType a, string b)
+    {
+      // Both maps are filled together so the pair stays a one-to-one mapping; a repeated code or
+      // key throws in the static constructor.
+      propToStr.Add(a, b);
+      strToProp.Add(b, a);
+    }
+
+    /// <summary>
+    /// Convert CCSP Property Type to Framework keyotype
+    /// </summary>
+    /// <param name="property">Ccsp property type</param>
+    /// <returns>Framework Keytype</returns>
+    public static string PropToStr(PropType property)
+    {
+
+      // Unmapped codes fall back to the enum name, so a key lookup still yields a stable string.
+      if (propToStr.ContainsKey(property))
+        return propToStr[property];
+
+      else
+        return property.ToString();
+    }
+
+    /// <summary>
+    /// Convert Framework key to Ccsp Property Type
+    /// </summary>
+    /// <param name="property">Framework key type</param>
+    /// <returns>Ccsp Property Type; if no match, the key is parsed as a property type name</returns>
+    public static PropType StrToProp(string property)
+    {
+      // An unknown key is parsed as an enum name ignoring case; a key matching no name makes
+      // Enum.Parse throw, and a null key throws too.
+      if (strToProp.ContainsKey(property))
+        return strToProp[property];
+      else
+        return (PropType)Enum.Parse(typeof(PropType), property, true);
+    }
+  }
+}

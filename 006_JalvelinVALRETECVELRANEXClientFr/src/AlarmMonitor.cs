@@ -1,0 +1,15 @@
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceContracts;
+
+namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
+{
+    /// <summary>
+    /// Utilities of subscribing EIS publications
+    /// </summary>
+    public class AlarmMonitor
+    {
+        /// <summary>
+        /// A public field rather than an event, so any assignment replaces every other subscriber.
+        /// </summary>
+        public AlarmNotification OnObjectChanged;
+    }
+}

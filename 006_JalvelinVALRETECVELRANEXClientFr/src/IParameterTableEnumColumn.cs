@@ -1,0 +1,7 @@
+namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
+{
+    public interface IParameterTableEnumColumn : IParameterTableColumn
+    {
+        string[] Labels { get; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
+{
+    /// <summary>
+    /// View states of a device container.
+    /// </summary>
+    public enum DeviceContainerViewStates
+    {
+        LoadedView,
+        Information,
+        Start
+    }
+}
