@@ -1,4 +1,3 @@
-using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceContracts;
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
 {

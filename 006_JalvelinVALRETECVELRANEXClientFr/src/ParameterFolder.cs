@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceContracts;
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
 {

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+
+namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.LogService
+{
+    using Category = LogDictionary.Category;
+
+    /// <summary>
+    /// The client's log: timestamped lines with their category, written to System.Diagnostics.Trace.
+    /// The debug categories are switched off; every other category is written.
+    /// </summary>
+    public static class Log
+    {
+        private static readonly HashSet<Category> _switchedOff = new HashSet<Category>
+        {
+            Category.DBG, Category.Debug, Category.DebugMessage, Category.TRACE_DEBUG
+        };
+
+        private static readonly Dictionary<string, IProbe> _probes = new Dictionary<string, IProbe>();
+
+        private static readonly object _lock = new object();
+
+        /// <summary>
+        /// Starts the log for the page the client was loaded from and the frame it manages.
+        /// </summary>
+        public static void Initialize(string pageHost, string frameAddress)
+        {
+            Write(Category.Always, String.Format("Log started. Page host: [{0}], frame: [{1}]", pageHost, frameAddress));
+        }
+
+        public static bool CanWrite(Category category)
+        {
+            return !_switchedOff.Contains(category);
+        }
+
+        public static void Write(Category category, string message)
+        {
+            if (!CanWrite(category))
+            {
+                return;
+            }
+
+            lock (_lock)
+            {
+                Trace.WriteLine(String.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}", DateTime.Now, category, message));
+            }
+        }
+
+        /// <summary>
+        /// Registers a part that can dump its state under the given name; a later registration
+        /// under the same name replaces the earlier one.
+        /// </summary>
+        public static void AddProbe(string name, IProbe probe)
+        {
+            lock (_lock)
+            {
+                _probes[name] = probe;
+            }
+        }
+    }
+}
