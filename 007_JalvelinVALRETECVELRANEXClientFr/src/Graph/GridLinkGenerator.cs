@@ -1306,7 +1306,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Graph
             if (aboveCell != null)
             {
                 IEnumerable<GridCellLink> outputRouteLinks = aboveCell.OutputLinkArray.Where(
-                    x => (x.Orientation == LinkOrientation.DownConnect && (x.SourceCell.Vertex.Column - x.DestinationCell.Vertex.Column > 1)));
+                    x => (x.Orientation == LinkOrientation.DownConnect && (x.DestinationCell.Vertex.Column - x.SourceCell.Vertex.Column > 1)));
                 answer += outputRouteLinks.Count();
 
                 IEnumerable<GridCellLink> aboveCellLoopConnectLinks = aboveCell.OutputLinkArray.Where(
@@ -1316,8 +1316,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Graph
 
             if (belowCell != null)
             {
-                IEnumerable<GridCellLink> lowerInputRouteLinks = belowCell.InputLinkArray.Where(
-                    x => (((x.Orientation == LinkOrientation.UpConnect) || (x.Orientation == LinkOrientation.JumpConnect)) && (x.SourceCell.Vertex.Column - x.DestinationCell.Vertex.Column > 1)));
+                IEnumerable<GridCellLink> lowerInputRouteLinks = belowCell.OutputLinkArray.Where(
+                    x => (((x.Orientation == LinkOrientation.UpConnect) || (x.Orientation == LinkOrientation.JumpConnect)) && (x.DestinationCell.Vertex.Column - x.SourceCell.Vertex.Column > 1)));
                 answer += lowerInputRouteLinks.Count();
 
                 IEnumerable<GridCellLink> belowCellReverseUpConnectLinks = belowCell.InputLinkArray.Where(
@@ -1368,11 +1368,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Graph
             if (pref == LanePreference.TopLeft)
             {
                 // TopLeft scans from index 0 upward and BottomRight from the last index downward;
-                // the first Unoccupied lane found is marked Occupied before it is returned, so
+                // the first Available lane found is marked Occupied before it is returned, so
                 // each call reserves exactly one lane.
                 for (var lane = 0; lane < path.Lanes.Length; lane++)
                 {
-                    if (path.Lanes[lane] == LaneAvailablity.Unoccupied)
+                    if (path.Lanes[lane] == LaneAvailablity.Available)
                     {
                         path.Lanes[lane] = LaneAvailablity.Occupied;
                         // Lanes are reported 1-based: array index 0 is lane 1. With four lanes
@@ -1386,7 +1386,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Graph
             {
                 for (var lane = path.Lanes.Length - 1; lane >= 0; lane--)
                 {
-                    if (path.Lanes[lane] == LaneAvailablity.Unoccupied)
+                    if (path.Lanes[lane] == LaneAvailablity.Available)
                     {
                         path.Lanes[lane] = LaneAvailablity.Occupied;
                         return lane + 1;

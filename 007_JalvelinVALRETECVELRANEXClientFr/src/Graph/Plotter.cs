@@ -228,7 +228,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Graph
             //
             // If this is a secondary link, determine the X,Y of the end of primary link
             //
-            if (ps.SecondaryLinkFilter.Test(link.NodeLink.VisualizerNodeLinkRefernce.LinkData))
+            if (ps.SecondaryLinkFilter != null && ps.SecondaryLinkFilter.Test(link.NodeLink.VisualizerNodeLinkRefernce.LinkData))
             {
                 // The first matching main link wins. When it has no destination cell, its end is
                 // taken as the tip of its outgoing partial stub.
