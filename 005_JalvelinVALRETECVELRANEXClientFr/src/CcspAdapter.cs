@@ -9,7 +9,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
     using System.Windows.Threading;
     using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Alarms;
     using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.AppModel;
-    using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Configs;
     using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Devices;
     using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Parameters;
     using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
@@ -171,19 +170,19 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                     HandleRequestTypeParameterTree(rc);
                     break;
 
-                case RequestType.MonitorObjectTree:
+                case RequestType.MonitorObject:
                     HandleRequestMonitorObject(rc);
                     break;
 
-                case RequestType.SystemDiscovery:
+                case RequestType.System:
                     HandleRequestTypeSystemDiscovery(rc);
                     break;
 
-                case RequestType.AlarmTopologyDiscovery:
+                case RequestType.AlarmTopology:
                     HandleRequestTypeAlarmTopologyDiscovery(rc);
                     break;
 
-                case RequestType.AlarmDiscovery:
+                case RequestType.Alarm:
                     HandleRequestTypeAlarmDiscovery(rc);
                     break;
 
@@ -340,7 +339,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 if (!(arg1 is bool) ||
                     (arg1 is bool && !(bool)arg1))
                 {
-                    if (parameter.GetType() != typeof(IParameterTable))
+                    if (!(parameter is IParameterTable))
                     {
                         // for all parameters, both tables and simple parameters
                         SendResponse(rc, parameter, rc.UserToken);
@@ -824,6 +823,17 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         }
 
         /// <summary>
+        /// Query a property again; the answer arrives as a property update.
+        /// </summary>
+        /// <param name="uri">Uri.</param>
+        /// <param name="propertyName">Property name to be queried. If propertyName is null all properties of the uri are queried.</param>
+        public bool Poll(string uri, string propertyName)
+        {
+            PropType pt = propertyName == null ? PropType.NULL : CcspDictionary.StrToProp(propertyName);
+            return _ccspClient.Send(_ccspClient.NewTransactionId(), uri.Split(':'), CmdType.Query, pt, null, OnPropertyChanged);
+        }
+
+        /// <summary>
         /// Terminate the adapter.
         /// </summary>
         public void Terminate()
@@ -873,7 +883,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             // The new tree is stored first, so the response carries the updated SystemTreeMonitor
             // and later requests hit the cache.
             _dataModel.Update<SystemTreeMonitor>(uri, newSystemTree);
-            SendResponse(RequestType.SystemDiscovery, uri, _dataModel.Retrieve<SystemTreeMonitor>(uri));
+            SendResponse(RequestType.System, uri, _dataModel.Retrieve<SystemTreeMonitor>(uri));
         }
 
         /// <summary>

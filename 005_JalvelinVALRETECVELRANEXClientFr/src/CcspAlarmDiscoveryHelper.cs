@@ -87,7 +87,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                     {
                         // The alarm is reported as completed with a null alarm, so callers can
                         // stop waiting on a query that will no longer be answered.
-                        _OnAlarmQueryCompleted.Invoke(pair.Value.Alarm.Uri, RequestType.DiscoverResource, null);
+                        _OnAlarmQueryCompleted.Invoke(pair.Value.Alarm.Uri, RequestType.Alarm, null);
                         removals.Add(pair.Key);
                     }
                 }
@@ -147,7 +147,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         {
             if (_OnAlarmQueryError != null)
             {
-                _OnAlarmQueryError.Invoke(uri, RequestType.DiscoverResource, null, error);
+                _OnAlarmQueryError.Invoke(uri, RequestType.Alarm, null, error);
             }
         }
         #endregion
@@ -264,7 +264,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                     ((context.Device) as Ccsp.Devices.Device).UpdateActiveAlarmState();                    
                 }
                 // NotifyComplete regardless of active or not
-                _OnAlarmQueryCompleted.Invoke(alarmUri, RequestType.DiscoverResource, alarm);
+                _OnAlarmQueryCompleted.Invoke(alarmUri, RequestType.Alarm, alarm);
             }
 
             return;

@@ -151,7 +151,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
     private void NotifyError(string uri, Exception error)
     {
       if (OnDeviceQueryError != null)
-        OnDeviceQueryError(uri, RequestType.Query, null, error);
+        OnDeviceQueryError(uri, RequestType.Device, null, error);
     }
 
     /// <summary>

@@ -22,34 +22,34 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
       strToProp = new Dictionary<string, PropType>();
       // Device bindings
       Add(PropType.CUSTOMNAME, BindingDictionary.Device.CustomName);
-      // These go one way only, because several codes share a key (CCSPVALUE and UNSIGNEDPARAMVAL
-      // both give Parameter.Value) and a reverse Add would throw on the duplicate.
+      // These go one way only, because several codes share a key (INTVALUE and STRVALUE both give
+      // Parameter.Value) and a reverse Add would throw on the duplicate.
       propToStr.Add(PropType.DEVSTATE, BindingDictionary.Device.State);
-      propToStr.Add(PropType.DEVVER, BindingDictionary.Device.Version);
-      propToStr.Add(PropType.DEVFAMILY, BindingDictionary.Device.ProductFamily);
-      propToStr.Add(PropType.DEVID, BindingDictionary.Device.ProductId);
-      propToStr.Add(PropType.DEVSERIALNO, BindingDictionary.Device.SerialNumber);
-      propToStr.Add(PropType.DEVLICKEY, BindingDictionary.Device.LicenseKey);
-      propToStr.Add(PropType.DEVOPTS, BindingDictionary.Device.Options);
-      propToStr.Add(PropType.DEVFWARE, BindingDictionary.Device.FirmwareVersion);
+      propToStr.Add(PropType.VERSION, BindingDictionary.Device.Version);
+      propToStr.Add(PropType.PRODUCTFAMILY, BindingDictionary.Device.ProductFamily);
+      propToStr.Add(PropType.PRODUCTID, BindingDictionary.Device.ProductId);
+      propToStr.Add(PropType.SERIALNUM, BindingDictionary.Device.SerialNumber);
+      propToStr.Add(PropType.LICENSEKEY, BindingDictionary.Device.LicenseKey);
+      propToStr.Add(PropType.OPTIONS, BindingDictionary.Device.Options);
+      propToStr.Add(PropType.IFVERSION, BindingDictionary.Device.FirmwareVersion);
       propToStr.Add(PropType.DEVICE_INFO, BindingDictionary.Device.DeviceInfo);
 
       // Parameter bindings
-      propToStr.Add(PropType.CCSPNAME, BindingDictionary.Parameter.Name);
+      propToStr.Add(PropType.NAME, BindingDictionary.Parameter.Name);
      
-      propToStr.Add(PropType.CCSPVALUE, BindingDictionary.Parameter.Value);
-      propToStr.Add(PropType.UNSIGNEDPARAMVAL, BindingDictionary.Parameter.Value);
-      propToStr.Add(PropType.VALUESPECIFIER, BindingDictionary.ParameterRange.Units);
-      propToStr.Add(PropType.MINVAL, BindingDictionary.ParameterRange.Minimum);
-      propToStr.Add(PropType.MAXVAL, BindingDictionary.ParameterRange.Maximum);
-      propToStr.Add(PropType.NUMOFDECIMALS, BindingDictionary.ParameterRange.Decimal);
-      propToStr.Add(PropType.ENUMENABLE, BindingDictionary.ParameterEnum.EnumEnable);
+      propToStr.Add(PropType.INTVALUE, BindingDictionary.Parameter.Value);
+      propToStr.Add(PropType.STRVALUE, BindingDictionary.Parameter.Value);
+      propToStr.Add(PropType.UNITS, BindingDictionary.ParameterRange.Units);
+      propToStr.Add(PropType.RANGELOW, BindingDictionary.ParameterRange.Minimum);
+      propToStr.Add(PropType.RANGEHIGH, BindingDictionary.ParameterRange.Maximum);
+      propToStr.Add(PropType.PRECISION, BindingDictionary.ParameterRange.Decimal);
+      propToStr.Add(PropType.ENUMENABLELIST, BindingDictionary.ParameterEnum.EnumEnable);
       propToStr.Add(PropType.ENUMLABELS, BindingDictionary.ParameterEnum.EnumLabels);
-      propToStr.Add(PropType.TABLEKEYNAMES, BindingDictionary.ParameterTable.KeyNames);
-      propToStr.Add(PropType.TABLEKEYVALUES, BindingDictionary.ParameterTable.KeyValues);
-      propToStr.Add(PropType.MAXROWS, BindingDictionary.ParameterTable.MaxTableEntries);
-      propToStr.Add(PropType.TABLECHILDIDS, BindingDictionary.ParameterTable.ChildTableIds);
-      propToStr.Add(PropType.TABLEPARENTID, BindingDictionary.ParameterTable.ParentTableId);
+      propToStr.Add(PropType.KEY_NAMES, BindingDictionary.ParameterTable.KeyNames);
+      propToStr.Add(PropType.KEY_VALUES, BindingDictionary.ParameterTable.KeyValues);
+      propToStr.Add(PropType.MAX_TABLE_ENTRIES, BindingDictionary.ParameterTable.MaxTableEntries);
+      propToStr.Add(PropType.CHILD_TABLE_IDS, BindingDictionary.ParameterTable.ChildTableIds);
+      propToStr.Add(PropType.PARENT_TABLE_ID, BindingDictionary.ParameterTable.ParentTableId);
       
       // Alarm bindings
       Add(PropType.HYSTRIGGER, BindingDictionary.Alarm.Trigger);
@@ -57,7 +57,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
       Add(PropType.EVENTPRIORITY, BindingDictionary.Alarm.Priority);
       Add(PropType.ALARMACK, BindingDictionary.Alarm.Acknowledge);
       Add(PropType.DISABLEALARM, BindingDictionary.Alarm.Disable);
-      propToStr.Add(PropType.ALARMTIMESTAMP, BindingDictionary.Alarm.Data);
+      propToStr.Add(PropType.ALARMDATA, BindingDictionary.Alarm.Data);
       // Alarm
       Add(PropType.MUTEOBJECT, BindingDictionary.Alarm.Mute);
       propToStr.Add(PropType.ALARMACTIVE, BindingDictionary.Alarm.Active);

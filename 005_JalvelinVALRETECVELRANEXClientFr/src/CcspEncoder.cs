@@ -12,7 +12,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         {
             // The length byte 0x02 announces a 2-byte value. For example, transaction 0x1234 gives
             // ... 0x00, 0x02, 0x12, 0x34.
-            return new byte[]{0x00, (byte)PropType.TRANSACTION, 0x00, 0x02,
+            return new byte[]{0x00, (byte)MsgType.Transaction, 0x00, 0x02,
                               (byte)((transaction >> 8) & 0xff), (byte)(transaction & 0xff)};
         }
 
@@ -20,7 +20,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         {
             // The length byte 0x04 announces a 4-byte value, so the receiver can tell this
             // overload from the short one only by that length.
-            return new byte[]{0x00, (byte)PropType.TRANSACTION, 0x00, 0x04,
+            return new byte[]{0x00, (byte)MsgType.Transaction, 0x00, 0x04,
                               (byte)((transaction >> 24) & 0xff), (byte)((transaction >> 16) & 0xff),
                               (byte)((transaction >> 8) & 0xff), (byte)(transaction & 0xff)};
         }
@@ -31,7 +31,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             byte[] packet = new byte[6 + (identifier.Length << 1)];
 
             packet[0] = 0;
-            packet[1] = (byte)PropType.IDENTIFIER;
+            packet[1] = (byte)MsgType.Object;
             // The identifier header puts 0xff where a payload header puts the property id.
             packet[2] = 0xff;
             // The element type and the LIST flag share one byte, so the enum values must not
@@ -55,7 +55,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             byte[] packet = new byte[6 + (identifier.Length << 2)];
 
             packet[0] = 0;
-            packet[1] = (byte)PropType.IDENTIFIER;
+            packet[1] = (byte)MsgType.Object;
             packet[2] = 0xff;
             packet[3] = (byte)((byte)PackDataType.INT32 | (byte)SequenceType.LIST);
             packet[4] = (byte)((identifier.Length >> 8) & 0xff);
@@ -74,30 +74,30 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         public static byte[] CommandPacket(CmdType command)
         {
             // A command fragment has no value bytes, so its type byte is NULL.
-            return new byte[]{0x00, (byte)PropType.CMD_TYPE, (byte)command, (byte)PackDataType.NULL};
+            return new byte[]{0x00, (byte)MsgType.Command, (byte)command, (byte)PackDataType.NULL};
         }
 
         public static byte[] PayloadPacket(PropType property)
         {
-            return new byte[]{0x00, (byte)PropType.PROP_TYPE, (byte)property, (byte)PackDataType.NULL};
+            return new byte[]{0x00, (byte)MsgType.Payload, (byte)property, (byte)PackDataType.NULL};
         }
 
         public static byte[] PayloadPacket(PropType property, bool payload)
         {
             // A bool is sent as a full INT16 with the value 0 or 1, not as a separate type.
-            return new byte[]{0x00, (byte)PropType.PROP_TYPE, (byte)property, (byte)PackDataType.INT16, 
+            return new byte[]{0x00, (byte)MsgType.Payload, (byte)property, (byte)PackDataType.INT16, 
                               0x00, (byte)(payload ? 0x01 : 0x00)};
         }
 
         public static byte[] PayloadPacket(PropType property, short payload)
         {
-            return new byte[]{0x00, (byte)PropType.PROP_TYPE, (byte)property, (byte)PackDataType.INT16, 
+            return new byte[]{0x00, (byte)MsgType.Payload, (byte)property, (byte)PackDataType.INT16, 
                               (byte)((payload >> 8) & 0xff), (byte)(payload & 0xff)};
         }
 
         public static byte[] PayloadPacket(PropType property, int payload)
         {
-            return new byte[]{0x00, (byte)PropType.PROP_TYPE, (byte)property, (byte)PackDataType.INT32, 
+            return new byte[]{0x00, (byte)MsgType.Payload, (byte)property, (byte)PackDataType.INT32, 
                               (byte)((payload >> 24) & 0xff), (byte)((payload >> 16) & 0xff),
                               (byte)((payload >> 8) & 0xff), (byte)(payload & 0xff)};
         }
@@ -110,7 +110,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             byte[] packet = new byte[6 + payloadLen];
 
             packet[0] = 0;
-            packet[1] = (byte)PropType.PROP_TYPE;
+            packet[1] = (byte)MsgType.Payload;
             packet[2] = (byte)property;
             packet[3] = (byte)PackDataType.STR;
             // Only the low 16 bits of the length are stored, so payloads of 65536 bytes or more
@@ -128,7 +128,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             byte[] packet = new byte[6 + payload.Length];
 
             packet[0] = 0;
-            packet[1] = (byte)PropType.PROP_TYPE;
+            packet[1] = (byte)MsgType.Payload;
             packet[2] = (byte)property;
             // Raw bytes go out tagged as STR, so the receiver cannot tell them from text.
             packet[3] = (byte)PackDataType.STR;
@@ -145,7 +145,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             byte[] packet = new byte[6 + (payload.Length << 1)];
 
             packet[0] = 0;
-            packet[1] = (byte)PropType.PROP_TYPE;
+            packet[1] = (byte)MsgType.Payload;
             packet[2] = (byte)property;
             packet[3] = (byte)((byte)PackDataType.INT16 | (byte)SequenceType.LIST);
             packet[4] = (byte)((payload.Length >> 8) & 0xff);
@@ -165,7 +165,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             byte[] packet = new byte[6 + (payload.Length << 2)];
 
             packet[0] = 0;
-            packet[1] = (byte)PropType.PROP_TYPE;
+            packet[1] = (byte)MsgType.Payload;
             packet[2] = (byte)property;
             packet[3] = (byte)((byte)PackDataType.INT32 | (byte)SequenceType.LIST);
             packet[4] = (byte)((payload.Length >> 8) & 0xff);
@@ -198,7 +198,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             byte[] packet = new byte[packetLen];
 
             packet[0] = 0;
-            packet[1] = (byte)PropType.PROP_TYPE;
+            packet[1] = (byte)MsgType.Payload;
             packet[2] = (byte)property;
             packet[3] = (byte)((byte)PackDataType.STR | (byte)SequenceType.LIST);
             packet[4] = (byte)((payload.Length >> 8) & 0xff);
@@ -231,7 +231,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             byte[] packet = new byte[packetLen];
 
             packet[0] = 0;
-            packet[1] = (byte)PropType.PROP_TYPE;
+            packet[1] = (byte)MsgType.Payload;
             packet[2] = (byte)property;
             packet[3] = (byte)((byte)PackDataType.STR | (byte)SequenceType.LIST);
             packet[4] = (byte)((payload.Length >> 8) & 0xff);

@@ -463,10 +463,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
 
             TableQueryContext tqc = qc as TableQueryContext;
             ParameterTable pt = tqc.Parameter as ParameterTable;
-            // This relies on the QueryStatus ordering: any status at or before QueryingRow refuses
-            // a new row query. It returns true only from a later state, such as
-            // QueryingRowTopology or Complete.
-            if (pt.TableQueryStatus <= ParameterTable.QueryStatus.QueryingRow)
+            // This relies on the QueryStatus ordering: a table whose header is still being read
+            // refuses a new row query. From QueryingRowTopology on (QueryingRow, Complete) it is
+            // accepted.
+            if (pt.TableQueryStatus < ParameterTable.QueryStatus.QueryingRowTopology)
             {
                 return false;
             }
@@ -572,7 +572,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         {
             if (_OnParameterQueryError != null)
             {
-                _OnParameterQueryError(uri, RequestType.Query, null, err);
+                _OnParameterQueryError(uri, RequestType.Parameter, null, err);
             }
         }
 
@@ -723,7 +723,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             // Add "PreferControlType" property in the property dictionary
             properties.Add(BindingDictionary.Parameter.PreferControlType, control);
 
-            if (control == ControlType.WebLinkButton)
+            if (control == ControlType.HyperlinkButton)
             {
                 var mode = GetWebLinkInfo(ctrlStr, uri);
                 // Add "WebLinkInfo" property in the property dictionary
@@ -952,7 +952,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             string ctrlStr = GetSpecificGuiHintItem(guiHint, 'C');
             var control = GetPreferControlType(ctrlStr);
             string mode = null;
-            if (control == ControlType.WebLinkButton)
+            if (control == ControlType.HyperlinkButton)
             {
                 mode = GetWebLinkInfo(ctrlStr, uri);
             }
@@ -1499,7 +1499,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             }
             else if (string.Equals(up, "CIP"))
             {
-                return ControlType.IPEditBox;
+                return ControlType.IpEditBox;
             }
             else if (string.Equals(up, "CPW"))
             {
@@ -1507,7 +1507,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             }
             else if (up.Contains("CLNK"))
             {
-                return ControlType.WebLinkButton;
+                return ControlType.HyperlinkButton;
             }
             else
             {

@@ -286,7 +286,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             byte[] folderFlags = qc.ParameterFlags;
             byte[] pathVector = qc.ParameterTopology;
             TreeNode<ParameterFolder> tree = new TreeNode<ParameterFolder>();
-            tree.Value = new DeviceManagement.ParameterFolder(rootFolderName);
+            tree.Value = new DeviceManagement.ParameterFolder(rootFolderName, qc.Uri);
 
             TreeNode<ParameterFolder> node = tree;
             // Counts group or skipped levels entered without a tree node of their own, so later
@@ -400,9 +400,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                         // An index with no name still gets a node, with a placeholder name, so the
                         // tree keeps its shape.
                         if (parameterIndex >= 0 && parameterIndex < folderNames.Length)
-                            node = node.Children.Add(new DeviceManagement.ParameterFolder(parameterIndex, folderNames[parameterIndex]));
+                            node = node.Children.Add(new DeviceManagement.ParameterFolder(parameterIndex, folderNames[parameterIndex], qc.Uri));
                         else
-                            node = node.Children.Add(new Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement.ParameterFolder(parameterIndex, "[Error: Name not found]"));
+                            node = node.Children.Add(new Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement.ParameterFolder(parameterIndex, "[Error: Name not found]", qc.Uri));
                         break;
                     // Other types are group markers: 0x20 opens a group without a node, 0x10
                     // closes one and leaves the folder only when no group is open, and 0x30 is

@@ -115,8 +115,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                     break;
                 // Errors are stored whether or not an object or command is current.
                 case MsgType.Error:
-                    this.properties[PropType.ERR_CODE] = buffer[2];
-                    this.properties[PropType.ERR_RESP] = value;
+                    this.properties[PropType.ERROR] = buffer[2];
+                    this.properties[PropType.ERRORDATA] = value;
                     break;
                 // Any other message type ends the current transaction and object, so later
                 // payloads are ignored until a new object arrives.

@@ -314,10 +314,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 {
                     frameInfo = new Dictionary<string, object>();
                 	
-					// The first 4 bytes of each record are skipped; the frame index is the next 4.
-					i += 4;
+					// The frame index is the first 4 bytes of each record; the unused VXI info after it is skipped.
                     frameIndex = (value[i] << 24) + (value[i + 1] << 16) + (value[i + 2] << 8) + value[i + 3];
                     i += 4;
+					i += 4;
 
                     frameInfo[PropType.PRODUCTFAMILY.ToString()] = (value[i] << 24) + (value[i + 1] << 16) + (value[i + 2] << 8) + value[i + 3];
                     i += 4;   

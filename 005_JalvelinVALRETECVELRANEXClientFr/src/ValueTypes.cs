@@ -71,3 +71,54 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         MUTE = 0x20,
     }
 }
+
+namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
+{
+    /// <summary>
+    /// Element type byte of a packed fragment, the scalar part of DataType. A list sets the
+    /// SequenceType.LIST bit on top of it.
+    /// </summary>
+    public enum PackDataType : byte
+    {
+        NULL = 0x00,
+        INT16 = 0x02,
+        INT32 = 0x04,
+        STR = 0x10,
+    }
+
+    /// <summary>
+    /// Bit added to a PackDataType for a list of that type (see DataType).
+    /// </summary>
+    public enum SequenceType : byte
+    {
+        LIST = 0x80,
+    }
+
+    /// <summary>
+    /// Values of the frame controller's "Xc Status" parameter; Mute has the number of
+    /// DeviceStates.Muted.
+    /// </summary>
+    internal enum XcStatus
+    {
+        Mute = 0x03,
+    }
+
+    /// <summary>
+    /// OBJTYPE of a pushed table row object ("table.column.row" without a cell value): it carries
+    /// no object type, so it reads as 0, unlike a cell which carries its cell type.
+    /// </summary>
+    internal enum ParameterObjectType
+    {
+        Parameter = 0x00,
+    }
+
+    /// <summary>
+    /// Bits of a row's byte in the TABLE_ROW_TOPOLOGY mask: the row exists, and it is still being
+    /// set up by the frame.
+    /// </summary>
+    internal enum ParameterTableRowBitMaskFlag
+    {
+        Exist = 0x01,
+        Pending = 0x02,
+    }
+}

@@ -9,6 +9,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         /// <summary>
         /// A public field rather than an event, so any assignment replaces every other subscriber.
         /// </summary>
-        public AlarmNotification OnObjectChanged;
+        public NotificationCallback OnObjectChanged;
     }
 }

@@ -111,6 +111,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
             public static readonly string ParameterFolderNameDictionary = "ParameterFolderNameDictionary";
 
             /// <summary>
+            /// Gets the parameter tree.
+            /// </summary>
+            /// <value>The parameter tree.</value>
+            public static readonly string ParameterTree = "ParameterTree";
+
+            /// <summary>
             /// Gets the version.
             /// </summary>
             /// <value>The version.</value>

@@ -363,6 +363,16 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         /// Rebuild alarm key tables and child tables.
         /// </summary>
         Alarm,
+
+        /// <summary>
+        /// An alarm of a device changed; the active-alarm list is to be read again.
+        /// </summary>
+        ActiveAlarmListChanged,
+
+        /// <summary>
+        /// The system tree was replaced by a newer discovery.
+        /// </summary>
+        TreeChanged,
     }
 
     /// <summary>
@@ -463,7 +473,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
 
         HdmpGet,
 
-        HdmpSet
+        HdmpSet,
+
+        /// <summary>
+        /// Marks arguments of a notification that no request asked for.
+        /// </summary>
+        Unsolicited
     }
     /// <summary>
     /// Check the state of the file transfer.

@@ -113,7 +113,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
             }
         }
 
-        public bool Assign(string uri, object value, bool isRelativeValueChange, string propertyName = null)
+        public bool Assign(string uri, object value, bool isRelativeValueChange = false, string propertyName = null)
         {
             var adp = GetAdapter(RequestType.None);
             if (adp != null)

@@ -5,13 +5,13 @@ using System.Windows.Media;
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
 {
     /// <summary>
-    /// The numbers rise with severity: None 0, Minor 1, Major 2.
+    /// The numbers rise with severity: Good 0, Warning 1, Critical 2.
     /// </summary>
     public enum AlarmLevel
     {
-        None = 0,
-        Minor = 1,
-        Major = 2
+        Good = 0,
+        Warning = 1,
+        Critical = 2
     }
 
     /// <summary>

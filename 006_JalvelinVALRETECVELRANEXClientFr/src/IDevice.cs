@@ -5,18 +5,29 @@ using System.ComponentModel;
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
 {
     /// <summary>
-    /// InActive is 0; the other members take 1, 2 and 3 in declaration order.
+    /// Unknown is 0, the default of a state that was never reported; the other members take 1, 2,
+    /// 3 ... in declaration order. The frame reports its state (DEVSTATE) as one of these numbers.
     /// </summary>
     public enum DeviceState
     {
-        InActive = 0,
+        Unknown = 0,
+
+        Inactive,
 
         // local user is connected to the device
         Active,
 
         LocalActive,
 
-        FailSafe
+        FailSafe,
+
+        Discovered,
+
+        Managed,
+
+        Unmanaged,
+
+        NotConnected
     }
 
     public enum DeviceType
@@ -27,14 +38,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
     }
 
     /// <summary>
-    /// The order here differs from AlarmLevel. Major is 1 and Minor is 2, so do not cast one enum
-    /// to the other.
+    /// The order here differs from AlarmLevel. Critical is 1 and Warning is 2, so do not cast one
+    /// enum to the other.
     /// </summary>
     public enum DeviceActiveAlarmState
     {
         None = 0,
-        Major,
-        Minor
+        Critical,
+        Warning
     }
 
     /// <summary>
@@ -68,7 +79,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         string DisplayName { get; }
 
         /// <summary>
-        /// Active, InActive, LocalActive or FailSafe
+        /// one of DeviceState, as the device last reported it
         /// </summary>
         DeviceState State { get; }
 

@@ -187,10 +187,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         /// <param name="uri">uri of parameter.</param>
         /// <param name="visible">flag to visible.</param>
         /// <param name="currentNode">current tree node.</param>
-        public void UpdateVisibility(string uri, bool visible, TreeNode<ParameterFolder> currentNode)
+        public bool UpdateVisibility(string uri, bool visible, TreeNode<ParameterFolder> currentNode)
         {
             // Uris that were not first registered through SetInitialVisibility are ignored.
-            if (!_visibleMap.ContainsKey(uri)) return;
+            if (!_visibleMap.ContainsKey(uri)) return false;
 
             // Acts only on a real change, so repeated calls cannot shift the counts.
             if (_visibleMap[uri] != visible)
@@ -211,7 +211,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
 
                 // This folder's flag is set last. Its count was already changed above.
                 IsVisible = (_visibleParameterCount == 0) ? false : true;
-            }                
+                return true;
+            }
+            return false;
         }
     }
 }

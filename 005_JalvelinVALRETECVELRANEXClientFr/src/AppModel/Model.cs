@@ -872,12 +872,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.AppModel
                     var dev = pair.Value;
                     if (dev != null)
                     {
-                        // This matches the full uri as given against keys that Add stored as
-                        // device-relative. Every device is checked, and more than one can be
-                        // updated.
-                        if (dev.ResourceMap.ContainsKey(uri))
+                        // Add stored the key relative to its device, so the uri is made relative to
+                        // each device it lies under before the lookup.
+                        string key = uri.StartsWith(dev.Uri + ".") ? uri.Substring(dev.Uri.Length + 1) : uri;
+                        if (dev.ResourceMap.ContainsKey(key))
                         {
-                            dev.ResourceMap[uri].Data = newData;
+                            dev.ResourceMap[key].Data = newData;
                         }
                     }
                 }

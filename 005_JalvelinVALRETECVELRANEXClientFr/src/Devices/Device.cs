@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Alarms;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Enums;
-using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Resources;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.LogService;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Parameters;
@@ -93,7 +92,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Devices
             lock (Access)
             {
                 // Object id 0 is the frame itself, and any other id is a card in a slot.
-                return _objectId == 0 ? DeviceType.Frame : DeviceType.Device;
+                return _objectId == 0 ? DeviceType.Frame : DeviceType.Module;
             }
         }
         #endregion

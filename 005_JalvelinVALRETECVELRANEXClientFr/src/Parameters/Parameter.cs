@@ -33,7 +33,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Parameters
             _isEnabled = false;
             _isVisible = false;
             _isReadOnly = false;
-            _preferControlType = ControlType.ListValues;
+            _preferControlType = ControlType.ListBox;
             _value = null;
             _displayValue = null;
 

@@ -56,7 +56,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Parameters
                 {
                     return;
                 }
-                else if (_preferControlType == ControlType.ListValues)
+                else if (_preferControlType == ControlType.ListBox)
                 {
                     var k = parameter as KeyedString;
 
@@ -65,7 +65,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Parameters
                         DeviceManager.Instance.Assign(_uri, k.Key);
                     }
                 }
-                else if (_preferControlType == ControlType.RadioButtons)
+                else if (_preferControlType == ControlType.RadioButton)
                 {
                     // Radio mode ignores the clicked item and assigns the key of the item at
                     // position Length - 1. With one or no enabled entries nothing is sent.
