@@ -94,6 +94,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
                 // An empty queue also clears the busy flag, so the next Request starts at once.
                 if (_requestMap.Count == 0) { _executingRequest = false; return; }
                 if (_executingRequest) return;
+                // Set before the transfer starts: its first updates may come back here at once.
+                _executingRequest = true;
                 // Only the first entry in map enumeration order is started; the break below ends
                 // the loop after one pass, so one transfer runs at a time.
                 foreach (KeyValuePair<int, VelranexFtpRequestContext> pair in _requestMap)
@@ -102,27 +104,23 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
                     VelranexFtpRequest ftpReq = pair.Value.FtpRequest;
                     switch (rc.Argument.RequestType)
                     {
-                        case RequestType.GET:
-                                //getrequest does not need to be async
-                            break;
-                        case RequestType.FileDownload:
+                        case RequestType.VelranexFtpGet:
                             ftpReq.BeginGetFile(pair.Key, FILE_FTP_PORT, (FileTransferObject)rc.Argument.Arg1, new OnVelranexFtpUpdate(this.OnVelranexFtpUpdate));
                             break;
-                        case RequestType.FileUpload:
+                        case RequestType.VelranexFtpPut:
                             ftpReq.BeginPutFile(pair.Key, FILE_FTP_PORT, (FileTransferObject)rc.Argument.Arg1, new OnVelranexFtpUpdate(this.OnVelranexFtpUpdate));
                             break;
-                        case RequestType.UpgradeFileUpload:
+                        case RequestType.VelranexFtpUpgrade:
                             ftpReq.BeginPutFile(pair.Key, UPGRADE_FTP_PORT, (FileTransferObject)rc.Argument.Arg1, new OnVelranexFtpUpdate(this.OnVelranexFtpUpdate));
                             break;
-                        case RequestType.Cmd:
+                        case RequestType.VelranexFtpCmd:
                             ftpReq.BeginCmd(pair.Key, FILE_FTP_PORT, (string)rc.Argument.Command, new OnVelranexFtpUpdate(this.OnVelranexFtpUpdate));
                             break;
                     }
                     break;
                 }
-                // Set even when the first entry is a GET or an unknown type, which start nothing;
-                // the flag then stays set until a terminal update for that id arrives.
-                _executingRequest = true;
+                // The flag stays set even when the first entry is a type that starts nothing,
+                // until a terminal update for that id arrives.
             }
         }
         
@@ -187,6 +185,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
         }
 
         public bool Assign(string uri, object value, bool isRelativeValueChange, string propertyName)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool Poll(string uri, string propertyName)
         {
             throw new NotSupportedException();
         }

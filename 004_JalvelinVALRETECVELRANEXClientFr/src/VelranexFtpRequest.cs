@@ -470,9 +470,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
                 }
 
                 _sendData.RemoveAt(0);
-                Receive((String)e.UserToken);
+                String key = (String)e.UserToken;
                 e.SetBuffer(null, 0, 0);
                 e.UserToken = null;
+                Receive(key);
             }
         }
 
@@ -543,12 +544,15 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
                     Array.Copy(e.Buffer, KeySize, response, 0, LengthSize);
                     Array.Reverse(response);
                     _msgRspSize = System.BitConverter.ToInt32(response, 0);
-                    if (string.IsNullOrEmpty(_msgRspKey) || _msgRspSize <= 0 || !IsValidResponseHeader())
+                    if (string.IsNullOrEmpty(_msgRspKey) || _msgRspSize < 0 || !IsValidResponseHeader())
                     {
                         ReceiveFailed(e);
                         return;
                     }
-                    Receive((String)e.UserToken);   //receive payload
+                    if (_msgRspSize == 0)
+                        MessageReceived(e);   // a record without a value (Ack, Nack) ends with its header
+                    else
+                        Receive((String)e.UserToken);   //receive payload
                 }
                 else
                 {
@@ -564,26 +568,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
             {
                 if (_bytesReceived == _msgRspSize)
                 {
-                    if (_msgRspKey == "Size" && ReadResponseSize(e.Buffer, _msgRspSize) < 0)
-                    {
-                        ReceiveFailed(e);
-                        return;
-                    }
-
-                    ReceiveComplete(e);
-
-                    _ReceiveState = ReceiveState.None;
-                    if (_msgRspKey != "Nack" && _msgRspKey != ("Ack" + (char)0))
-                    {
-                        Receive((String)e.UserToken); //receive next data if response is not Nack or Ack
-                    }
-                    else
-                    {
-                        _msgRspKey = string.Empty;
-                        _msgRspSize = 0;
-                        e.SetBuffer(null, 0, 0);
-                        e.UserToken = null;
-                    }
+                    MessageReceived(e);
                 }
                 else
                 {
@@ -597,6 +582,25 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
             }
         }
         
+        private void MessageReceived(SocketAsyncEventArgs e)
+        {
+            if (_msgRspKey == "Size" && ReadResponseSize(e.Buffer, _msgRspSize) < 0)
+            {
+                ReceiveFailed(e);
+                return;
+            }
+
+            // Reset first: an Ack or Nack sends the next record, which may re-arm this receive at once.
+            String key = _msgRspKey;
+            _ReceiveState = ReceiveState.None;
+            ReceiveComplete(e);
+
+            if (key != "Nack" && key != ("Ack" + (char)0))
+            {
+                Receive((String)e.UserToken); //receive next data if response is not Nack or Ack
+            }
+        }
+
         private bool IsValidResponseHeader()
         {
             switch (_msgRspKey)

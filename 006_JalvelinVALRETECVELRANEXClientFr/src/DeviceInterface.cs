@@ -523,6 +523,27 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         /// <summary>
         /// Transfer was cancelled.
         /// </summary>
-        Cancelled
+        Cancelled,
+
+        /// <summary>
+        /// Waiting to connect again after a failed connect.
+        /// </summary>
+        Queued,
+
+        /// <summary>
+        /// Connected; the transfer of the file's size (the message) begins.
+        /// </summary>
+        Initiating,
+
+        /// <summary>
+        /// The file transfer's names for the states above.
+        /// </summary>
+        Transferring = SendProgress,
+        Receiving = ReceiveProgress,
+        Error = FailConnect,
+        Failed = Fail,
+        Completed = Complete,
+        Done = Complete,
+        Canceled = Cancelled
     }
 }
