@@ -12,7 +12,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
         /// A new profile counts as authenticated unless a caller sets this to false.
         /// </summary>
         bool _isAuthenticated = true;
-        AccessMode _accessMode = AccessMode.Normal;
+        AccessMode _accessMode = AccessMode.None;
         public bool IsAuthenticated
         {
             get { return _isAuthenticated; }

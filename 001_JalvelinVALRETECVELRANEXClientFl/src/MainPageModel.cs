@@ -192,7 +192,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
                     }
                     else if (App.InitParams[App.UserGroupKey] == App.UserGroupOperators)
                     {
-                        currentUser.Profile.Group = UserGroup.BasicOperator;
+                        currentUser.Profile.Group = UserGroup.Operator;
                     }
                 }
                 else

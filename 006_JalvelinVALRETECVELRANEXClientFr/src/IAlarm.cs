@@ -66,5 +66,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         int DisableInt { get; }
         bool Acknowledge { get; }
         bool Mute { get; }
+        /// <summary>
+        /// Hidden from the alarm views (the HIDDEN bit of the alarm's flags).
+        /// </summary>
+        bool Hidden { get; }
     }
 }

@@ -52,10 +52,15 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
                 alarmList = (_alarmQueryTopologyTask.Result as AlarmQueryResult).Alarms;
             }
 
-            // An empty topology list sends no requests and leaves the task waiting, since only the
-            // callback completes it.
             if (alarmList != null)
             {
+                // With no requests sent the callback would never fire to finish the task.
+                if (alarmList.Count == 0)
+                {
+                    NotifyTaskCompleted(new AlarmQueryResult(_description, _allAlarmList, _treeNode));
+                    return;
+                }
+
                 _alarmQueryMap.Clear();
                 _allAlarmList.Clear();
 
@@ -65,7 +70,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
                 {
                     RequestContext alarmRequestContext = new RequestContext(
                         new RequestArguments(alarm.Uri,
-                        RequestType.GetAlarm),
+                        RequestType.AlarmDiscovery),
                         OnQueryAlarmCallback, _treeNode
                         );
 

@@ -69,20 +69,25 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
 
                 List<RequestContext> alarmRequestContexts = new List<RequestContext>();
 
-                // A page past the end, or groupSize zero, sends no requests and leaves the task
-                // waiting, because only the callback completes it.
                 for(int i = _groupSize * groupIndex; i < lastIndex; i++)
                 {
                     string alarmUri = alarmList[i].Uri;
                     RequestContext alarmRequestContext = new RequestContext(
                        new RequestArguments(alarmUri,
-                       RequestType.GetAlarm),
+                       RequestType.AlarmDiscovery),
                        OnQueryAlarmCallback, this
                        );
 
                     alarmRequestContexts.Add(alarmRequestContext);
                     _alarmQueryMap.Add(alarmUri, false);
 
+                }
+
+                // A page past the end, or groupSize zero, sends no requests, so it completes empty.
+                if (alarmRequestContexts.Count == 0)
+                {
+                    NotifyTaskCompleted(new AlarmQueryResult(_description, _groupAlarmList, _treeNode));
+                    return;
                 }
 
                 DeviceManager.Instance.Request(alarmRequestContexts);

@@ -10,6 +10,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
 {
     public class Users
     {
+        public Users()
+        {
+            Groups = new List<XmlUserGroup>();
+        }
+
         /// <summary>
         /// Each group is written as a repeated Group element directly under the root, with no
         /// wrapper element.
@@ -20,6 +25,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
 
     public class XmlUserGroup
     {
+        public XmlUserGroup()
+        {
+            Users = new List<UserProfile>();
+        }
+
         [XmlAttribute("Name")]
         public UserGroup Name { get; set; }
 

@@ -51,6 +51,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
         }
 
         private Users _userGroups { get; set; }
+        private readonly object _access = new object();
 
         /// <summary>
         /// Any exception here is swallowed, and listeners then get no load event. The path must
@@ -63,7 +64,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
                 FileTransferObject fto = new FileTransferObject();
                 fto.Filename = "/user/users.xml";
 
-                RequestArguments ra = new RequestArguments(HostFrameInfo.Instance.FrameUri, RequestType.LoadFile, fto);
+                RequestArguments ra = new RequestArguments(HostFrameInfo.Instance.FrameUri, RequestType.VelranexFtpGet, fto);
                 RequestContext rc = new RequestContext(ra, OnLoadUsersCallback, this);
                 DeviceManager.Instance.Request(rc);
             }
@@ -73,8 +74,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
         }
 
         /// <summary>
-        /// Only a FileTransferObject is handled. An error reports false. Any state other than Done,
-        /// Error or Canceled returns without raising anything.
+        /// Only a FileTransferObject is handled. An error reports false. Any state other than Complete,
+        /// Fail or Cancelled returns without raising anything.
         /// </summary>
         private void OnLoadUsersCallback(RequestArguments ra, object obj, object token)
         {
@@ -85,7 +86,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
             }
 
             FileTransferObject fto = obj as FileTransferObject;
-            if (fto.State == TransferState.Error)
+            if (fto.State == TransferState.Fail)
             {
                 if (_onLoadUsers != null)
                 {
@@ -95,11 +96,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
             }
 
             Users users = null;
-            if (fto.State == TransferState.Done)
+            if (fto.State == TransferState.Complete)
             {
-                if (fto.FileData != null)
+                users = UsersDeserialzer.Execute(fto.FileData, fto.FileSize);
+                if (users != null)
                 {
-                    users = UsersDeserialzer.Execute(fto.FileData, fto.FileSize);
                     // Each profile takes the name of the group element it was read from, so its
                     // group is known from the profile alone.
                     foreach (XmlUserGroup group in users.Groups)
@@ -111,14 +112,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
                     }
                 }
             }
-            else if (fto.State != TransferState.Canceled)
+            else if (fto.State != TransferState.Cancelled)
             {
                 return;
             }
 
             // A cancelled transfer, empty file data or a zero size leaves users null, so the
             // defaults replace the list.
-            lock (_userGroups)
+            lock (_access)
             {
                 _userGroups = users;
 
@@ -147,7 +148,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
             try
             {
                 byte[] fileData = null;
-                lock (_userGroups)
+                lock (_access)
                 {
                     if (_userGroups == null)
                     {
@@ -165,7 +166,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
                 fto.FileData = fileData;
                 fto.FileSize = fileData.Length;
 
-                RequestArguments ra = new RequestArguments(HostFrameInfo.Instance.FrameUri, RequestType.SaveFile, fto);
+                RequestArguments ra = new RequestArguments(HostFrameInfo.Instance.FrameUri, RequestType.VelranexFtpPut, fto);
                 RequestContext rc = new RequestContext(ra, OnSaveUsersCallback, this);
                 DeviceManager.Instance.Request(rc);
             }
@@ -183,8 +184,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
             }
 
             var fto = obj as FileTransferObject;
-            if (fto.State == TransferState.Canceled ||
-                fto.State == TransferState.Error)
+            if (fto.State == TransferState.Cancelled ||
+                fto.State == TransferState.Fail)
             {
                 if (_onSaveUsers != null)
                 {
@@ -193,8 +194,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
                 return;
             }
 
-            // Only Done reports success. Any other state raises nothing.
-            if (fto.State == TransferState.Done)
+            // Only Complete reports success. Any other state raises nothing.
+            if (fto.State == TransferState.Complete)
             {
                 if (_onSaveUsers != null)
                 {
@@ -209,7 +210,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
         /// </summary>
         public UserProfile GetUser(string userName)
         {
-            lock (_userGroups)
+            lock (_access)
             {
                 foreach (var group in _userGroups.Groups)
                 {

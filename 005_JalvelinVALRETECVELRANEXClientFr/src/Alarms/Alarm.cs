@@ -29,6 +29,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Alarms {
         protected int _acknowledge;
         protected int _mute;
         protected int _count;
+        protected bool _hidden;
 
         protected string _data;
         protected string _timeIssued;
@@ -137,6 +138,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Alarms {
             get { lock (Access) { return _mute != 0; } }
         }
 
+        public bool Hidden {
+            get { lock (Access) { return _hidden; } }
+        }
         public int Count {
             get { lock (Access) { return _count; } }
         }
@@ -312,6 +316,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Alarms {
                         _mute = i;
                         NotifyPropertyChanged(DeviceManagement.BindingDictionary.Alarm.Mute);
                     }
+                }
+
+                bool hidden;
+                if (properties.TryGetValue(DeviceManagement.BindingDictionary.Alarm.Hidden, out hidden) && hidden != _hidden) {
+                    _hidden = hidden;
+                    NotifyPropertyChanged(DeviceManagement.BindingDictionary.Alarm.Hidden);
                 }
 
                 if (properties.TryGetValue(DeviceManagement.BindingDictionary.Alarm.Data, out s)) {
