@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Threading;
-using System.Windows;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
@@ -56,20 +54,16 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
                     }
                 }
             }
-            // Notified on the UI thread, as the views' callbacks expect.
-            Deployment.Current.Dispatcher.BeginInvoke(() =>
+            foreach (WeakTimeUpDelegate d in due)
             {
-                foreach (WeakTimeUpDelegate d in due)
+                if (!d.Notify())
                 {
-                    if (!d.Notify())
+                    lock (_delegates)
                     {
-                        lock (_delegates)
-                        {
-                            _delegates.Remove(d);
-                        }
+                        _delegates.Remove(d);
                     }
                 }
-            });
+            }
         }
     }
 }
