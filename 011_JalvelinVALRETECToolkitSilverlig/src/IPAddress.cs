@@ -55,7 +55,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
                     // Values above 255 are rejected after parsing.
                     if (iOctet > 255 || iOctet < 0)
                     {
-                        throw new FormatSelectException("IP Octet Out of Bounds: Value must be between 0-255");
+                        throw new FormatException("IP Octet Out of Bounds: Value must be between 0-255");
                     }
                     IpOctets[i] = iOctet.ToString();
                 }

@@ -15,7 +15,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
 	{
 		#region Data Members
 
-		private VelranexIntegerPrecisionToDoubleConverter IntegerDoubleConverter;
+		protected VelranexIntegerPrecisionToDoubleConverter IntegerDoubleConverter;
 
 		#endregion
 

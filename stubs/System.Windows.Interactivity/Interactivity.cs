@@ -9,7 +9,24 @@ namespace System.Windows.Interactivity
     /// <summary>An action that a trigger runs on the object it is attached to.</summary>
     public abstract class TriggerAction : DependencyObject
     {
-        public DependencyObject AssociatedObject { get; internal set; }
+        private DependencyObject _associatedObject;
+
+        public DependencyObject AssociatedObject
+        {
+            get { return _associatedObject; }
+            internal set
+            {
+                if (_associatedObject != null)
+                {
+                    OnDetaching();
+                }
+                _associatedObject = value;
+                if (value != null)
+                {
+                    OnAttached();
+                }
+            }
+        }
 
         internal void CallInvoke(object parameter)
         {
@@ -17,6 +34,75 @@ namespace System.Windows.Interactivity
         }
 
         protected abstract void Invoke(object parameter);
+
+        protected virtual void OnAttached()
+        {
+        }
+
+        protected virtual void OnDetaching()
+        {
+        }
+    }
+
+    /// <summary>An action for an associated object of type T.</summary>
+    public abstract class TriggerAction<T> : TriggerAction where T : DependencyObject
+    {
+        protected new T AssociatedObject
+        {
+            get { return base.AssociatedObject as T; }
+        }
+    }
+
+    /// <summary>
+    /// An action on a target: TargetObject where one is set, else the associated object.
+    /// </summary>
+    public abstract class TargetedTriggerAction<T> : TriggerAction<DependencyObject> where T : class
+    {
+        public static readonly DependencyProperty TargetObjectProperty =
+            DependencyProperty.Register("TargetObject", typeof(object), typeof(TargetedTriggerAction<T>), new PropertyMetadata(null, OnTargetObjectChanged));
+
+        private T _target;
+
+        public object TargetObject
+        {
+            get { return GetValue(TargetObjectProperty); }
+            set { SetValue(TargetObjectProperty, value); }
+        }
+
+        protected T Target
+        {
+            get { return _target; }
+        }
+
+        protected virtual void OnTargetChanged(T oldTarget, T newTarget)
+        {
+        }
+
+        protected override void OnAttached()
+        {
+            base.OnAttached();
+            UpdateTarget();
+        }
+
+        protected override void OnDetaching()
+        {
+            base.OnDetaching();
+        }
+
+        private void UpdateTarget()
+        {
+            T oldTarget = _target;
+            _target = (TargetObject ?? base.AssociatedObject) as T;
+            if (!ReferenceEquals(oldTarget, _target))
+            {
+                OnTargetChanged(oldTarget, _target);
+            }
+        }
+
+        private static void OnTargetObjectChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((TargetedTriggerAction<T>)d).UpdateTarget();
+        }
     }
 
     public class TriggerActionCollection : Collection<TriggerAction>
@@ -60,6 +146,10 @@ namespace System.Windows.Interactivity
         public void Detach()
         {
             OnDetaching();
+            foreach (TriggerAction action in Actions)
+            {
+                action.AssociatedObject = null;
+            }
             AssociatedObject = null;
         }
 
@@ -80,12 +170,54 @@ namespace System.Windows.Interactivity
         }
     }
 
-    /// <summary>Runs its actions when the named event of the associated object fires.</summary>
-    public class EventTrigger : TriggerBase
+    /// <summary>
+    /// Runs its actions when the event that GetEventName names fires on the associated object
+    /// (which must be a T); OnEvent may filter.
+    /// </summary>
+    public abstract class EventTriggerBase<T> : TriggerBase where T : class
     {
         private EventInfo _event;
         private Delegate _handler;
+        private object _source;
 
+        protected abstract string GetEventName();
+
+        protected virtual void OnEvent(EventArgs eventArgs)
+        {
+            InvokeActions(eventArgs);
+        }
+
+        protected override void OnAttached()
+        {
+            _source = AssociatedObject as T;
+            string eventName = GetEventName();
+            _event = _source == null ? null : _source.GetType().GetEvent(eventName);
+            if (_event == null)
+            {
+                throw new ArgumentException(String.Format("{0} has no event {1}", AssociatedObject.GetType().Name, eventName));
+            }
+            _handler = Delegate.CreateDelegate(_event.EventHandlerType, this, typeof(EventTriggerBase<T>).GetMethod(nameof(OnSourceEvent), BindingFlags.NonPublic | BindingFlags.Instance));
+            _event.AddEventHandler(_source, _handler);
+        }
+
+        protected override void OnDetaching()
+        {
+            if (_event != null)
+            {
+                _event.RemoveEventHandler(_source, _handler);
+                _event = null;
+            }
+        }
+
+        private void OnSourceEvent(object sender, EventArgs e)
+        {
+            OnEvent(e);
+        }
+    }
+
+    /// <summary>Runs its actions when the named event of the associated object fires.</summary>
+    public class EventTrigger : EventTriggerBase<object>
+    {
         public EventTrigger(string eventName)
         {
             EventName = eventName;
@@ -93,28 +225,44 @@ namespace System.Windows.Interactivity
 
         public string EventName { get; set; }
 
-        protected override void OnAttached()
+        protected override string GetEventName()
         {
-            _event = AssociatedObject.GetType().GetEvent(EventName);
-            if (_event == null)
-            {
-                throw new ArgumentException(String.Format("{0} has no event {1}", AssociatedObject.GetType().Name, EventName));
-            }
-            _handler = Delegate.CreateDelegate(_event.EventHandlerType, this, typeof(EventTrigger).GetMethod(nameof(OnEvent), BindingFlags.NonPublic | BindingFlags.Instance));
-            _event.AddEventHandler(AssociatedObject, _handler);
+            return EventName;
+        }
+    }
+
+    /// <summary>Adds behaviour to the object it is attached to.</summary>
+    public abstract class Behavior : DependencyObject
+    {
+        public DependencyObject AssociatedObject { get; private set; }
+
+        public void Attach(DependencyObject associatedObject)
+        {
+            AssociatedObject = associatedObject;
+            OnAttached();
         }
 
-        protected override void OnDetaching()
+        public void Detach()
         {
-            if (_event != null)
-            {
-                _event.RemoveEventHandler(AssociatedObject, _handler);
-            }
+            OnDetaching();
+            AssociatedObject = null;
         }
 
-        private void OnEvent(object sender, EventArgs e)
+        protected virtual void OnAttached()
         {
-            InvokeActions(e);
+        }
+
+        protected virtual void OnDetaching()
+        {
+        }
+    }
+
+    /// <summary>A behaviour for an associated object of type T.</summary>
+    public abstract class Behavior<T> : Behavior where T : DependencyObject
+    {
+        protected new T AssociatedObject
+        {
+            get { return base.AssociatedObject as T; }
         }
     }
 
