@@ -5,7 +5,6 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Xceed.Wpf.Toolkit;
 using System.Windows.Resources;
-using ThemeSerializer;
 
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls

@@ -1313,7 +1313,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
 
                 if (OpenTableRequested != null)
                 {
-                    OpenTableRequested(this, new ParameterPanelOpenTableEventArgs(button.Tag as string));
+                    OpenTableRequested(this, new ParameterPanelOpenTableEventArgs(((ParameterAppExtension<IParameter>)button.Tag).ParameterModel.Uri));
                 }
             }
         }
