@@ -3,6 +3,7 @@
 // entries that start with the typed text (all entries when the drop-down is opened otherwise);
 // picking one puts it in Text.
 using System.Collections;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Controls.Primitives;
 
@@ -79,7 +80,7 @@ namespace System.Windows.Controls
             {
                 return;
             }
-            Text = _textBox.Text;
+            SetCurrentValue(TextProperty, _textBox.Text);
             _filter = Text;
             FillSelector();
             bool open = !string.IsNullOrEmpty(_filter) && _selector != null && _selector.Items.Count > 0;
@@ -87,7 +88,7 @@ namespace System.Windows.Controls
             {
                 _filter = null;
             }
-            IsDropDownOpen = open;
+            SetCurrentValue(IsDropDownOpenProperty, open);
         }
 
         private void OnItemPicked()
@@ -96,8 +97,8 @@ namespace System.Windows.Controls
             {
                 return;
             }
-            Text = _selector.SelectedItem.ToString();
-            IsDropDownOpen = false;
+            SetCurrentValue(TextProperty, _selector.SelectedItem.ToString());
+            SetCurrentValue(IsDropDownOpenProperty, false);
             _textBox.Focus();
             _textBox.SelectionStart = _textBox.Text.Length;
         }
@@ -124,7 +125,22 @@ namespace System.Windows.Controls
 
         private static void OnItemsSourcePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((AutoCompleteBox)d).FillSelector();
+            AutoCompleteBox box = (AutoCompleteBox)d;
+            // The drop-down follows changes in the list as well as a new list.
+            if (e.OldValue is INotifyCollectionChanged)
+            {
+                CollectionChangedEventManager.RemoveHandler((INotifyCollectionChanged)e.OldValue, box.OnItemsChanged);
+            }
+            if (e.NewValue is INotifyCollectionChanged)
+            {
+                CollectionChangedEventManager.AddHandler((INotifyCollectionChanged)e.NewValue, box.OnItemsChanged);
+            }
+            box.FillSelector();
+        }
+
+        private void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            FillSelector();
         }
 
         private static void OnIsDropDownOpenPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
