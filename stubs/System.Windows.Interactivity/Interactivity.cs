@@ -84,11 +84,6 @@ namespace System.Windows.Interactivity
             UpdateTarget();
         }
 
-        protected override void OnDetaching()
-        {
-            base.OnDetaching();
-        }
-
         private void UpdateTarget()
         {
             T oldTarget = _target;
