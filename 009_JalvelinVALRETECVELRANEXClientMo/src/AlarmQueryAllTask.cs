@@ -70,7 +70,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
                 {
                     RequestContext alarmRequestContext = new RequestContext(
                         new RequestArguments(alarm.Uri,
-                        RequestType.AlarmDiscovery),
+                        RequestType.Alarm),
                         OnQueryAlarmCallback, _treeNode
                         );
 

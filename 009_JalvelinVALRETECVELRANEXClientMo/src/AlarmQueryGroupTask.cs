@@ -74,7 +74,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
                     string alarmUri = alarmList[i].Uri;
                     RequestContext alarmRequestContext = new RequestContext(
                        new RequestArguments(alarmUri,
-                       RequestType.AlarmDiscovery),
+                       RequestType.Alarm),
                        OnQueryAlarmCallback, this
                        );
 

@@ -39,7 +39,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
         {
             RequestContext alarmTopoplgyRequestContext = new RequestContext(
                 new RequestArguments(_description.Key1,
-                RequestType.AlarmTopologyDiscovery),
+                RequestType.AlarmTopology),
                 OnQueryAlarmTopoplgyCallback,_treeNode
                 );
 
@@ -47,12 +47,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
         }
 
         /// <summary>
-        /// Completes only when the reply is an AlarmTopologyDiscovery list for this task's own device URI;
+        /// Completes only when the reply is an AlarmTopology list for this task's own device URI;
         /// any other reply cancels the task.
         /// </summary>
         private void OnQueryAlarmTopoplgyCallback(RequestArguments ra, object obj, object token)
         {
-            if (ra.RequestType == RequestType.AlarmTopologyDiscovery && obj is List<IAlarm> && ra.Uri == _description.Key1)
+            if (ra.RequestType == RequestType.AlarmTopology && obj is List<IAlarm> && ra.Uri == _description.Key1)
             {
                 NotifyTaskCompleted(new AlarmQueryResult(_description, obj as List<IAlarm>, token as IObjectIdTreeNode));
             }

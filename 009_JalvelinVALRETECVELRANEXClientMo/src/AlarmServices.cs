@@ -32,12 +32,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
 
             public int MajorAlarmCount
             {
-                get { return _activeAlarms.Count(a => a.ErrorLevel == AlarmLevel.Major); }
+                get { return _activeAlarms.Count(a => a.ErrorLevel == AlarmLevel.Critical); }
             }
 
             public int MinorAlarmCount
             {
-                get { return _activeAlarms.Count(a => a.ErrorLevel != AlarmLevel.Major); }
+                get { return _activeAlarms.Count(a => a.ErrorLevel != AlarmLevel.Critical); }
             }
 
             internal void Update(IAlarm alarm)
@@ -102,7 +102,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
 
         private void Start()
         {
-            DeviceManager.Instance.Request(new RequestContext(new RequestArguments(HostFrameInfo.Instance.FrameUri + ":1", RequestType.SystemDiscovery), OnSystemDiscoveryCallback, this));
+            DeviceManager.Instance.Request(new RequestContext(new RequestArguments(HostFrameInfo.Instance.FrameUri + ":1", RequestType.System), OnSystemDiscoveryCallback, this));
         }
 
         private void OnSystemDiscoveryCallback(RequestArguments ra, object obj, object token)
@@ -116,7 +116,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
             AddNodes(stm.Tree, null);
             _pendingDevices = _nodes.Count;
 
-            DeviceManager.Instance.Request(new RequestContext(new RequestArguments(ra.Uri, RequestType.MonitorObjectTree, NotificationType.ActiveAlarmListChanged), OnMonitorCallback, this));
+            DeviceManager.Instance.Request(new RequestContext(new RequestArguments(ra.Uri, RequestType.MonitorObject, NotificationType.ActiveAlarmListChanged), OnMonitorCallback, this));
 
             foreach (DeviceTreeNode node in _nodes.Values.ToList())
             {

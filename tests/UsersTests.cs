@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using Frame;
+using Jalvelin.VALRETEC.VELRANEX.Client.Common.AppInterfaces;
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp;
+using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
+using Xunit;
+
+namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
+{
+    public class UsersTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "users-" + Guid.NewGuid().ToString("N"));
+        private readonly string _usersXml;
+        private readonly FrameStandIn _frame;
+
+        public UsersTests()
+        {
+            _usersXml = Path.Combine(_folder, "user", "users.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(_usersXml));
+            _frame = new FrameStandIn(IPAddress.Loopback, _folder, 8080);
+            _frame.Start();
+            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.VelranexFtp] = new VelranexFtpAdapter();
+            HostFrameInfo.Instance.FrameUri = "127.0.0.1";
+        }
+
+        public void Dispose()
+        {
+            DeviceManager.Instance.Adapters.Clear();
+            _frame.Dispose();
+            Directory.Delete(_folder, true);
+        }
+
+        private static bool? Load(UserProfileManager manager)
+        {
+            bool? result = null;
+            var done = new ManualResetEventSlim();
+            manager.OnLoadUsersEvent += r => { result = r; done.Set(); };
+            manager.LoadUsers();
+            Assert.True(done.Wait(5000), "no load result");
+            return result;
+        }
+
+        private static bool? Save(UserProfileManager manager)
+        {
+            bool? result = null;
+            var done = new ManualResetEventSlim();
+            manager.OnSaveUsersEvent += r => { result = r; done.Set(); };
+            manager.SaveUsers();
+            Assert.True(done.Wait(5000), "no save result");
+            return result;
+        }
+
+        [Fact]
+        public void EmptyUsersFileGetsTheDefaultsSavedBack()
+        {
+            File.WriteAllBytes(_usersXml, new byte[0]);
+            var manager = new UserProfileManager();
+            bool? saved = null;
+            var savedEvent = new ManualResetEventSlim();
+            manager.OnSaveUsersEvent += r => { saved = r; savedEvent.Set(); };
+
+            Assert.True(Load(manager));
+            Assert.True(savedEvent.Wait(5000));
+            Assert.True(saved);
+            Assert.Equal(UserGroup.Administrator, manager.GetUser("ADMINISTRATOR").Group);
+            Assert.Equal(UserGroup.Operator, manager.GetUser("operator").Group);
+            Assert.Null(manager.GetUser("nobody"));
+            Assert.Contains("Administrator", File.ReadAllText(_usersXml));
+        }
+
+        [Fact]
+        public void SaveThenLoadKeepsPasswordAndAccessMode()
+        {
+            File.WriteAllText(_usersXml, "<Users><Group Name=\"Operator\"><User><Name>Operator</Name><Password /></User></Group></Users>");
+            var manager = new UserProfileManager();
+            Assert.True(Load(manager));
+            UserProfile oper = manager.GetUser("Operator");
+            oper.Password = "secret";
+            oper.AccessMode = AccessMode.Advanced;
+            Assert.True(Save(manager));
+
+            var again = new UserProfileManager();
+            Assert.True(Load(again));
+            UserProfile loaded = again.GetUser("Operator");
+            Assert.Equal("secret", loaded.Password);
+            Assert.Equal(AccessMode.Advanced, loaded.AccessMode);
+            Assert.Equal(UserGroup.Operator, loaded.Group);
+        }
+
+        [Fact]
+        public void MissingFileOrNothingLoadedFindsNoUser()
+        {
+            var manager = new UserProfileManager();
+            Assert.Null(manager.GetUser("Administrator"));
+            Assert.False(Load(manager));
+            Assert.Null(manager.GetUser("Administrator"));
+
+            File.WriteAllText(_usersXml, "<Users />");
+            Assert.True(Load(manager));
+            Assert.Null(manager.GetUser("Administrator"));
+        }
+    }
+}
