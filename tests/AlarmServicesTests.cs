@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
+using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
+using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services;
+using Xunit;
+
+namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
+{
+    public class AlarmServicesTests
+    {
+        // Answers an alarm topology request at once with a device that has no alarms.
+        private sealed class NoAlarmsAdapter : IProtocalAdapter
+        {
+            public void Request(RequestContext rc) { rc.Callback(rc.Argument, new List<IAlarm>(), rc.UserToken); }
+            public void Request(List<RequestContext> rcList) { rcList.ForEach(Request); }
+            public IRequestSession CreateRequestSession(ResponseCallback2 callback, ResponseErrorCallback onError) { return null; }
+            public void CancelRequest(object userToken) { }
+            public bool Assign(string uri, object value, bool isRelativeValueChange, string propertyName) { return false; }
+            public bool Poll(string uri, string propertyName) { return false; }
+            public void Terminate() { }
+        }
+
+        [Fact]
+        public void QueriesOfADeviceWithoutAlarmsComplete()
+        {
+            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = new NoAlarmsAdapter();
+            try
+            {
+                var all = new AlarmQueryDescription("127.0.0.1:1.0.0.0.1", AlarmQueryTask.All, null);
+                var topology = new AlarmQueryTopologyTask(all, null);
+                var allTask = new AlarmQueryAllTask(all, topology, null);
+                var group = new AlarmQueryGroupTask(new AlarmQueryDescription(all.Key1, AlarmQueryTask.Group, "1"), 10, topology, null);
+                var active = new AlarmQueryActiveTask(all, topology, null);
+                bool ended = false;
+                var executer = new BasicSequentialWorkflowExecuter();
+                executer.Completed += (s, e) => ended = true;
+
+                executer.StartTasks(new List<IWorkflowTask> { topology, allTask, group, active });
+
+                Assert.True(ended);
+                Assert.Empty(((AlarmQueryResult)allTask.Result).Alarms);
+                Assert.Empty(((AlarmQueryResult)group.Result).Alarms);
+                Assert.Empty(((AlarmQueryResult)active.Result).Alarms);
+            }
+            finally
+            {
+                DeviceManager.Instance.Adapters.Clear();
+            }
+        }
+    }
+}
