@@ -5,13 +5,13 @@ using System.Windows.Media;
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
 {
     /// <summary>
-    /// The numbers rise with severity: None 0, Minor 1, Major 2.
+    /// The numbers rise with severity: Good 0, Warning 1, Critical 2.
     /// </summary>
     public enum AlarmLevel
     {
-        None = 0,
-        Minor = 1,
-        Major = 2
+        Good = 0,
+        Warning = 1,
+        Critical = 2
     }
 
     /// <summary>
@@ -66,5 +66,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         int DisableInt { get; }
         bool Acknowledge { get; }
         bool Mute { get; }
+        /// <summary>
+        /// Hidden from the alarm views (the HIDDEN bit of the alarm's flags).
+        /// </summary>
+        bool Hidden { get; }
     }
 }
