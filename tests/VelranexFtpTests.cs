@@ -62,16 +62,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             return new Transfer(new RequestArguments("127.0.0.1", type, fto));
         }
 
-        private static void AssertInOrder(Transfer t, params TransferState[] order)
-        {
-            int at = 0;
-            foreach (TransferState s in t.States)
-            {
-                while (at < order.Length && order[at] != s) at++;
-                Assert.True(at < order.Length, "out of order: " + string.Join(",", t.States));
-            }
-        }
-
         [Fact]
         public void UploadThenDownloadGivesBackTheSameBytes()
         {
@@ -83,8 +73,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             Assert.Equal(TransferState.Completed, get.Wait());
             Assert.Equal(data, System.IO.File.ReadAllBytes(Path.Combine(_folder, "user", "users.xml")));
             Assert.Equal(data, get.Result.FileData);
-            AssertInOrder(put, TransferState.Initiating, TransferState.Transferring, TransferState.Completed);
-            AssertInOrder(get, TransferState.Transferring, TransferState.Initiating, TransferState.Receiving, TransferState.Completed);
+            // Each callback reports the state of its own update: in order, the end once.
+            TransferState send = TransferState.Transferring, receive = TransferState.Receiving;
+            Assert.Equal(new[] { TransferState.Initiating, send, send, send, send, send, send, TransferState.Completed }, put.States);
+            Assert.Equal(new[] { send, send, TransferState.Initiating, receive, receive, receive, TransferState.Completed }, get.States);
         }
 
         [Fact]

@@ -134,10 +134,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
                 if (ftpRC != null)
                 {
                     rc = ftpRC.RequestContext;
-                    this.SendResponse(rc, reqArg, rc.UserToken);
+                    // The transfer goes on changing reqArg before the callback runs: send what it is now.
+                    this.SendResponse(rc, Snapshot(reqArg), rc.UserToken);
                     // Progress updates leave the entry queued and the flag set; only Cancelled,
-                    // Completed or Failed free the slot for the next transfer.
+                    // Completed, Failed or Error free the slot for the next transfer.
                     if (reqArg.State == TransferState.Cancelled ||
+                        reqArg.State == TransferState.Error ||
                         reqArg.State == TransferState.Completed ||
                         reqArg.State == TransferState.Failed)
                     {
@@ -149,6 +151,16 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
             // Called outside the lock and after every update; while a transfer is still running
             // the busy flag makes it return without starting anything.
             this.ExecuteNextRequest();
+        }
+
+        private static FileTransferObject Snapshot(FileTransferObject fto)
+        {
+            return new FileTransferObject
+            {
+                Filename = fto.Filename, FileData = fto.FileData, FileSize = fto.FileSize, Progress = fto.Progress,
+                State = fto.State, TransferMessage = fto.TransferMessage, Connection = fto.Connection,
+                CancelManualEvent = fto.CancelManualEvent, RemoteItems = fto.RemoteItems, AccessRight = fto.AccessRight
+            };
         }
 
         private void SendResponse(RequestContext rc, object reqArg, object userToken)

@@ -470,10 +470,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
                 }
 
                 _sendData.RemoveAt(0);
-                String key = (String)e.UserToken;
+                Receive((String)e.UserToken);
                 e.SetBuffer(null, 0, 0);
                 e.UserToken = null;
-                Receive(key);
             }
         }
 
