@@ -96,9 +96,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
-        public void MissingFileEndsAsAFailedTransfer()
+        public void AFailedTransferIsReportedAndTheNextOneStillRuns()
         {
             Assert.Equal(TransferState.Failed, File(RequestType.VelranexFtpGet, "/user/none.xml").Wait());
+            Transfer empty = File(RequestType.VelranexFtpPut, "/user/empty.xml");
+            Assert.Equal(TransferState.Failed, empty.Wait());
+            Assert.Equal("Empty file name or data.", empty.Result.TransferMessage);
+            Assert.Equal(TransferState.Completed, new Transfer(new RequestArguments("127.0.0.1", RequestType.VelranexFtpCmd, "next")).Wait());
         }
     }
 }
