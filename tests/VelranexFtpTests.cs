@@ -31,7 +31,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             Directory.Delete(_folder, true);
         }
 
-        // A request through DeviceManager; Wait returns the states its callbacks saw, up to the last.
+        // A request through DeviceManager; States holds what its callbacks saw, Wait the last of it.
         private sealed class Transfer
         {
             public readonly List<TransferState> States = new List<TransferState>();
