@@ -39,7 +39,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         bool Active { get; }
         int Id { get; }
         IDevice Device { get; }
-        SolidColorBrush AlarmRowColor { get; }
+        // A SolidColorBrush, typed object so the model loads where WPF does not (the views bind it).
+        object AlarmRowColor { get; }
         bool PriorityOrErrorLevelChanged { get; }
 
         AlarmLevel ErrorLevel { get; }

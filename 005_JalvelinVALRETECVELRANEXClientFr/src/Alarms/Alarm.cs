@@ -97,7 +97,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Alarms {
             }
         }
 
-        public SolidColorBrush AlarmRowColor {
+        public object AlarmRowColor {
             get { lock (Access) { return _alarmRowColor; } }
         }
 
