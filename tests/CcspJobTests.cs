@@ -192,6 +192,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
+        public void AParameterTheFrameDoesNotHaveIsAnsweredWithAnError()
+        {
+            Connected();
+            Assert.IsType<CcspError>(Request(Module + ".0.9", RequestType.Parameter));
+        }
+
+        [Fact]
         public void AssignAbsoluteAndRelativeComeBackAsUpdates()
         {
             Connected(Host + ":1.1.2");
