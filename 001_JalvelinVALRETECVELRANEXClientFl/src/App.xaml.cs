@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices.Automation;
+using System.ComponentModel.Composition.Hosting;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
+using System.Windows.Threading;
 using System.Xml.Serialization;
 using Jalvelin.VALRETEC.VELRANEX.Client.Common.AppInterfaces;
 using Jalvelin.VALRETEC.VELRANEX.Client.FlexLogonShell;
@@ -39,7 +40,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
         {
             this.Startup += this.Application_Startup;
             this.Exit += this.Application_Exit;
-            this.UnhandledException += this.Application_UnhandledException;
+            this.DispatcherUnhandledException += this.Application_UnhandledException;
 
             this.InitializeComponent();
         }
@@ -53,12 +54,16 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
         {
             try
             {
-                if (e != null && e.InitParams != null)
+                // The parts (shell modules) of every assembly of the program, for MEF imports.
+                AppDomain.CurrentDomain.SetData("CompositionContainer", new CompositionContainer(new DirectoryCatalog(AppDomain.CurrentDomain.BaseDirectory, "Jalvelin.VALRETEC.*.dll")));
+
+                if (e != null && e.Args != null)
                 {
-                    ParseInitParameters(e.InitParams);
+                    ParseInitParameters(e.Args.Select(a => a.Split(new[] { '=' }, 2)).Where(a => a.Length == 2).ToDictionary(a => a[0], a => a[1]));
                 }
 
-                this.RootVisual = new MainPage();
+                this.MainWindow = new Window { Content = new MainPage() };
+                this.MainWindow.Show();
                 ShellManager.LoadNextShellContent();
             }
             catch (Exception exception)
@@ -78,6 +83,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
                 if (InitParams[UserGroupKey] == UserGroupAdministrators || InitParams[UserGroupKey] == UserGroupOperators)
                 {
                     ShellManager.NextShellContent = "FlexShell";
+                    CurrentUserRetriever.Instance.CurrentUser.Profile = new LocalUserProfile();
 
                     string moduleParameter = null;
                     InitParams.TryGetValue(Module, out moduleParameter);
@@ -145,17 +151,17 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
         // Occurs when functions operating within the Silverlight application catch an exception not otherwise explictly handled.
         // While Application#UnhandledException is its parent, ApplicationUnhandledExceptionEventHandler is the corresponding signature for overriding.
         // Called By: System.Windows.Application at exception event handled
-        private void Application_UnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)
+        private void Application_UnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             // When running outside of the debugger the exception is handled and reported in the abort window.
             if (!System.Diagnostics.Debugger.IsAttached)
             {
                 // If this exception is known to be harmless then ignore it
-                if (e.ExceptionObject is System.InvalidOperationException && 
-                    !string.IsNullOrEmpty(e.ExceptionObject.StackTrace) && 
-                    e.ExceptionObject.StackTrace.Contains("IO.FileStream.Finalize()") && 
-                    e.ExceptionObject.StackTrace.Contains("Windows.SaveFileStream.Dispose") && 
-                    e.ExceptionObject.StackTrace.Contains("Windows.Hosting.NativeHost.VerifyThread"))
+                if (e.Exception is System.InvalidOperationException && 
+                    !string.IsNullOrEmpty(e.Exception.StackTrace) && 
+                    e.Exception.StackTrace.Contains("IO.FileStream.Finalize()") && 
+                    e.Exception.StackTrace.Contains("Windows.SaveFileStream.Dispose") && 
+                    e.Exception.StackTrace.Contains("Windows.Hosting.NativeHost.VerifyThread"))
                 {
                     e.Handled = true;
                     return;
@@ -166,11 +172,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
         }
 
         // Using the exception information an error is raised via the DOM.
-        private void ReportErrorToDOM(ApplicationUnhandledExceptionEventArgs e)
+        private void ReportErrorToDOM(DispatcherUnhandledExceptionEventArgs e)
         {
             try
             {
-                String errorMsg = e.ExceptionObject.Message + e.ExceptionObject.StackTrace;
+                String errorMsg = e.Exception.Message + e.Exception.StackTrace;
                 errorMsg = errorMsg.Replace('"', '\'').Replace("\r\n", "\\n");
 
                 HtmlPage.Window.Eval("throw new Error(\"Unhandled Error in Silverlight Application " + errorMsg + "\");");
@@ -183,7 +189,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
 
         // Using the exception information the abort window is shown.
         // Called By: #Application_UnhandledException
-        private void ShowAbortWindow(ApplicationUnhandledExceptionEventArgs e)
+        private void ShowAbortWindow(DispatcherUnhandledExceptionEventArgs e)
         {
             try
             {
@@ -191,11 +197,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
                 {
 
                     string innerException = string.Empty;
-                    if (e.ExceptionObject.InnerException != null)
+                    if (e.Exception.InnerException != null)
                     {
-                        innerException = e.ExceptionObject.InnerException.Message + e.ExceptionObject.InnerException.StackTrace;
+                        innerException = e.Exception.InnerException.Message + e.Exception.InnerException.StackTrace;
                     }
-                    innerException = innerException + "Outer Exception: " + e.ExceptionObject.Message + e.ExceptionObject.StackTrace;
+                    innerException = innerException + "Outer Exception: " + e.Exception.Message + e.Exception.StackTrace;
                     innerException = innerException.Replace('"', '\'').Replace("\r\n", "\\n");
 
                     const string text = "The user interface has encountered a problem and needs to close." + "\n" +

@@ -19,7 +19,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
 
         public void Initialize()
         {
-            string uri = Application.Current.Host.Source.DnsSafeHost;
+            string uri = "localhost"; // no host page: the program runs on this machine
             string urlDevice = string.Empty;
 
             try
@@ -51,8 +51,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
                 HostFrameInfo.Instance.FrameUri = urlDevice;
 
                 //The factory method replaced initiate object here:
-                DeviceManager.Instance.Adapters[DeviceManager.DeviceType.CCSP] = DeviceFactory.CreateDevice(DeviceManager.DeviceType.CCSP, 4517);
-                DeviceManager.Instance.Adapters[DeviceManager.DeviceType.CCSFTP] = DeviceFactory.CreateDevice(DeviceManager.DeviceType.CCSFTP);
+                DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = DeviceFactory.CreateDevice(DeviceManager.DeviceType.Ccsp, 4517);
+                DeviceManager.Instance.Adapters[DeviceManager.DeviceType.VelranexFtp] = DeviceFactory.CreateDevice(DeviceManager.DeviceType.VelranexFtp);
             }
             catch (Exception)
             {
@@ -76,7 +76,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
             }
         }
 
-        private void OnVersionDownloadCompleted(XmlDownload sender, string xml, Exception e)
+        internal void OnVersionDownloadCompleted(XmlDownload sender, string xml, Exception e)
         {
             if (Log.CanWrite(LogDictionary.Category.TraceError))
             {

@@ -15,9 +15,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
         {
             switch (deviceType)
             {
-                case DeviceManager.DeviceType.CCSP:
+                case DeviceManager.DeviceType.Ccsp:
                     return new CcspAdapter(arg[0]);
-                case DeviceManager.DeviceType.CCSFTP:
+                case DeviceManager.DeviceType.VelranexFtp:
                     return new VelranexFtpAdapter();
                 default:
                     throw new ArgumentException("The type " + deviceType + " is not recognized.");

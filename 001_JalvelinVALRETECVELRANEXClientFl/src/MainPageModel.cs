@@ -148,6 +148,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
         public void LogoutCommandHandler(object obj)
         {
             _appEnv.Terminate();
+            // New adapters for the next login; they connect on their first request.
+            _appEnv.Initialize();
             ShellManager.LoadNextShellContent();
         }
 

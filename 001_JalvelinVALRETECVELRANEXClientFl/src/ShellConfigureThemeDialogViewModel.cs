@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Input;
-using Jalvelin.VALRETEC.VELRANEX.Client.FlexShell.CommonDialog;
 using System.IO.IsolatedStorage;
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
@@ -65,7 +64,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
             get { return _currentTheme; }
             set
             {
-                if (_currentTheme != value)
+                if (!Equals(_currentTheme, value))
                 {
                     _currentTheme = value; 
                     NotifyPropertyChanged("CurrentTheme");

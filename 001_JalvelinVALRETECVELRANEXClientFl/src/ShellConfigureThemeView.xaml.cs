@@ -14,6 +14,25 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
         {
             // Required to initialize variables
             InitializeComponent();
+            DataContextChanged += OnDataContextChanged;
+        }
+
+        // The view model's State shows as the visual state of the same meaning.
+        private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            var viewModel = e.NewValue as ShellConfigureThemeDialogViewModel;
+            if (viewModel != null)
+            {
+                viewModel.PropertyChanged += (s, args) => { if (args.PropertyName == "State") GoToState(viewModel.State); };
+                GoToState(viewModel.State);
+            }
+        }
+
+        private void GoToState(ShellConfigureThemeDialogViewStates state)
+        {
+            string name = state == ShellConfigureThemeDialogViewStates.Confirmed ? "SetThemeCompletedState"
+                : state == ShellConfigureThemeDialogViewStates.IsolatedStorageError ? "ApplicationStorageDisabled" : "SelectThemeState";
+            VisualStateManager.GoToElementState(LayoutRoot, name, false);
         }
     }
 }

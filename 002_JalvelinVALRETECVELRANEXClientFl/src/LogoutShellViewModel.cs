@@ -19,7 +19,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexLogonShell
 
         public ICurrentUser CurrentUser
         {
-            get { return CurrentUserRetriever.CurrentUser; }
+            get { return CurrentUserRetriever.Instance.CurrentUser; }
         }
 
         public IAuthenticator Authenticator
