@@ -13,14 +13,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
     /// </summary>
     public class AuthenticatorRetriever
     {
-        private static readonly IAuthenticator _authenticator = new Authenticator();
+        private static readonly IAuthenticator _authenticator = new FrameAuthenticator();
 
         public static IAuthenticator Authenticator
         {
             get { return _authenticator; }
         }
 
-        private class Authenticator : IAuthenticator
+        private class FrameAuthenticator : IAuthenticator
         {
             public event OnLogoutComplete OnLogoutCompleteEvent;
 
