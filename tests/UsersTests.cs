@@ -55,9 +55,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
-        public void EmptyUsersFileGetsTheDefaultsSavedBack()
+        public void MissingUsersFileGetsTheDefaultsSavedBack()
         {
-            File.WriteAllBytes(_usersXml, new byte[0]);
             var manager = new UserProfileManager();
             bool? saved = null;
             var savedEvent = new ManualResetEventSlim();
@@ -92,11 +91,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
-        public void MissingFileOrNothingLoadedFindsNoUser()
+        public void NothingLoadedOrNoGroupsFindsNoUser()
         {
             var manager = new UserProfileManager();
-            Assert.Null(manager.GetUser("Administrator"));
-            Assert.False(Load(manager));
             Assert.Null(manager.GetUser("Administrator"));
 
             File.WriteAllText(_usersXml, "<Users />");

@@ -86,7 +86,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
             }
 
             FileTransferObject fto = obj as FileTransferObject;
-            if (fto.State == TransferState.Fail)
+            if (fto.State == TransferState.Error)
             {
                 if (_onLoadUsers != null)
                 {
@@ -112,13 +112,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
                     }
                 }
             }
-            else if (fto.State != TransferState.Cancelled)
+            else if (fto.State != TransferState.Failed)
             {
                 return;
             }
 
-            // A cancelled transfer, empty file data or a zero size leaves users null, so the
-            // defaults replace the list.
+            // A file the frame does not have (the transfer fails; no connection is Error above),
+            // empty file data or a zero size leaves users null, so the defaults replace the list.
             lock (_access)
             {
                 _userGroups = users;
