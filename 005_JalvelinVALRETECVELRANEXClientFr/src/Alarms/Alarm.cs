@@ -98,7 +98,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Alarms {
             }
         }
 
-        public SolidColorBrush AlarmRowColor {
+        public object AlarmRowColor {
             get { lock (Access) { return _alarmRowColor; } }
         }
 
