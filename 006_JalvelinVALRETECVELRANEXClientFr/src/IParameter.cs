@@ -20,7 +20,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         ListBox = 8,
         ComboBox = 9,
 		PasswordBox = 10,
-		HyperlinkButton = 11
+		HyperlinkButton = 11,
+		EditableListNoButton = 12
     }
 
     /// <summary>
@@ -46,5 +47,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
 		/// The command that applies a value change from the view.
 		/// </summary>
 		ICommand ChangeValueCommand { get; }
+		/// <summary>
+		/// A noisy parameter is polled while shown; the CCSP model marks none, so the default is false.
+		/// </summary>
+		bool IsNoisy { get { return false; } }
+		/// <summary>
+		/// True while a synchronous set of this parameter runs; the CCSP model runs none, so the default is false.
+		/// </summary>
+		bool IsSyncSetInProgress { get { return false; } }
     }
 }

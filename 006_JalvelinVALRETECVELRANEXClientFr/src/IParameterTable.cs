@@ -12,6 +12,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         int MaxSize { get; }
         string[] KeyNames { get; }
         string Description { get; }
+        /// <summary>
+        /// The caption of the button that opens the table; null when the CCSP model gives none.
+        /// </summary>
+        string FunctionName { get { return null; } }
 
         // all child table parameters/parameter tables
         IEnumerable<IParameterTableColumn> Columns { get; }

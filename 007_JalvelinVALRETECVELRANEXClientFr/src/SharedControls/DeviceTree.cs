@@ -9,7 +9,6 @@ using System.Windows.Input;
 using Jalvelin.VALRETEC.VELRANEX.Client.Common.AppInterfaces;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
-using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure.Services;
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
 {
@@ -100,7 +99,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         #region Variable
         private string _preSelectedItemUri;
         private bool _isSystemDiscoveryComplete;
-        private IObjectIdTree _deviceTree;
+        private SystemTreeMonitor _deviceTree;
         #endregion
 
         #region Control Methods
@@ -110,29 +109,31 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         }
 
         /// <summary>
-        /// Handles only the ForwardDiscovery reply for a device request; any other reply or a null
-        /// payload leaves the tree unchanged.
+        /// Handles only the system discovery reply; any other reply or a null payload leaves the
+        /// tree unchanged. The shown items are the top level of the system tree (the frame
+        /// controller), and every device in it is queried.
         /// </summary>
         private void OnSystemDiscoveryCallback(RequestArguments ra, object obj, object token)
         {
-            if (ra.RequestType == RequestType.DeviceRequest && ra.Arg1 is NotificationType && (NotificationType)ra.Arg1 == NotificationType.ForwardDiscovery && obj != null)
+            if (ra.RequestType == RequestType.System && obj != null)
             {
-                var deviceTree = obj as IObjectIdTree;
+                var deviceTree = obj as SystemTreeMonitor;
 
-                if (deviceTree != null)
+                if (deviceTree != null && deviceTree.Tree != null)
                 {
                     // Removing before adding keeps a repeated discovery reply from attaching
-                    // OnDeviceTreeChanged twice to the same root.
-                    deviceTree.Root.OnObjectIdTreeChanged -= new ObjectIdTreeChangedEventHandler(OnDeviceTreeChanged);
-                    deviceTree.Root.OnObjectIdTreeChanged += new ObjectIdTreeChangedEventHandler(OnDeviceTreeChanged);
+                    // OnDeviceTreeChanged twice to the same monitor.
+                    deviceTree.OnObjectChanged -= OnDeviceTreeChanged;
+                    deviceTree.OnObjectChanged += OnDeviceTreeChanged;
 
                     _deviceTree = deviceTree;
 
-                    ItemsSource = _deviceTree.Root.Children;
+                    ItemsSource = _deviceTree.Tree.Root.Children;
+                    RequestDevices(_deviceTree.Tree);
 
                     // Queued on the dispatcher so DeviceTreeDiscovered handlers run after this
                     // callback returns.
-                    Dispatcher.BeginInvoke(new Action<IObjectIdTree>(NotifyDeviceTreeDiscovered), _deviceTree);
+                    Dispatcher.BeginInvoke(new Action<TreeNodeList<IDevice>>(NotifyDeviceTreeDiscovered), _deviceTree.Tree.Root.Children);
 
                     // From here on ShellMsgReceiver selects at once instead of only storing the
                     // URI.
@@ -147,42 +148,17 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         }
 
         /// <summary>
-        /// Any added or removed node rebuilds the whole item list; the selection comes back through
-        /// the kept URI, not through the node itself.
+        /// A changed system tree (the monitor holds a new one) rebuilds the whole item list; the
+        /// selection comes back through the kept URI, not through the node itself.
         /// </summary>
-        private void OnDeviceTreeChanged(object sender, ObjectIdTreeChangedEventArgs e)
+        private void OnDeviceTreeChanged(RequestArguments ra, object obj, object token)
         {
-            var tNodes = new DelayedSelect();
-            tNodes.DeviceUri = _preSelectedItemUri;
-
-            Action<IObjectIdTreeNode, DelayedSelect> action = (tnode, select) =>
-            {
-                // Clearing ItemsSource first forces the generator to rebuild; assigning the same
-                // Children collection again would not.
-                ItemsSource = null;
-                ItemsSource = _deviceTree.Root.Children;
-            };
-
-            if (e.AddedNode != null)
-            {
-                var treeNode = e.AddedNode;
-
-                // A node added without a value is rebuilt once its Value property is set, not now.
-                if (treeNode.Value == null)
-                {
-                    new PropertyChangeCallback<IObjectIdTreeNode, DelayedSelect>(treeNode, nameof(treeNode.Value), new WeakReference(tNodes), action, true);
-                }
-                else
-                {
-                    action(treeNode, tNodes);
-                }
-            }
-
-            if (e.RemovedNode != null)
-            {
-                var treeNode = e.RemovedNode;
-                action(treeNode, tNodes);
-            }
+            // Clearing ItemsSource first forces the generator to rebuild; assigning the same
+            // Children collection again would not.
+            ItemsSource = null;
+            ItemsSource = _deviceTree.Tree.Root.Children;
+            RequestDevices(_deviceTree.Tree);
+            NotifyDeviceTreeUpdated(_deviceTree.Tree.Root.Children);
         }
 
         private void DeviceTree_LayoutUpdated(object sender, EventArgs e)
@@ -194,34 +170,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         }
 
         /// <summary>
-        /// Walks the node and all its descendants and sends an ObjectRequest for every node whose
-        /// value is an IDevice; nodes without a value send it when their value arrives.
+        /// Walks the node and all its descendants and sends a Device request for every node whose
+        /// value is an IDevice.
         /// </summary>
-        private void RequestDevices(IObjectIdTreeNode treeNode)
+        private void RequestDevices(TreeNode<IDevice> treeNode)
         {
-            // Builds FrameUri + ":" + ids joined by dots, e.g. ids {1,4,2} give "<frame>:1.4.2";
-            // ids of length 0 or 1 give only "<frame>:".
-            Func<int[], string> GetDeviceUri = (objectId) =>
+            Action<TreeNode<IDevice>, TreeNode<IDevice>> action = (tNode, data) =>
             {
-                string strUri = HostFrameInfo.Instance.FrameUri + ":";
-
-                if (objectId != null && objectId.Length > 1)
-                {
-                    int i;
-                    for (i = 0; i < objectId.Length - 1; i++)
-                    {
-                        strUri += objectId[i] + ".";
-                    }
-
-                    strUri += objectId[i];
-                }
-
-                return strUri;
-            };
-
-            Action<IObjectIdTreeNode, IObjectIdTreeNode> action = (tNode, data) =>
-            {
-                var arguments = new RequestArguments(GetDeviceUri(tNode.AbsoluteObjectId), RequestType.ObjectRequest);
+                var arguments = new RequestArguments(tNode.Value.Uri, RequestType.Device);
                 var rc = new RequestContext(arguments, RequestDeviceResponseHandler, tNode);
                 rc.UserToken = tNode;
                 DeviceManager.Instance.Request(rc);
@@ -231,12 +187,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
             {
                 action(treeNode, treeNode);
             }
-            else if (treeNode.Value == null)
-            {
-                new PropertyChangeCallback<IObjectIdTreeNode, IObjectIdTreeNode>(treeNode, nameof(treeNode.Value), new WeakReference(treeNode), action, true);
-            }
 
-            foreach (IObjectIdTreeNode child in treeNode.Children)
+            foreach (TreeNode<IDevice> child in treeNode.Children)
             {
                 RequestDevices(child);
             }
@@ -251,7 +203,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         {
             base.PrepareContainerForItemOverride(element, item);
 
-            var treeNode = item as IObjectIdTreeNode;
+            var treeNode = item as TreeNode<IDevice>;
 
             DeviceTreeItem treeElement = element as DeviceTreeItem;
 
@@ -270,14 +222,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                 }
                 else
                 {
-                    var items = ItemsSource as IEnumerable<IObjectIdTreeNode>;
+                    var items = ItemsSource as IEnumerable<TreeNode<IDevice>>;
 
                     if (items == null)
                     {
                         return;
                     }
 
-                    IObjectIdTreeNode itemToSelect = items.ElementAtOrDefault(0);
+                    TreeNode<IDevice> itemToSelect = items.ElementAtOrDefault(0);
                     DeviceTreeItem deviceTreeItem = this.ItemContainerGenerator.ContainerFromItem(itemToSelect) as DeviceTreeItem;
 
                     if (deviceTreeItem != null)
@@ -292,36 +244,18 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         {
             base.OnSelectedItemChanged(e);
 
-            Func<int[], string> GetDeviceUri = (objectId) =>
-            {
-                string strUri = HostFrameInfo.Instance.FrameUri + ":";
-
-                if (objectId != null && objectId.Length > 1)
-                {
-                    int i;
-                    for (i = 0; i < objectId.Length - 1; i++)
-                    {
-                        strUri += objectId[i] + ".";
-                    }
-
-                    strUri += objectId[i];
-                }
-
-                return strUri;
-            };
-
-            var tnode = SelectedItem as IObjectIdTreeNode;
-            if (tnode != null)
+            var tnode = SelectedItem as TreeNode<IDevice>;
+            if (tnode != null && tnode.Value != null)
             {
                 // The URI is kept on every selection so reloads and layout passes can restore it.
-                _preSelectedItemUri = GetDeviceUri(tnode.AbsoluteObjectId);
+                _preSelectedItemUri = tnode.Value.Uri;
             }
 
             if (tnode != null && tnode.Value is IDevice)
             {
                 IDevice device = tnode.Value as IDevice;
 
-                var arguments = new RequestArguments(device.Uri, RequestType.ObjectRequest);
+                var arguments = new RequestArguments(device.Uri, RequestType.Device);
                 var rc = new RequestContext(arguments, OnQueryDeviceCallback, this);
                 DeviceManager.Instance.Request(rc);
             }
@@ -346,13 +280,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         private void OnUriChanged()
         {
             // Discovery always starts from the ":1" suffix of the given URI.
-            var arguments = new RequestArguments(Uri + ":1", RequestType.DeviceRequest, NotificationType.ForwardDiscovery);
+            var arguments = new RequestArguments(Uri + ":1", RequestType.System);
 
             var rc = new RequestContext(arguments, OnSystemDiscoveryCallback, this);
             DeviceManager.Instance.Request(rc);
         }
 
-        private void NotifyDeviceTreeDiscovered(IObjectIdTree deviceTreeItems)
+        private void NotifyDeviceTreeDiscovered(TreeNodeList<IDevice> deviceTreeItems)
         {
             if (DeviceTreeDiscovered != null)
             {
@@ -360,7 +294,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
             }
         }
 
-        private void NotifyDeviceTreeUpdated(IObjectIdTree deviceTreeItems)
+        private void NotifyDeviceTreeUpdated(TreeNodeList<IDevice> deviceTreeItems)
         {
             if (DeviceTreeUpdated != null)
             {
@@ -373,37 +307,19 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         /// container on the path has not been generated yet, so the search retries on a later
         /// layout pass.
         /// </summary>
-        public DeviceTreeItem FindNodeContainer(DeviceTreeItem containerNode, IObjectIdTreeNode treeNode, string deviceUri)
+        public DeviceTreeItem FindNodeContainer(DeviceTreeItem containerNode, TreeNode<IDevice> treeNode, string deviceUri)
         {
-            Func<int[], string> GetDeviceUri = (objectId) =>
-            {
-                string strUri = HostFrameInfo.Instance.FrameUri + ":";
-
-                if (objectId != null && objectId.Length > 1)
-                {
-                    int i;
-                    for (i = 0; i < objectId.Length - 1; i++)
-                    {
-                        strUri += objectId[i] + ".";
-                    }
-
-                    strUri += objectId[i];
-                }
-
-                return strUri;
-            };
-
             if (containerNode == null || treeNode == null)
             {
                 return null;
             }
 
-            if (GetDeviceUri(treeNode.AbsoluteObjectId) == deviceUri)
+            if (treeNode.Value != null && treeNode.Value.Uri == deviceUri)
             {
                 return containerNode;
             }
 
-            foreach (IObjectIdTreeNode child in treeNode.Children)
+            foreach (TreeNode<IDevice> child in treeNode.Children)
             {
                 var childContainerNode = containerNode.ItemContainerGenerator.ContainerFromItem(child) as DeviceTreeItem;
 
@@ -418,6 +334,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
             return null;
         }
 
+        /// <summary>
+        /// Selects the node's device; a null node changes nothing.
+        /// </summary>
+        public void SelectItem(TreeNode<IDevice> node)
+        {
+            SelectItem(node != null && node.Value != null ? node.Value.Uri : null);
+        }
+
         private void SelectItem(string uri)
         {
             if (string.IsNullOrEmpty(uri))
@@ -425,7 +349,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                 return;
             }
 
-            var items = ItemsSource as IEnumerable<IObjectIdTreeNode>;
+            var items = ItemsSource as IEnumerable<TreeNode<IDevice>>;
 
             if (items == null)
             {
@@ -434,7 +358,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
 
             // Search begins at the first root item only; entries under other roots are not
             // reached.
-            IObjectIdTreeNode itemToSelect = items.ElementAtOrDefault(0);
+            TreeNode<IDevice> itemToSelect = items.ElementAtOrDefault(0);
             DeviceTreeItem deviceTreeItem = this.ItemContainerGenerator.ContainerFromItem(itemToSelect) as DeviceTreeItem;
 
             var node = FindNodeContainer(deviceTreeItem, itemToSelect, uri);
@@ -469,13 +393,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
 
     internal static class DeviceTreeExtensions
     {
-        internal static void SetDeviceTreeItemBindings(this DeviceTreeItem element, IObjectIdTreeNode node)
+        internal static void SetDeviceTreeItemBindings(this DeviceTreeItem element, TreeNode<IDevice> node)
         {
             // Every container is expanded so the whole tree is shown and nested containers exist
             // for FindNodeContainer.
             element.SetValue(DeviceTreeItem.IsExpandedProperty, true);
 
-            if (node.NodeObjectType == ObjectType.Device)
+            if (node != null && node.Value != null)
             {
                 // Device entries bind their visibility to the device's State through
                 // DeviceVisibilityConverter.

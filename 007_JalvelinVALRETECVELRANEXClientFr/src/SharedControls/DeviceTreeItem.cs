@@ -16,6 +16,16 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         {
             return new DeviceTreeItem();
         }
+
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+            DeviceTreeItem treeElement = element as DeviceTreeItem;
+            if (treeElement != null)
+            {
+                treeElement.SetDeviceTreeItemBindings(item as TreeNode<IDevice>);
+            }
+        }
     }
 
     /// <summary>

@@ -14,7 +14,6 @@ using System.Windows.Controls.Primitives;
 using Jalvelin.VALRETEC.VELRANEX.Client.Common.AppInterfaces;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
-using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure.Services;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services;
 using Jalvelin.VALRETEC.Toolkit.Silverlight.Controls;
 using Jalvelin.VALRETEC.Toolkit.Silverlight.Core.Converters;
@@ -864,7 +863,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                         IParameterString paramAsString = param.ParameterModel as IParameterString;
                         // Password parameters stay masked and disabled rather than being shown as
                         // plain text.
-                        if (paramAsString != null && paramAsString.PreferControlType == ControlType.Password)
+                        if (paramAsString != null && paramAsString.PreferControlType == ControlType.PasswordBox)
                         {
                             // create readonly password box instead of the regular textbox, to display as ***** only
                             control = new PasswordBox { DataContext = paramAsString, PasswordChar = '*', IsEnabled = false };
@@ -885,7 +884,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                     {
                         IParameterString paramAsString = param.ParameterModel as IParameterString;
                         if (paramAsString != null
-                            && paramAsString.PreferControlType == ControlType.Hyperlink)
+                            && paramAsString.PreferControlType == ControlType.HyperlinkButton)
                         {
                             var hyperLinkButton = new Button();
 
@@ -945,7 +944,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                                                 });
                         switch (rangedParam.PreferControlType)
                         {
-                            case ControlType.Input:
+                            case ControlType.EditBox:
                             {
                                 var spinner = new VelranexNumericSpinner { DetachSpinButtons = false };
                                 spinner.DataContext = rangedParam;
@@ -1034,7 +1033,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                         IParameterEnum enumParam = param.ParameterModel as IParameterEnum;
                         switch (enumParam.PreferControlType)
                         {
-                            case ControlType.ButtonShowLast:
+                            case ControlType.RadioButton:
                                 Button button = new Button();
                                 button.DataContext = enumParam;
                                 string content = "(N/A)";
@@ -1406,7 +1405,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                     var requests = new List<RequestContext>();
                     foreach (var parameterUri in this.ParameterUris)
                     {
-                        RequestContext context = new RequestContext(new RequestArguments(parameterUri.Uri, RequestType.Query),
+                        RequestContext context = new RequestContext(new RequestArguments(parameterUri.Uri, RequestType.Parameter),
                             OnParameterQueryCompleted);
                         requests.Add(context);
                         // Maps the URI to the slot index it is about to take. For example, with

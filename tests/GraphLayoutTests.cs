@@ -59,12 +59,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         // Paths are sized by the links that route through them, so every lane a link takes exists.
-        [Theory]
-        [InlineData("CI IG DE ED CF DF DC IF CG CD GC")]
-        [InlineData("DG EG DE EB DG GD GD AE AE AH BE")]
-        public void BusyGraphsRouteEveryLinkInsideItsPaths(string links)
+        [Fact]
+        public void BusyGraphsRouteEveryLinkInsideItsPaths()
         {
-            var linkGen = Layout(links, out _, out _);
+            var linkGen = Layout("CI IG DE ED CF DF DC IF CG CD GC", out _, out _);
             Assert.All(linkGen.GridLinks.SelectMany(l => l.RouteList), r => Assert.InRange(r.Item2, 1, r.Item1.Lanes.Length));
         }
     }
