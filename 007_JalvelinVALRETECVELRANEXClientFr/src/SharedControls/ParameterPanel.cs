@@ -659,10 +659,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
             {
                 foreach (IParameterObjectDescription paraObj in Parameters)
                 {
-                    // Every parameter must implement INotifyDataErrorInfo, or this cast throws.
+                    // A parameter that keeps no error information (INotifyDataErrorInfo) has none.
                     // The first parameter with errors opens one dialog and returns false. The
                     // answer is handled later in OnParamWithErrorDialogClosed.
-                    if (paraObj != null && paraObj.Parameter != null && ((INotifyDataErrorInfo)paraObj.Parameter).HasErrors)
+                    if (paraObj != null && paraObj.Parameter is INotifyDataErrorInfo && ((INotifyDataErrorInfo)paraObj.Parameter).HasErrors)
                     {
                         YesNoMessageBox.Show(_paramWithErrorDialogClosed, "There are errors in setting parameter value(s) on this page.\nWould you like to drop the changes?", "Configuration");
 
@@ -685,9 +685,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                 // A null parameter matches every item, so the first focusable editor gets focus.
                 if (param == null || (item.DataContext as ParameterAppExtension<IParameter>).ParameterModel == param)
                 {
-                    // The editor is the second grid child because PrepareContainerForItemOverride
-                    // adds the error textbox first.
-                    Control control = (item.Content as System.Windows.Controls.Grid).Children[1] as Control;
+                    // The editor is the last grid child: PrepareContainerForItemOverride adds the
+                    // error textbox first, and a table's button alone.
+                    Control control = (item.Content as System.Windows.Controls.Grid).Children.OfType<Control>().Last();
                     if ((control.Visibility == Visibility.Visible) && (control.IsEnabled) && (control.IsTabStop))
                     {
                         control.Focus();
@@ -739,7 +739,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
             {
                 // This query is lazy. It is evaluated again by each Count, ElementAt and foreach,
                 // so it reflects the errors at that moment.
-                IEnumerable<IParameterObjectDescription> paramsWithErrors = this.Parameters.Where(p => ((INotifyDataErrorInfo)p.Parameter).HasErrors);
+                IEnumerable<IParameterObjectDescription> paramsWithErrors = this.Parameters.Where(p => p != null && p.Parameter is INotifyDataErrorInfo && ((INotifyDataErrorInfo)p.Parameter).HasErrors);
 
                 if (dlg.DialogResult == true)  // User wants to drop the changes
                 {

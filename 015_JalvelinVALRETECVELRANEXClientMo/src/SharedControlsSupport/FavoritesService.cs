@@ -139,7 +139,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
         private static bool ToIds(string uri, out int slotId, out int parameterId)
         {
             slotId = parameterId = 0;
-            if (string.IsNullOrEmpty(uri))
+            // A uri without ids (the frame's address alone) names no parameter.
+            if (string.IsNullOrEmpty(uri) || uri.IndexOf(':') < 0)
             {
                 return false;
             }

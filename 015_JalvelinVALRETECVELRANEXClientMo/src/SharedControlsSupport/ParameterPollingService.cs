@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
@@ -7,7 +8,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
     /// <summary>
     /// Keeps the time for views that poll noisy parameters: every second it adds one second to
     /// each registered delegate (their intervals are in seconds, like PollingTime) and notifies
-    /// those that are due. A delegate whose target is gone is dropped.
+    /// those that are due. A delegate whose target is gone, or disposed (its callback throws
+    /// ObjectDisposedException, as a disposed ParameterPanel does), is dropped.
     /// </summary>
     public class ParameterPollingService
     {
@@ -56,7 +58,16 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
             }
             foreach (WeakTimeUpDelegate d in due)
             {
-                if (!d.Notify())
+                bool alive;
+                try
+                {
+                    alive = d.Notify();
+                }
+                catch (ObjectDisposedException)
+                {
+                    alive = false;
+                }
+                if (!alive)
                 {
                     lock (_delegates)
                     {

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using Frame;
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp;
+using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
+using Xunit;
+
+namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
+{
+    public class FavoritesServiceTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "fav-" + Guid.NewGuid().ToString("N"));
+        private readonly FrameStandIn _frame;
+
+        public FavoritesServiceTests()
+        {
+            Directory.CreateDirectory(Path.Combine(_folder, "user"));
+            _frame = new FrameStandIn(IPAddress.Loopback, _folder, 8080);
+            _frame.Start();
+            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.VelranexFtp] = new VelranexFtpAdapter();
+            HostFrameInfo.Instance.FrameUri = "127.0.0.1";
+        }
+
+        public void Dispose()
+        {
+            DeviceManager.Instance.Adapters.Clear();
+            _frame.Dispose();
+            Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void FavouritesAreSavedToTheUsersFileOnTheFrame()
+        {
+            FavoritesService service = FavoritesService.Instance;
+            service.UpdateFavorite("127.0.0.1:1.1.1.501", true);
+            Assert.True(service.IsSaveFavoritesEnabled);
+
+            var done = new ManualResetEventSlim();
+            service.SaveDeviceFavorites((ra, obj, token) =>
+            {
+                TransferState state = ((FileTransferObject)obj).State;
+                if (state == TransferState.Completed || state == TransferState.Failed || state == TransferState.Error)
+                    done.Set();
+            }, 1, "Operator");
+
+            Assert.True(done.Wait(5000));
+            string xml = File.ReadAllText(Path.Combine(_folder, "user", "Operator_favorites.xml"));
+            Assert.Contains("501", xml);
+            Assert.False(service.IsSaveFavoritesEnabled);
+        }
+
+        [Fact]
+        public void OnlyAChangeIsAnnouncedAndAParameterIsNamedBySlotAndId()
+        {
+            FavoritesService service = FavoritesService.Instance;
+            int changes = 0;
+            Action count = () => changes++;
+            service.OnFavoritesChanged += count;
+            try
+            {
+                service.UpdateFavorite("127.0.0.1:1.1.2.7", true);
+                service.UpdateFavorite("127.0.0.1:1.1.2.7", true);
+                Assert.True(service.IsFavorite("127.0.0.1:1.1.2.7"));
+                Assert.False(service.IsFavorite("127.0.0.1:1.1.1.7"));
+                service.UpdateFavorite("127.0.0.1:1.1.2.7", false);
+                service.UpdateFavorite("127.0.0.1", true);
+                Assert.False(service.IsFavorite("127.0.0.1:1.1.2.7"));
+                Assert.Equal(2, changes);
+            }
+            finally
+            {
+                service.OnFavoritesChanged -= count;
+            }
+        }
+    }
+}
