@@ -519,10 +519,16 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 return;
             }
 
-            if (alarm != null &&
-                alarm.QueryCompleted)
+            if (alarm == null)
+            {
+                SendResponse(rc, new CcspError(ErrorMessage.AlarmNull), rc.UserToken);
+                return;
+            }
+
+            if (alarm.QueryCompleted)
             {
                 SendResponse(rc, alarm, rc.UserToken);
+                return;
             }
 
             if (QueueRequest(rc))

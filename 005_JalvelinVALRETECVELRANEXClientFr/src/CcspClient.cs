@@ -233,6 +233,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                     properties[BindingDictionary.Parameter.IsEnabled] = (flags & (int)ParamMask.ENABLE) != 0;
                     properties[BindingDictionary.Parameter.IsReadOnly] = (flags & (int)ParamMask.ENABLE) == 0;
                 }
+                else if (pair.Key == PropType.ALARMFLAGS && pair.Value is int)
+                {
+                    properties[BindingDictionary.Alarm.Hidden] = ((int)pair.Value & (int)AlarmMask.HIDDEN) != 0;
+                }
             }
 
             KeyValuePair<string, OnPropertyChange> transaction = new KeyValuePair<string, OnPropertyChange>();

@@ -102,10 +102,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             if (device == null)
                 return;
 
-            byte[][] error;
-            // Any ERROR property counts as failure, whatever it contains. The callback gets a
+            byte error;
+            // An ERROR property (the error fragment's code) counts as failure. The callback gets a
             // message in that case, and null on success.
-            if (properties.TryGetValue<byte[][]>(PropType.ERROR.ToString(), out error))
+            if (properties.TryGetValue<byte>(PropType.ERROR.ToString(), out error))
             {
                 _OnMethodCallComplete(device.Uri, queryContext.Command, ErrorMethodCall.Format(queryContext.Command));
             }

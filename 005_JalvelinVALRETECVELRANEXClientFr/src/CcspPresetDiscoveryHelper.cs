@@ -336,7 +336,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 preset.Metadata = id + ",\n" + name + ",\n" + created + ",\n" + version;
                 preset.Uri = parentUri + "." + id;
                 presetlist.Add(preset);
-                _OnPresetQueryCompleted(parentUri, command, presetlist);
+                _OnPresetQueryCompleted(preset.Uri, command, presetlist);
                 return true;
             }
             else

@@ -4,7 +4,10 @@
 // (slots 1 and 2). Each device "1.1.<slot>" has parameters "<device>.0.<n>": 0 a range, 1 an enum
 // (its labels are the enum object "<device>.2.0"), 2 a string, 3 a table with a key, a range, an
 // enum and a string column and rows 0, 1 and 3 (cells "<table>.<column>.<row>"), and a parameter
-// tree with the folders "Settings" (parameters 0-2) and "Inputs" (the table).
+// tree with the folders "Settings" (parameters 0-2) and "Inputs" (the table). Each device also
+// has three alarms "<device>.1.<id>" (1 critical, 2 a warning, 3 hidden) listed by its
+// ALARM_TOPOLOGY invoke: one entry per alarm, a 4-byte id and the name. Presets, the preset file
+// and factory recall are in CcspFramePresets.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +16,7 @@ using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp;
 
 namespace Frame
 {
-    public sealed class CcspFrame
+    public sealed partial class CcspFrame
     {
         // DeviceState numbers as the client reads DEVSTATE.
         public const int StateManaged = 6;
@@ -30,6 +33,7 @@ namespace Frame
             AddDevice("1.1.0", "Frame Controller");
             AddDevice("1.1.1", "Module A");
             AddDevice("1.1.2", "Module B");
+            _defaults = Values(Devices);
         }
 
         public object Sync { get { return _objects; } }
@@ -116,6 +120,12 @@ namespace Frame
             // Parameter tree: next folder 1, its parameters 0, 1, 2; leaf to folder 2 beside it, its table 3.
             Invoke(d, PropType.DEV_UI_TOPOLOGY, new byte[] { 0x24, 0, 0, 0, 1, 0x21, 0, 0, 0, 0, 0x31, 0, 0, 0, 1, 0x31, 0, 0, 0, 2, 0x14, 0, 0, 0, 2, 0x21, 0, 0, 0, 3 });
             Invoke(d, PropType.PARAM_TOPOLOGY, new byte[] { 0, 0, 0, 0 });
+            Invoke(d, PropType.ALARM_TOPOLOGY, Concat(Int32(1), Encoding.UTF8.GetBytes("Input loss")),
+                Concat(Int32(2), Encoding.UTF8.GetBytes("Temperature")), Concat(Int32(3), Encoding.UTF8.GetBytes("Service")));
+            // Priority 6-10 is critical, 1-5 a warning; trigger and clear in tenths.
+            AddAlarm(d + ".1.1", "Input loss", 8, 0);
+            AddAlarm(d + ".1.2", "Temperature", 3, 0);
+            AddAlarm(d + ".1.3", "Service", 1, (int)AlarmMask.HIDDEN);
 
             Add(d + ".0.0", PropType.OBJTYPE, (int)ObjType.Integer, PropType.NAME, "Gain", PropType.PARAMFLAGS, visible,
                 PropType.INTVALUE, 10, PropType.RANGELOW, -20, PropType.RANGEHIGH, 100, PropType.PRECISION, 0, PropType.UNITS, "dB");
@@ -143,6 +153,13 @@ namespace Frame
                 Add(t + ".2." + r, PropType.OBJTYPE, (int)ObjType.EnumColumnElem, PropType.PARAMFLAGS, visible, PropType.INTVALUE, r % 3, PropType.ENUMENABLELIST, new[] { 0, 1, 2 });
                 Add(t + ".3." + r, PropType.OBJTYPE, (int)ObjType.StrColumnElem, PropType.PARAMFLAGS, visible, PropType.STRVALUE, "Source " + r);
             }
+        }
+
+        private void AddAlarm(string oid, string name, int priority, int flags)
+        {
+            Add(oid, PropType.OBJTYPE, (int)ObjType.Alarm, PropType.NAME, name, PropType.ALARMACTIVE, 0, PropType.EVENTPRIORITY, priority,
+                PropType.ALARMACK, 0, PropType.MUTEOBJECT, 0, PropType.HYSTRIGGER, 125, PropType.HYSCLEAR, 100, PropType.DISABLEALARM, 0,
+                PropType.ALARMCOUNT, 0, PropType.ALARMFLAGS, flags);
         }
 
         // System topology record: 4-byte object id, 6 status bytes, 2-byte name length, name.

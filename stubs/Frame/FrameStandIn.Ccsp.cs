@@ -3,8 +3,10 @@
 // is a transaction fragment, an object identifier, a command and payloads up to the end marker
 // (a payload with property 0). Query answers the object's properties, Invoke the invoke's list,
 // Assign/Adjust change the value, answer the object and then push the changed value unsolicited
-// (transaction 0). An unknown object or invoke is answered with an error fragment. Answers are
-// built with the client's own CcspEncoder.
+// (transaction 0). An invoke that changes values (preset load, preset write, factory recall)
+// pushes each changed value to every client, and so does Change, with which a test changes the
+// frame (an alarm turning active or clear). An unknown object or invoke is answered with an error
+// fragment. Answers are built with the client's own CcspEncoder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -132,9 +134,11 @@ namespace Frame
                     break;
 
                 case CmdType.Invoke:
-                    byte[][] list = Ccsp.Invoke(id, property);
+                    List<string> changed = new List<string>();
+                    byte[][] list = Ccsp.Call(id, property, payloads.Count > 0 ? payloads[0].Value as byte[][] : null, changed);
                     Write(stream, Reply(txn, oid, CmdType.InvokeResponse,
                         list == null ? null : new Dictionary<PropType, object> { { property, list } }));
+                    changed.ForEach(o => Push(o, Ccsp.Query(o).ContainsKey(PropType.INTVALUE) ? PropType.INTVALUE : PropType.STRVALUE));
                     break;
 
                 case CmdType.Assign:
@@ -153,6 +157,35 @@ namespace Frame
                 default:
                     Write(stream, Reply(txn, oid, CmdType.Response, null));
                     break;
+            }
+        }
+
+        /// <summary>
+        /// Changes one property of an object on the frame and pushes it to every client.
+        /// </summary>
+        public void Change(string oid, PropType property, object value)
+        {
+            Ccsp.Set(oid, property, value, false);
+            Push(oid, property);
+        }
+
+        private void Push(string oid, PropType property)
+        {
+            Dictionary<PropType, object> current = Ccsp.Query(oid);
+            byte[] data = Reply(0, oid.Split('.').Select(Int32.Parse).ToArray(), CmdType.Status,
+                new Dictionary<PropType, object> { { PropType.OBJTYPE, current[PropType.OBJTYPE] }, { property, current[property] } });
+            lock (_ccspClients)
+            {
+                foreach (TcpClient client in _ccspClients)
+                {
+                    try
+                    {
+                        Write(client.GetStream(), data);
+                    }
+                    catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+                    {
+                    }
+                }
             }
         }
 
