@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services;
@@ -7,8 +9,16 @@ using Xunit;
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
 {
+    [Collection("CcspFrame")]
     public class AlarmServicesTests
     {
+        private readonly CcspFrameFixture _frame;
+
+        public AlarmServicesTests(CcspFrameFixture frame)
+        {
+            _frame = frame;
+        }
+
         // Answers an alarm topology request at once with a device that has no alarms.
         private sealed class NoAlarmsAdapter : IProtocalAdapter
         {
@@ -45,6 +55,31 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             }
             finally
             {
+                DeviceManager.Instance.Adapters.Clear();
+            }
+        }
+
+        [Fact]
+        public void AlarmServicesBecomesReadyAndListsAnAlarmTurningActive()
+        {
+            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = new CcspAdapter(4517);
+            try
+            {
+                Assert.True(CcspJobTests.Request<IConnection>(CcspJobTests.Host, RequestType.Connect).IsConnected);
+                HostFrameInfo.Instance.FrameUri = CcspJobTests.Host;
+                AlarmServices services = AlarmServices.Instance;
+                CcspJobTests.WaitFor(() => services.IsAlarmServiceReady);
+                int events = services.AllEventList.Count;
+
+                _frame.Frame.Change("1.1.2.1.2", PropType.ALARMACTIVE, 1);
+                CcspJobTests.WaitFor(() => services.AllEventList.Count == events + 1);
+                Assert.Equal("Temperature", services.AllEventList.Last().Alarm.Name);
+                Assert.Equal(1, ((AlarmServices.MonitorData)services.FindObjectIDTreeNode(CcspJobTests.Host + ":1.1.2").UserData).MinorAlarmCount);
+            }
+            finally
+            {
+                _frame.Frame.Change("1.1.2.1.2", PropType.ALARMACTIVE, 0);
+                DeviceManager.Instance.Terminate();
                 DeviceManager.Instance.Adapters.Clear();
             }
         }
