@@ -61,6 +61,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
 
             Assert.Equal(new[] { "Input loss", "Temperature", "Service" }, alarms.Select(a => a.Name));
             Assert.Equal(new[] { 1, 2, 3 }, alarms.Select(a => a.Id));
+            Assert.Equal(new[] { false, false, true }, alarms.Select(a => a.Hidden));
             Assert.Equal(Alarm1, alarms[0].Uri);
             Assert.Equal(Module, alarms[0].Device.Uri);
         }
@@ -98,14 +99,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             monitor.OnObjectChanged = (na, obj) => { if (obj == alarm) changes.Add(na); };
 
             _frame.Frame.Change("1.1.1.1.1", PropType.ALARMACTIVE, 1);
-            WaitFor(() => changes.Count == 1);
+            WaitFor(() => changes.Count == 1 && alarm.Device.ActiveAlarmState == DeviceActiveAlarmState.Critical);
             Assert.True(alarm.Active);
             Assert.False(string.IsNullOrEmpty(alarm.TimeIssued));
             Assert.Equal(Module, changes[0].Uri);
             Assert.Equal(NotificationType.ActiveAlarmListChanged, changes[0].NotificationType);
 
             _frame.Frame.Change("1.1.1.1.1", PropType.ALARMACTIVE, 0);
-            WaitFor(() => changes.Count == 2);
+            WaitFor(() => changes.Count == 2 && alarm.Device.ActiveAlarmState == DeviceActiveAlarmState.None);
             Assert.False(alarm.Active);
             Assert.Equal("", alarm.TimeIssued);
         }

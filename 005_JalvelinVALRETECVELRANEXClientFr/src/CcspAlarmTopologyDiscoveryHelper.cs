@@ -64,8 +64,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         }
 
         /// <summary>
-        /// Each entry of the reply is one alarm: a 4-byte big-endian alarm id and its UTF-8 name.
-        /// The alarm's uri is "&lt;device uri&gt;.1.&lt;id&gt;".
+        /// Each entry of the reply is one alarm: a 4-byte big-endian alarm id, its 4-byte flags
+        /// (ALARMFLAGS: the alarm tasks leave hidden alarms out before they query any alarm) and
+        /// its UTF-8 name. The alarm's uri is "&lt;device uri&gt;.1.&lt;id&gt;".
         /// </summary>
         private void ResponseHandler(string deviceUri, PropertyDictionary properties, int transactionId)
         {
@@ -92,7 +93,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             List<IAlarm> alarmList = new List<IAlarm>();
             foreach (byte[] entry in topology)
             {
-                if (entry.Length < 4)
+                if (entry.Length < 8)
                 {
                     continue;
                 }
@@ -106,7 +107,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 }
                 PropertyDictionary alarmProperties = new PropertyDictionary();
                 alarmProperties.Add(BindingDictionary.Alarm.Id, id);
-                alarmProperties.Add(BindingDictionary.Alarm.Name, Encoding.UTF8.GetString(entry, 4, entry.Length - 4));
+                alarmProperties.Add(BindingDictionary.Alarm.Name, Encoding.UTF8.GetString(entry, 8, entry.Length - 8));
+                alarmProperties.Add(BindingDictionary.Alarm.Hidden, (entry[7] & (int)AlarmMask.HIDDEN) != 0);
                 alarmProperties.Add(BindingDictionary.Alarm.Device, device);
                 alarm.Notify(alarmUri, alarmProperties);
                 alarmList.Add(alarm);

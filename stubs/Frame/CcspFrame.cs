@@ -6,8 +6,8 @@
 // enum and a string column and rows 0, 1 and 3 (cells "<table>.<column>.<row>"), and a parameter
 // tree with the folders "Settings" (parameters 0-2) and "Inputs" (the table). Each device also
 // has three alarms "<device>.1.<id>" (1 critical, 2 a warning, 3 hidden) listed by its
-// ALARM_TOPOLOGY invoke: one entry per alarm, a 4-byte id and the name. Presets, the preset file
-// and factory recall are in CcspFramePresets.cs.
+// ALARM_TOPOLOGY invoke: one entry per alarm, a 4-byte id, the 4-byte flags and the name.
+// Presets, the preset file and factory recall are in CcspFramePresets.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -120,8 +120,8 @@ namespace Frame
             // Parameter tree: next folder 1, its parameters 0, 1, 2; leaf to folder 2 beside it, its table 3.
             Invoke(d, PropType.DEV_UI_TOPOLOGY, new byte[] { 0x24, 0, 0, 0, 1, 0x21, 0, 0, 0, 0, 0x31, 0, 0, 0, 1, 0x31, 0, 0, 0, 2, 0x14, 0, 0, 0, 2, 0x21, 0, 0, 0, 3 });
             Invoke(d, PropType.PARAM_TOPOLOGY, new byte[] { 0, 0, 0, 0 });
-            Invoke(d, PropType.ALARM_TOPOLOGY, Concat(Int32(1), Encoding.UTF8.GetBytes("Input loss")),
-                Concat(Int32(2), Encoding.UTF8.GetBytes("Temperature")), Concat(Int32(3), Encoding.UTF8.GetBytes("Service")));
+            Invoke(d, PropType.ALARM_TOPOLOGY, Concat(Int32(1), Int32(0), Encoding.UTF8.GetBytes("Input loss")),
+                Concat(Int32(2), Int32(0), Encoding.UTF8.GetBytes("Temperature")), Concat(Int32(3), Int32((int)AlarmMask.HIDDEN), Encoding.UTF8.GetBytes("Service")));
             // Priority 6-10 is critical, 1-5 a warning; trigger and clear in tenths.
             AddAlarm(d + ".1.1", "Input loss", 8, 0);
             AddAlarm(d + ".1.2", "Temperature", 3, 0);
