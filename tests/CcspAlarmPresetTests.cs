@@ -33,10 +33,15 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             DeviceManager.Instance.Adapters.Clear();
         }
 
+        /// <summary>
+        /// A command through a request session, as the presets view sends it: the result, or the
+        /// exception given to the session's error handler.
+        /// </summary>
         private static object Command(string uri, RequestType type, string command, object arg1 = null)
         {
             var answer = new TaskCompletionSource<object>();
-            DeviceManager.Instance.Request(new RequestContext(new RequestArguments(uri, type, command, arg1), (ra, obj, token) => answer.TrySetResult(obj)));
+            DeviceManager.Instance.CreateRequestSession(type, (ra, res) => answer.TrySetResult(res.Result), (ra, e) => answer.TrySetResult(e))
+                .Request(new RequestArguments(uri, type, command, arg1));
             Assert.True(answer.Task.Wait(5000), "no answer to " + command + " " + uri);
             return answer.Task.Result;
         }
