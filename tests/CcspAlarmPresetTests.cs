@@ -117,7 +117,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
-        public void SettingAnAlarmPropertyComesBackAsAnUpdate()
+        public void AlarmPropertiesSetOrChangedOnTheFrameComeBackAsUpdates()
         {
             Topology(Host + ":1.1.2");
             var alarm = Request<IAlarm>(Host + ":1.1.2.1.2", RequestType.Alarm);
@@ -127,9 +127,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
                 Assert.True(DeviceManager.Instance.Assign(alarm.Uri, 150, false, BindingDictionary.Alarm.Trigger));
                 WaitFor(() => alarm.Acknowledge && alarm.Trigger == 15.0);
                 Assert.Equal(1, _frame.Frame.Ccsp.Query("1.1.2.1.2")[PropType.ALARMACK]);
+                _frame.Frame.Change("1.1.2.1.2", PropType.ALARMFLAGS, (int)AlarmMask.HIDDEN);
+                WaitFor(() => alarm.Hidden);
             }
             finally
             {
+                _frame.Frame.Ccsp.Set("1.1.2.1.2", PropType.ALARMFLAGS, 0, false);
                 _frame.Frame.Ccsp.Set("1.1.2.1.2", PropType.ALARMACK, 0, false);
                 _frame.Frame.Ccsp.Set("1.1.2.1.2", PropType.HYSTRIGGER, 125, false);
             }
