@@ -4,7 +4,6 @@ using Jalvelin.VALRETEC.VELRANEX.Client.Framework.LogService;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews.Tasks;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
-using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure.Services;
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
 {

@@ -108,9 +108,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
 				{
 					return treeNode.Children[i];
 				}
-				if (FindTreeItem(treeNode.Children[i], name) != null)
+				var found = FindTreeItem(treeNode.Children[i], name);
+				if (found != null)
 				{
-					return null;
+					return found;
 				}
 			}
 			return null;

@@ -1,4 +1,3 @@
-using Jalvelin.VALRETEC.VELRANEX.CommonViewModels;
 using System;
 using System.Windows.Controls;
 
@@ -14,6 +13,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
         public ParameterTableRowGroupView()
         {
             InitializeComponent();
+            _viewModel = (ParameterTableRowGroupViewModel)Resources["ParameterTableRowGroupViewModel"];
         }
 
         public void Dispose()

@@ -170,6 +170,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
                 {
                     _selectedGroup = value;
                     NotifyPropertyChanged("SelectedGroup");
+                    if (ActiveTable != null) UpdateParameterPanelView();
                 }
             }
         }
@@ -408,7 +409,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
             // check.
             _tableQueryToken++;
 
-            RequestContext request = new RequestContext(new RequestArguments(uri, RequestType.GetRequest, false, null), OnQueryTableCallback, this);
+            RequestContext request = new RequestContext(new RequestArguments(uri, RequestType.Parameter, false, null), OnQueryTableCallback, this);
             request.UserToken = _tableQueryToken;
             dm.Request(request);
         }
@@ -455,11 +456,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
                 return;
             }
 
-            if (DeviceAppExt != null)
-            {
-                DeviceAppExt.Dispose();
-            }
-
             SelectedRow = null;
 
             if (ParameterPanelParameters != null)
@@ -489,12 +485,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
             if (_disposed)
             {
                 return;
-            }
-
-            // invalid the DeviceAppExt object for next row.
-            if (DeviceAppExt != null)
-            {
-                DeviceAppExt.Dispose();
             }
 
             SelectedRow = null;
@@ -532,10 +522,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
             Model = this.CreateApplicationExtensionParameter(ActiveTable);
             Model.SetPath();
             _isFavoriteParameter = Model.IsFavorite;
-            if (DeviceAppExt != null)
-            {
-                DeviceAppExt.Dispose();
-            }
 
             AttachToRowChangeEvent(ActiveTable);
 
@@ -691,6 +677,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
                 return;
 
             _disposed = true;
+            if (DeviceAppExt != null)
+                DeviceAppExt.Dispose();
 
             if (_parameterPropertyChangedListener != null)
             {

@@ -36,6 +36,16 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
             if (this.ParametersContainer != null)
                 ((IDisposable)this.ParametersContainer).Dispose();
         }
+
+        private void ParameterGroupComboBx_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            _viewModel.GroupSelectionChangedCommand.Execute(null);
+        }
+
+        private void ValuesGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            _viewModel.GridSelectionChangedCommand.Execute(null);
+        }
     }
 
     /// <summary>

@@ -91,6 +91,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
         {
             // This subscription is removed only in Dispose.
             FavoritesService.Instance.OnFavoritesChanged += OnFavoritesChanged; 
+            _openParameterTableCommand = new DelegateCommand<object>(p => DrillDownNavigation(((ParameterAppExtension<IParameter>)p).ParameterModel.Uri));
         }
         #endregion Constructors
 
@@ -334,7 +335,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
         public void UpdateTable(String uri)
         {
             ++_tableQueryToken;
-            RequestContext request = new RequestContext(new RequestArguments(uri, RequestType.PollOnce, false), OnQueryChildTableCallback, this);
+            RequestContext request = new RequestContext(new RequestArguments(uri, RequestType.Parameter, false), OnQueryChildTableCallback, this);
             request.UserToken = _tableQueryToken;
             DeviceManager.Instance.Request(request);
         }
@@ -680,7 +681,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
                 ShowAllVisibility = Visibility.Collapsed;
             }
             ++_tableQueryToken;
-            RequestContext request = new RequestContext(new RequestArguments(uri, RequestType.PollOnce, false), OnQueryTableCallback, this);
+            RequestContext request = new RequestContext(new RequestArguments(uri, RequestType.Parameter, false), OnQueryTableCallback, this);
             request.UserToken = _tableQueryToken;
             DeviceManager.Instance.Request(request);
         }
@@ -820,7 +821,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
 
             foreach (IParameterTableChildTableInfo info in ActiveTable.ChildTableInfoList)
             {
-                RequestContext context = new RequestContext(new RequestArguments(info.Uri, RequestType.PollOnce, null), OnQueryCallback, this);
+                RequestContext context = new RequestContext(new RequestArguments(info.Uri, RequestType.Parameter, null), OnQueryCallback, this);
                 DeviceManager.Instance.Request(context);
             }
         }

@@ -27,7 +27,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews.Tasks
 			// or cancellation.
 			if (!string.IsNullOrEmpty(_deviceUri))
 			{
-				RequestContext rc = new RequestContext(new RequestArguments(_deviceUri, RequestType.Query), OnQueryDeviceCallback, this);
+				RequestContext rc = new RequestContext(new RequestArguments(_deviceUri, RequestType.Device), OnQueryDeviceCallback, this);
 				if (Log.CanWrite(LogDictionary.Category.TRACE_DEBUG))
 				{
 					Log.Write(LogDictionary.Category.TRACE_DEBUG, string.Format("(Task) : Query Device (Uri={0})",
