@@ -42,5 +42,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
     {
         string Uri { get; }
         string Name { get; }
+        /// <summary>
+        /// The column group the child table belongs to; null (every group) when the CCSP model gives none.
+        /// </summary>
+        string Group { get { return null; } }
     }
 }

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services;
 using System.Dynamic;

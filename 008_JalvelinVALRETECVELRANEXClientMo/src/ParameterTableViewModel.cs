@@ -13,6 +13,7 @@ using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using System.IO;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls;
 using Jalvelin.VALRETEC.VELRANEX.Client.Common.AppInterfaces;
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews

@@ -72,7 +72,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
     /// <summary>
     /// Describes a parameter by its parameter object.
     /// </summary>
-    internal class ParameterObjectDescription : IParameterObjectDescription
+    public class ParameterObjectDescription : IParameterObjectDescription
     {
         #region Public Properties
 

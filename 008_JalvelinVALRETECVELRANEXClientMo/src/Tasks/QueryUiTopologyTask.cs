@@ -45,7 +45,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews.Tasks
 			}
 			if (_device != null)
 			{
-				RequestContext rc = new RequestContext(new RequestArguments(_device.Uri, RequestType.ParameterTree, _device.DisplayName), OnQueryUiTopologyCompleted, this);
+				RequestContext rc = new RequestContext(new RequestArguments(_device.Uri, RequestType.ParameterTree, (object)_device.DisplayName), OnQueryUiTopologyCompleted, this);
 				if (Log.CanWrite(LogDictionary.Category.TRACE_DEBUG))
 				{
 					Log.Write(LogDictionary.Category.TRACE_DEBUG, string.Format("(Task) : Query Ui Topology\n    Device Uri={0}",

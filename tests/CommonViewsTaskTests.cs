@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp;
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
+using Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews.Tasks;
+using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
+using Xunit;
+
+namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
+{
+    /// <summary>
+    /// The views' workflow tasks through DeviceManager against the frame stand-in.
+    /// </summary>
+    [Collection("CcspFrame")]
+    public class CommonViewsTaskTests : IDisposable
+    {
+        private readonly CcspFrameFixture _frame;
+
+        public CommonViewsTaskTests(CcspFrameFixture frame)
+        {
+            _frame = frame;
+            DeviceManager.Instance.Adapters.Clear();
+            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = new CcspAdapter(4517);
+        }
+
+        public void Dispose()
+        {
+            DeviceManager.Instance.Terminate();
+            DeviceManager.Instance.Adapters.Clear();
+        }
+
+        private static void Run(params IWorkflowTask[] tasks)
+        {
+            bool ended = false;
+            var executer = new BasicSequentialWorkflowExecuter();
+            executer.Completed += (s, e) => ended = true;
+            executer.StartTasks(new List<IWorkflowTask>(tasks));
+            CcspJobTests.WaitFor(() => ended);
+        }
+
+        [Fact]
+        public void QueryDeviceThenItsTopologyCompleteWithTheDeviceAndItsFolders()
+        {
+            CcspJobTests.Connected();
+            var device = new QueryDeviceTask(CcspJobTests.Module);
+            var topology = new QueryUiTopologyTask(device);
+            Run(device, topology);
+
+            Assert.Equal("Module A", ((IDevice)device.Result).Name);
+            Assert.Equal("Settings", ((TreeNode<ParameterFolder>)topology.Result).Children[0].Value.Name);
+        }
+    }
+}
