@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services;
 using System.Dynamic;
@@ -170,6 +171,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
                 {
                     _selectedGroup = value;
                     NotifyPropertyChanged("SelectedGroup");
+                    if (ActiveTable != null) UpdateParameterPanelView();
                 }
             }
         }
@@ -408,7 +410,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
             // check.
             _tableQueryToken++;
 
-            RequestContext request = new RequestContext(new RequestArguments(uri, RequestType.GetRequest, false, null), OnQueryTableCallback, this);
+            RequestContext request = new RequestContext(new RequestArguments(uri, RequestType.Parameter, false, null), OnQueryTableCallback, this);
             request.UserToken = _tableQueryToken;
             dm.Request(request);
         }
@@ -455,11 +457,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
                 return;
             }
 
-            if (DeviceAppExt != null)
-            {
-                DeviceAppExt.Dispose();
-            }
-
             SelectedRow = null;
 
             if (ParameterPanelParameters != null)
@@ -489,12 +486,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
             if (_disposed)
             {
                 return;
-            }
-
-            // invalid the DeviceAppExt object for next row.
-            if (DeviceAppExt != null)
-            {
-                DeviceAppExt.Dispose();
             }
 
             SelectedRow = null;
@@ -532,10 +523,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
             Model = this.CreateApplicationExtensionParameter(ActiveTable);
             Model.SetPath();
             _isFavoriteParameter = Model.IsFavorite;
-            if (DeviceAppExt != null)
-            {
-                DeviceAppExt.Dispose();
-            }
 
             AttachToRowChangeEvent(ActiveTable);
 
@@ -691,6 +678,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
                 return;
 
             _disposed = true;
+            if (DeviceAppExt != null)
+                DeviceAppExt.Dispose();
 
             if (_parameterPropertyChangedListener != null)
             {
