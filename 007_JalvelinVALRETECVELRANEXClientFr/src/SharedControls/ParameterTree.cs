@@ -266,7 +266,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                 Uri = this.Device.Uri;
                 // The tree is built asynchronously; OnBuildParameterTreeCompleted sets ItemsSource
                 // when the request finishes, and until then the tree is empty.
-                RequestContext ctx = new RequestContext(new RequestArguments(Device.Uri, RequestType.ParameterTree, Device.DisplayName, null), OnBuildParameterTreeCompleted, this);
+                RequestContext ctx = new RequestContext(new RequestArguments(Device.Uri, RequestType.ParameterTree, (object)Device.DisplayName), OnBuildParameterTreeCompleted, this);
                 DeviceManager.Instance.Request(ctx);
             }
         }
