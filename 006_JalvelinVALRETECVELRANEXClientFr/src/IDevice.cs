@@ -27,7 +27,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
 
         Unmanaged,
 
-        NotConnected
+        NotConnected,
+
+        // states the views test for, as the frame reports them
+        Unlicensed,
+        postInProgress,
+        postFailed,
+        written
     }
 
     public enum DeviceType
@@ -94,6 +100,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         /// </summary>
         /// <returns></returns>
         DeviceType Type();
+
+        /// <summary>
+        /// Sets the name the client shows for this device (DisplayName follows it).
+        /// </summary>
+        void UpdateCustomName(string customName);
 
         /// <summary>
         /// Active alarm state of the device

@@ -225,6 +225,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
                 // Tab "2" opens the faults tab and "1" the default tab.
                 IFrameDeviceContext deviceContext = new FrameSelectedDeviceContext(this.SelectedDevice, _gotoFrameFaultsTabOnInit ? "2" : "1");
                 _gotoFrameFaultsTabOnInit = false;
+                QueryPXUCIPCustomNameParameters();
                 _frameDeviceContainerView = FrameDeviceContainerViewFactory.Create(deviceContext);
             }
 

@@ -7,6 +7,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
     {
         LoadedView,
         Information,
-        Start
+        Start,
+        None
     }
 }

@@ -135,9 +135,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
             public FavoritesViewContext(IDevice device)
             {
                 Device = device;
+                FavoritesService.Instance.OnFavoritesChanged += () => FavoritesChanged?.Invoke(this, EventArgs.Empty);
             }
 
             public IDevice Device { get; private set; }
+
+            public event EventHandler FavoritesChanged;
         }
         #endregion
 

@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
@@ -8,6 +9,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
         public ModuleDeviceContainerView()
         {
             InitializeComponent();
+            // The states stand on the content grid, so they are set there (GoToState on this
+            // control would look in its template and find none).
+            var viewModel = (ModuleDeviceContainerViewModel)Resources["ModuleDeviceContainerViewModel"];
+            viewModel.PropertyChanged += (s, e) => { if (e.PropertyName == "State") VisualStateManager.GoToElementState(ModuleDeviceConfigurationContainer, viewModel.State.ToString(), true); };
         }
 
         public void Dispose()

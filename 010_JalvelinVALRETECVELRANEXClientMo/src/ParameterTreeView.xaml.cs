@@ -43,7 +43,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
 
     public static class ParameterTreeViewFactory
     {
-        public static UserControl Create(IFavoriteViewContext context)
+        public static UserControl Create(IFavoriteViewContext context, bool isFullAccessNoFavoritesModeEnabled = false, string tablePath = "", string parameterPanelItemStyle = "")
         {
             var view = new ParameterTreeView();
             // The view model is the instance declared as a XAML resource, so the context must be
@@ -51,6 +51,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
             // without a context and nothing loads.
             if (view.Resources[ParameterTreeView.ModelName] is ParameterTreeViewModel viewModel)
             {
+                viewModel.IsFullAccessNoFavoritesModeEnabled = isFullAccessNoFavoritesModeEnabled;
+                viewModel.TablePath = tablePath;
+                viewModel.ParameterPanelItemStyle = parameterPanelItemStyle;
                 viewModel.Context = context;
             }
             return view;
@@ -84,6 +87,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
         }
 
         #region Properties
+
+        internal bool IsFullAccessNoFavoritesModeEnabled { get; set; }
+
+        internal string TablePath { get; set; }
+
+        internal string ParameterPanelItemStyle { get; set; }
 
         internal IFavoriteViewContext Context
         {
@@ -214,7 +223,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
 
         private ICurrentUser CurrentUser
         {
-            get { return CurrentUserRetriever.CurrentUser; }
+            get { return CurrentUserRetriever.Instance.CurrentUser; }
         }
 
         #region Hander Methods
@@ -278,8 +287,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
                 this.ParameterControlContent = null;
                 // Both the favourites flag and the parameter flag get the same value, so
                 // favourites and editing are either both enabled or both disabled.
-                var navigationContext = new ParameterControlViewPathNavigationContext(this.Device, this.IsParameterControlEnabled, this.IsParameterControlEnabled, selectedFolder);
-                this.ParameterControlContent = ParameterControlViewFactory.Create(navigationContext);
+                var navigationContext = new ParameterControlViewPathNavigationContext(this.Device, this.IsParameterControlEnabled, this.IsParameterControlEnabled, selectedFolder, TablePath);
+                this.ParameterControlContent = ParameterControlViewFactory.Create(navigationContext, IsFullAccessNoFavoritesModeEnabled, ParameterPanelItemStyle);
             }
         }
         
@@ -349,8 +358,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
         /// </summary>
         private class ParameterControlViewPathNavigationContext : IParameterControlViewContext, IParameterControlViewPathContext, IParameterControlViewPathNavigationContext, IDeviceContext
         {
-            public ParameterControlViewPathNavigationContext(IDevice device, Boolean isFavoritesControlEnabled, Boolean isParameterControlEnabled, TreeNode<ParameterFolder> selectedFolder)
+            public ParameterControlViewPathNavigationContext(IDevice device, Boolean isFavoritesControlEnabled, Boolean isParameterControlEnabled, TreeNode<ParameterFolder> selectedFolder, string tablePath)
             {
+                TablePath = tablePath;
                 Device = device;
                 IsFavoritesControlEnabled = isFavoritesControlEnabled;
                 IsParameterControlEnabled = isParameterControlEnabled;
@@ -368,6 +378,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
             public IParameterInfo ParameterLocation { get; private set; }
 
             public Boolean CanShowHeader { get; private set; }            
+
+            public string TablePath { get; private set; }
             #endregion
 
             /// <summary>

@@ -44,6 +44,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
                 if (_saveEnabled == value) return;
 
                 _saveEnabled = value;
+                NotifyPropertyChanged(SaveEnabledPropertyName);
             }
         }
 

@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using Jalvelin.VALRETEC.VELRANEX.Client.Common.AppInterfaces;
-using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceContracts;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.LogService;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
@@ -99,7 +98,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
         {
             // A missing, offline or unlicensed device clears the selection rather than becoming
             // the target of preset requests.
-            if (e.SelectedDevice == null || e.SelectedDevice.State == DeviceState.Offline || e.SelectedDevice.State == DeviceState.Unlicensed)
+            if (e.SelectedDevice == null || e.SelectedDevice.State == DeviceState.Inactive || e.SelectedDevice.State == DeviceState.Unlicensed)
             {
                 if (SelectedDevice != null)
                 {
@@ -136,7 +135,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
 
             if (e.PropertyName == BindingDictionary.Device.State)
             {
-                if (device.State == DeviceState.Offline || device.State == DeviceState.Unlicensed)
+                if (device.State == DeviceState.Inactive || device.State == DeviceState.Unlicensed)
                 {
                     ((INotifyPropertyChanged)SelectedDevice).PropertyChanged -= OnDevicePropertyChanged;
                     SelectedDevice = null;
@@ -243,10 +242,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
 
 
             _progressDialogModel.TextMessage = String.Format("Loading preset {0} ...", _importExportFileName);
-            var session = DeviceManager.Instance.CreateRequestSession(RequestType.Control, OnClientWritePresetCallback, OnClientWritePresetError);
+            var session = DeviceManager.Instance.CreateRequestSession(RequestType.Preset, OnClientWritePresetCallback, OnClientWritePresetError);
             // SelectedDevice is read at send time and is not null-checked, so a device dropped
             // after the dialog opened makes this line throw.
-            var request = new RequestArguments(SelectedDevice.Uri, RequestType.Control, PresetCommand.ClientWrite, content, null);
+            var request = new RequestArguments(SelectedDevice.Uri, RequestType.Preset, PresetCommand.ClientWrite, content, null);
             session.Request(request);
         }
 
@@ -336,8 +335,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
                 _progressDialogModel.TextMessage = String.Format("Saving preset to {0} ...", _importExportFileName);
             }
 
-            var session = DeviceManager.Instance.CreateRequestSession(RequestType.Control, OnClientReadPresetCallback, OnClientReadPresetError);
-            var request = new RequestArguments(SelectedDevice.Uri, RequestType.Control, PresetCommand.ClientRead, null, null);
+            var session = DeviceManager.Instance.CreateRequestSession(RequestType.Preset, OnClientReadPresetCallback, OnClientReadPresetError);
+            var request = new RequestArguments(SelectedDevice.Uri, RequestType.Preset, PresetCommand.ClientRead, null, null);
             session.Request(request);
         }
 

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Containers
 {
@@ -14,6 +15,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Containers
         {
             //Call to framework class to initialize controls
             InitializeComponent();
+            // The tree highlights the selected device, the frame controller when none is chosen.
+            var behavior = new SelectFrameControllerBehavior();
+            BindingOperations.SetBinding(behavior, SelectDeviceTreeDeviceBehavior.SelectedDeviceProperty, new Binding("SelectedDevice") { Source = DataContext });
+            behavior.Attach(DeviceTree);
         }
     }
 }

@@ -157,7 +157,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Containers
                     return;
                 // Passing this view model as the token is what makes OnQueryDeviceCallback run
                 // with the device that was found.
-                var context = new RequestContext(new RequestArguments(identity, RequestType.Go, null, null), OnQueryDeviceCallback, this);
+                var context = new RequestContext(new RequestArguments(identity, RequestType.Device, null, null), OnQueryDeviceCallback, this);
                 DeviceManager.Instance.Request(context);
             }
         }

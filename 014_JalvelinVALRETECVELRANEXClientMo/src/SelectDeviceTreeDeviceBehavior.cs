@@ -153,7 +153,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Containers
     {
       if (AssociatedObject != null)
       {
-        AssociatedObject.SelectItem(selectedItem);
+        AssociatedObject.SelectItem(selectedItem == null ? null : selectedItem.Value.Uri);
       }
     }
 

@@ -117,6 +117,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Devices
                 d.DynamicInvoke(args);
         }
 
+        public void UpdateCustomName(string customName)
+        {
+            var properties = new PropertyDictionary();
+            properties.Add(BindingDictionary.Device.CustomName, customName);
+            Notify(Uri, properties);
+        }
+
         /// <summary>
         /// Data that is not a PropertyDictionary becomes null here, and Update will then throw when
         /// it calls Get on it.
