@@ -8,7 +8,6 @@ using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews.Tasks;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
-using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure.Services;
 
 using System.Windows.Input;
 
