@@ -14,7 +14,6 @@ using System.Windows.Controls.Primitives;
 using Jalvelin.VALRETEC.VELRANEX.Client.Common.AppInterfaces;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
-using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure.Services;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services;
 using Jalvelin.VALRETEC.Toolkit.Silverlight.Controls;
 using Jalvelin.VALRETEC.Toolkit.Silverlight.Core.Converters;
@@ -660,10 +659,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
             {
                 foreach (IParameterObjectDescription paraObj in Parameters)
                 {
-                    // Every parameter must implement INotifyDataErrorInfo, or this cast throws.
+                    // A parameter that keeps no error information (INotifyDataErrorInfo) has none.
                     // The first parameter with errors opens one dialog and returns false. The
                     // answer is handled later in OnParamWithErrorDialogClosed.
-                    if (paraObj != null && paraObj.Parameter != null && ((INotifyDataErrorInfo)paraObj.Parameter).HasErrors)
+                    if (paraObj != null && paraObj.Parameter is INotifyDataErrorInfo && ((INotifyDataErrorInfo)paraObj.Parameter).HasErrors)
                     {
                         YesNoMessageBox.Show(_paramWithErrorDialogClosed, "There are errors in setting parameter value(s) on this page.\nWould you like to drop the changes?", "Configuration");
 
@@ -686,9 +685,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                 // A null parameter matches every item, so the first focusable editor gets focus.
                 if (param == null || (item.DataContext as ParameterAppExtension<IParameter>).ParameterModel == param)
                 {
-                    // The editor is the second grid child because PrepareContainerForItemOverride
-                    // adds the error textbox first.
-                    Control control = (item.Content as System.Windows.Controls.Grid).Children[1] as Control;
+                    // The editor is the last grid child: PrepareContainerForItemOverride adds the
+                    // error textbox first, and a table's button alone.
+                    Control control = (item.Content as System.Windows.Controls.Grid).Children.OfType<Control>().Last();
                     if ((control.Visibility == Visibility.Visible) && (control.IsEnabled) && (control.IsTabStop))
                     {
                         control.Focus();
@@ -740,7 +739,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
             {
                 // This query is lazy. It is evaluated again by each Count, ElementAt and foreach,
                 // so it reflects the errors at that moment.
-                IEnumerable<IParameterObjectDescription> paramsWithErrors = this.Parameters.Where(p => ((INotifyDataErrorInfo)p.Parameter).HasErrors);
+                IEnumerable<IParameterObjectDescription> paramsWithErrors = this.Parameters.Where(p => p != null && p.Parameter is INotifyDataErrorInfo && ((INotifyDataErrorInfo)p.Parameter).HasErrors);
 
                 if (dlg.DialogResult == true)  // User wants to drop the changes
                 {
@@ -864,7 +863,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                         IParameterString paramAsString = param.ParameterModel as IParameterString;
                         // Password parameters stay masked and disabled rather than being shown as
                         // plain text.
-                        if (paramAsString != null && paramAsString.PreferControlType == ControlType.Password)
+                        if (paramAsString != null && paramAsString.PreferControlType == ControlType.PasswordBox)
                         {
                             // create readonly password box instead of the regular textbox, to display as ***** only
                             control = new PasswordBox { DataContext = paramAsString, PasswordChar = '*', IsEnabled = false };
@@ -885,7 +884,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                     {
                         IParameterString paramAsString = param.ParameterModel as IParameterString;
                         if (paramAsString != null
-                            && paramAsString.PreferControlType == ControlType.Hyperlink)
+                            && paramAsString.PreferControlType == ControlType.HyperlinkButton)
                         {
                             var hyperLinkButton = new Button();
 
@@ -945,7 +944,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                                                 });
                         switch (rangedParam.PreferControlType)
                         {
-                            case ControlType.Input:
+                            case ControlType.EditBox:
                             {
                                 var spinner = new VelranexNumericSpinner { DetachSpinButtons = false };
                                 spinner.DataContext = rangedParam;
@@ -1034,7 +1033,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                         IParameterEnum enumParam = param.ParameterModel as IParameterEnum;
                         switch (enumParam.PreferControlType)
                         {
-                            case ControlType.ButtonShowLast:
+                            case ControlType.RadioButton:
                                 Button button = new Button();
                                 button.DataContext = enumParam;
                                 string content = "(N/A)";
@@ -1313,7 +1312,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
 
                 if (OpenTableRequested != null)
                 {
-                    OpenTableRequested(this, new ParameterPanelOpenTableEventArgs(button.Tag as string));
+                    OpenTableRequested(this, new ParameterPanelOpenTableEventArgs(((ParameterAppExtension<IParameter>)button.Tag).ParameterModel.Uri));
                 }
             }
         }
@@ -1406,7 +1405,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                     var requests = new List<RequestContext>();
                     foreach (var parameterUri in this.ParameterUris)
                     {
-                        RequestContext context = new RequestContext(new RequestArguments(parameterUri.Uri, RequestType.Query),
+                        RequestContext context = new RequestContext(new RequestArguments(parameterUri.Uri, RequestType.Parameter),
                             OnParameterQueryCompleted);
                         requests.Add(context);
                         // Maps the URI to the slot index it is about to take. For example, with
