@@ -128,10 +128,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
             // this base to form each query URI.
             var frameUriBase = HostFrameInfo.Instance.FrameUri + ":1.0.0.0.";
             var requests = new List<RequestContext>();
-            RequestContext request = new RequestContext(new RequestArguments(frameUriBase + _pxucipCustomNameFrameDescriptionId, RequestType.Query), OnQueryPXUCIPCustomNameParametersCallback, this);
+            RequestContext request = new RequestContext(new RequestArguments(frameUriBase + _pxucipCustomNameFrameDescriptionId, RequestType.Parameter), OnQueryPXUCIPCustomNameParametersCallback, this);
             requests.Add(request);
 
-            request = new RequestContext(new RequestArguments(frameUriBase + _pxucipCustomNameModuleNameId, RequestType.Query), OnQueryPXUCIPCustomNameParametersCallback, this);
+            request = new RequestContext(new RequestArguments(frameUriBase + _pxucipCustomNameModuleNameId, RequestType.Parameter), OnQueryPXUCIPCustomNameParametersCallback, this);
             requests.Add(request);
 
             DeviceManager.Instance.Request(requests);

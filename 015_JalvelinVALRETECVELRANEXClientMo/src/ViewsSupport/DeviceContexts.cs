@@ -4,14 +4,6 @@ using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
 {
     /// <summary>
-    /// The device a view shows.
-    /// </summary>
-    public interface IDeviceContext
-    {
-        IDevice Device { get; }
-    }
-
-    /// <summary>
     /// The frame view's device and the tab it opens on ("1" the default tab, "2" the faults tab).
     /// </summary>
     public interface IFrameDeviceContext : IDeviceContext
