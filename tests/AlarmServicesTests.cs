@@ -71,14 +71,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
                 CcspJobTests.WaitFor(() => services.IsAlarmServiceReady);
                 int events = services.AllEventList.Count;
 
-                _frame.Frame.Change("1.1.2.1.2", PropType.ALARMACTIVE, 1);
+                _frame.Frame.Change("1.0.2.1.2", PropType.ALARMACTIVE, 1);
                 CcspJobTests.WaitFor(() => services.AllEventList.Count == events + 1);
                 Assert.Equal("Temperature", services.AllEventList.Last().Alarm.Name);
-                Assert.Equal(1, ((AlarmServices.MonitorData)services.FindObjectIDTreeNode(CcspJobTests.Host + ":1.1.2").UserData).MinorAlarmCount);
+                Assert.Equal(1, ((AlarmServices.MonitorData)services.FindObjectIDTreeNode(CcspJobTests.Host + ":1.0.2").UserData).MinorAlarmCount);
             }
             finally
             {
-                _frame.Frame.Change("1.1.2.1.2", PropType.ALARMACTIVE, 0);
+                _frame.Frame.Change("1.0.2.1.2", PropType.ALARMACTIVE, 0);
                 DeviceManager.Instance.Terminate();
                 DeviceManager.Instance.Adapters.Clear();
             }

@@ -103,14 +103,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             var changes = new List<NotificationArguments>();
             monitor.OnObjectChanged = (na, obj) => { if (obj == alarm) changes.Add(na); };
 
-            _frame.Frame.Change("1.1.1.1.1", PropType.ALARMACTIVE, 1);
+            _frame.Frame.Change("1.0.1.1.1", PropType.ALARMACTIVE, 1);
             WaitFor(() => changes.Count == 1 && alarm.Device.ActiveAlarmState == DeviceActiveAlarmState.Critical);
             Assert.True(alarm.Active);
             Assert.False(string.IsNullOrEmpty(alarm.TimeIssued));
             Assert.Equal(Module, changes[0].Uri);
             Assert.Equal(NotificationType.ActiveAlarmListChanged, changes[0].NotificationType);
 
-            _frame.Frame.Change("1.1.1.1.1", PropType.ALARMACTIVE, 0);
+            _frame.Frame.Change("1.0.1.1.1", PropType.ALARMACTIVE, 0);
             WaitFor(() => changes.Count == 2 && alarm.Device.ActiveAlarmState == DeviceActiveAlarmState.None);
             Assert.False(alarm.Active);
             Assert.Equal("", alarm.TimeIssued);
@@ -119,22 +119,22 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         [Fact]
         public void AlarmPropertiesSetOrChangedOnTheFrameComeBackAsUpdates()
         {
-            Topology(Host + ":1.1.2");
-            var alarm = Request<IAlarm>(Host + ":1.1.2.1.2", RequestType.Alarm);
+            Topology(Host + ":1.0.2");
+            var alarm = Request<IAlarm>(Host + ":1.0.2.1.2", RequestType.Alarm);
             try
             {
                 Assert.True(DeviceManager.Instance.Assign(alarm.Uri, 1, false, BindingDictionary.Alarm.Acknowledge));
                 Assert.True(DeviceManager.Instance.Assign(alarm.Uri, 150, false, BindingDictionary.Alarm.Trigger));
                 WaitFor(() => alarm.Acknowledge && alarm.Trigger == 15.0);
-                Assert.Equal(1, _frame.Frame.Ccsp.Query("1.1.2.1.2")[PropType.ALARMACK]);
-                _frame.Frame.Change("1.1.2.1.2", PropType.ALARMFLAGS, (int)AlarmMask.HIDDEN);
+                Assert.Equal(1, _frame.Frame.Ccsp.Query("1.0.2.1.2")[PropType.ALARMACK]);
+                _frame.Frame.Change("1.0.2.1.2", PropType.ALARMFLAGS, (int)AlarmMask.HIDDEN);
                 WaitFor(() => alarm.Hidden);
             }
             finally
             {
-                _frame.Frame.Ccsp.Set("1.1.2.1.2", PropType.ALARMFLAGS, 0, false);
-                _frame.Frame.Ccsp.Set("1.1.2.1.2", PropType.ALARMACK, 0, false);
-                _frame.Frame.Ccsp.Set("1.1.2.1.2", PropType.HYSTRIGGER, 125, false);
+                _frame.Frame.Ccsp.Set("1.0.2.1.2", PropType.ALARMFLAGS, 0, false);
+                _frame.Frame.Ccsp.Set("1.0.2.1.2", PropType.ALARMACK, 0, false);
+                _frame.Frame.Ccsp.Set("1.0.2.1.2", PropType.HYSTRIGGER, 125, false);
             }
         }
 
@@ -204,30 +204,30 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         [Fact]
         public void PresetAndMethodCallsTheFrameRefusesAreAnsweredWithAnError()
         {
-            Connected(Host + ":1.1.0");
+            Connected(Host + ":1.0.0");
             Connected();
 
             Assert.StartsWith("Failed to load the preset.", Command(Module + ".Device.999", RequestType.Preset, PresetCommand.Load) as string);
             Assert.IsType<CcspError>(Command(Module, RequestType.Preset, PresetCommand.ClientWrite, new byte[] { 1, 2, 3 }));
-            Assert.Equal("Method call failed: FactoryRecall.", Command(Host + ":1.1.0", RequestType.Method, MethodCommand.FactoryRecall));
+            Assert.Equal("Method call failed: FactoryRecall.", Command(Host + ":1.0.0", RequestType.Method, MethodCommand.FactoryRecall));
         }
 
         [Fact]
         public void AlarmRequestsBeforeTheTopologyOrOnAnInactiveDeviceAreAnsweredWithAnError()
         {
-            Connected(Host + ":1.1.2");
-            Assert.Equal(ErrorMessage.AlarmTopologyNotAvailable, Request<CcspError>(Host + ":1.1.2.1.1", RequestType.Alarm).Message);
-            Topology(Host + ":1.1.2");
-            Assert.Equal(ErrorMessage.AlarmNull, Request<CcspError>(Host + ":1.1.2.1.9", RequestType.Alarm).Message);
+            Connected(Host + ":1.0.2");
+            Assert.Equal(ErrorMessage.AlarmTopologyNotAvailable, Request<CcspError>(Host + ":1.0.2.1.1", RequestType.Alarm).Message);
+            Topology(Host + ":1.0.2");
+            Assert.Equal(ErrorMessage.AlarmNull, Request<CcspError>(Host + ":1.0.2.1.9", RequestType.Alarm).Message);
             try
             {
-                _frame.Frame.Change("1.1.2", PropType.DEVSTATE, (int)DeviceState.Inactive);
-                WaitFor(() => Request(Host + ":1.1.2.1.1", RequestType.Alarm) is CcspError);
-                Assert.Equal(ErrorMessage.DeviceInactive, Request<CcspError>(Host + ":1.1.2", RequestType.AlarmTopology).Message);
+                _frame.Frame.Change("1.0.2", PropType.DEVSTATE, (int)DeviceState.Inactive);
+                WaitFor(() => Request(Host + ":1.0.2.1.1", RequestType.Alarm) is CcspError);
+                Assert.Equal(ErrorMessage.DeviceInactive, Request<CcspError>(Host + ":1.0.2", RequestType.AlarmTopology).Message);
             }
             finally
             {
-                _frame.Frame.Ccsp.Set("1.1.2", PropType.DEVSTATE, Frame.CcspFrame.StateManaged, false);
+                _frame.Frame.Ccsp.Set("1.0.2", PropType.DEVSTATE, Frame.CcspFrame.StateManaged, false);
             }
         }
     }

@@ -43,7 +43,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
     public class CcspJobTests : IDisposable
     {
         public const string Host = "127.0.0.1";
-        public const string Module = Host + ":1.1.1";
+        public const string Module = Host + ":1.0.1";
         private readonly CcspFrameFixture _frame;
 
         public CcspJobTests(CcspFrameFixture frame)
@@ -121,10 +121,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             Assert.True(Request<IConnection>(Host, RequestType.Connect).IsConnected);
             TreeNode<IDevice> frame = Request<SystemTreeMonitor>(Host + ":1", RequestType.System).Tree;
 
-            Assert.Equal(Host + ":1.1.0", frame.Value.Uri);
+            Assert.Equal(Host + ":1.0.0", frame.Value.Uri);
             Assert.Equal(0, frame.Value.ObjectId);
             Assert.Equal("Frame Controller", frame.Value.Name);
-            Assert.Equal(new[] { Host + ":1.1.1", Host + ":1.1.2" }, frame.Children.Select(c => c.Value.Uri));
+            Assert.Equal(new[] { Host + ":1.0.1", Host + ":1.0.2" }, frame.Children.Select(c => c.Value.Uri));
             Assert.Equal(new[] { "Module A", "Module B" }, frame.Children.Select(c => c.Value.Name));
             Assert.Equal(new[] { 7, 8 }, frame.Children.Select(c => c.Value.ProductId));
         }
@@ -201,9 +201,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         [Fact]
         public void AssignAbsoluteAndRelativeComeBackAsUpdates()
         {
-            Connected(Host + ":1.1.2");
-            var range = Request<IParameterRange>(Host + ":1.1.2.0.0", RequestType.Parameter);
-            var label = Request<IParameterString>(Host + ":1.1.2.0.2", RequestType.Parameter);
+            Connected(Host + ":1.0.2");
+            var range = Request<IParameterRange>(Host + ":1.0.2.0.0", RequestType.Parameter);
+            var label = Request<IParameterString>(Host + ":1.0.2.0.2", RequestType.Parameter);
 
             Assert.True(DeviceManager.Instance.Assign(range.Uri, 42));
             WaitFor(() => Equals(range.Value, 42));
@@ -211,15 +211,15 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             WaitFor(() => Equals(range.Value, 43));
             Assert.True(DeviceManager.Instance.Assign(label.Uri, "Studio"));
             WaitFor(() => Equals(label.Value, "Studio"));
-            Assert.Equal(43, _frame.Frame.Ccsp.Query("1.1.2.0.0")[PropType.INTVALUE]);
+            Assert.Equal(43, _frame.Frame.Ccsp.Query("1.0.2.0.0")[PropType.INTVALUE]);
         }
 
         [Fact]
         public void PollReadsAValueTheFrameChanged()
         {
-            Connected(Host + ":1.1.0");
-            var range = Request<IParameterRange>(Host + ":1.1.0.0.0", RequestType.Parameter);
-            _frame.Frame.Ccsp.Set("1.1.0.0.0", PropType.INTVALUE, 77, false);
+            Connected(Host + ":1.0.0");
+            var range = Request<IParameterRange>(Host + ":1.0.0.0.0", RequestType.Parameter);
+            _frame.Frame.Ccsp.Set("1.0.0.0.0", PropType.INTVALUE, 77, false);
 
             Assert.True(DeviceManager.Instance.Poll(range.Uri, null));
             WaitFor(() => Equals(range.Value, 77));

@@ -35,7 +35,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         public void FavouritesAreSavedToTheUsersFileOnTheFrame()
         {
             FavoritesService service = FavoritesService.Instance;
-            service.UpdateFavorite("127.0.0.1:1.1.1.501", true);
+            service.UpdateFavorite("127.0.0.1:1.0.1.501", true);
             Assert.True(service.IsSaveFavoritesEnabled);
 
             var done = new ManualResetEventSlim();
@@ -61,13 +61,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             service.OnFavoritesChanged += count;
             try
             {
-                service.UpdateFavorite("127.0.0.1:1.1.2.7", true);
-                service.UpdateFavorite("127.0.0.1:1.1.2.7", true);
-                Assert.True(service.IsFavorite("127.0.0.1:1.1.2.7"));
-                Assert.False(service.IsFavorite("127.0.0.1:1.1.1.7"));
-                service.UpdateFavorite("127.0.0.1:1.1.2.7", false);
+                service.UpdateFavorite("127.0.0.1:1.0.2.7", true);
+                service.UpdateFavorite("127.0.0.1:1.0.2.7", true);
+                Assert.True(service.IsFavorite("127.0.0.1:1.0.2.7"));
+                Assert.False(service.IsFavorite("127.0.0.1:1.0.1.7"));
+                service.UpdateFavorite("127.0.0.1:1.0.2.7", false);
                 service.UpdateFavorite("127.0.0.1", true);
-                Assert.False(service.IsFavorite("127.0.0.1:1.1.2.7"));
+                Assert.False(service.IsFavorite("127.0.0.1:1.0.2.7"));
                 Assert.Equal(2, changes);
             }
             finally

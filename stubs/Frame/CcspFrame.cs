@@ -1,7 +1,7 @@
 // Stand-in for the frame's object store as the CCSP side of the frame (FrameStandIn.Ccsp.cs)
 // answers from it: a small frame in memory, written from what the client's helpers ask and parse.
-// System root "1" holds the frame "1.1"; the frame holds its controller (slot 0) and two modules
-// (slots 1 and 2). Each device "1.1.<slot>" has parameters "<device>.0.<n>": 0 a range, 1 an enum
+// System root "1" holds the frame "1.0"; the frame holds its controller (slot 0) and two modules
+// (slots 1 and 2). Each device "1.0.<slot>" has parameters "<device>.0.<n>": 0 a range, 1 an enum
 // (its labels are the enum object "<device>.2.0"), 2 a string, 3 a table with a key, a range, an
 // enum and a string column and rows 0, 1 and 3 (cells "<table>.<column>.<row>"), and a parameter
 // tree with the folders "Settings" (parameters 0-2) and "Inputs" (the table). Each device also
@@ -26,13 +26,13 @@ namespace Frame
 
         public CcspFrame()
         {
-            Invoke("1", PropType.SYSTEM_TOPOLOGY, SystemRecord(1, "Frame"));
-            Invoke("1.1", PropType.SYSTEM_TOPOLOGY, new byte[0]);
-            Invoke("1.1", PropType.FRAME_TOPOLOGY, Concat(FrameRecord(0, 100, 1, "2.1", "Frame Controller"),
+            Invoke("1", PropType.SYSTEM_TOPOLOGY, SystemRecord(0, "Frame"));
+            Invoke("1.0", PropType.SYSTEM_TOPOLOGY, new byte[0]);
+            Invoke("1.0", PropType.FRAME_TOPOLOGY, Concat(FrameRecord(0, 100, 1, "2.1", "Frame Controller"),
                 FrameRecord(1, 200, 7, "1.4", "Module A"), FrameRecord(2, 200, 8, "1.5", "Module B")));
-            AddDevice("1.1.0", "Frame Controller");
-            AddDevice("1.1.1", "Module A");
-            AddDevice("1.1.2", "Module B");
+            AddDevice("1.0.0", "Frame Controller");
+            AddDevice("1.0.1", "Module A");
+            AddDevice("1.0.2", "Module B");
             _defaults = Values(Devices);
         }
 

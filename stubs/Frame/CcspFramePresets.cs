@@ -16,7 +16,7 @@ namespace Frame
 {
     public sealed partial class CcspFrame
     {
-        private static readonly string[] Devices = { "1.1.0", "1.1.1", "1.1.2" };
+        private static readonly string[] Devices = { "1.0.0", "1.0.1", "1.0.2" };
 
         private sealed class Preset
         {
