@@ -33,6 +33,11 @@ namespace Frame
             AddDevice("1.0.0", "Frame Controller");
             AddDevice("1.0.1", "Module A");
             AddDevice("1.0.2", "Module B");
+            // The frame's description and name, which the device views show beside a custom name.
+            Add("1.0.0.0.1287", PropType.OBJTYPE, (int)ObjType.String, PropType.NAME, "Frame Description", PropType.PARAMFLAGS, (int)ParamMask.ENABLE,
+                PropType.STRVALUE, "Studio frame", PropType.STRMAXLEN, 32);
+            Add("1.0.0.0.14", PropType.OBJTYPE, (int)ObjType.String, PropType.NAME, "Frame Name", PropType.PARAMFLAGS, (int)ParamMask.ENABLE,
+                PropType.STRVALUE, "Frame 1", PropType.STRMAXLEN, 32);
             _defaults = Values(Devices);
         }
 
