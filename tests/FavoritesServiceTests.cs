@@ -1,36 +1,14 @@
 using System;
 using System.IO;
-using System.Net;
 using System.Threading;
-using Frame;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
-using Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
 using Xunit;
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
 {
-    public class FavoritesServiceTests : IDisposable
+    public class FavoritesServiceTests : FrameFilesTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "fav-" + Guid.NewGuid().ToString("N"));
-        private readonly FrameStandIn _frame;
-
-        public FavoritesServiceTests()
-        {
-            Directory.CreateDirectory(Path.Combine(_folder, "user"));
-            _frame = new FrameStandIn(IPAddress.Loopback, _folder, 8080);
-            _frame.Start();
-            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.VelranexFtp] = new VelranexFtpAdapter();
-            HostFrameInfo.Instance.FrameUri = "127.0.0.1";
-        }
-
-        public void Dispose()
-        {
-            DeviceManager.Instance.Adapters.Clear();
-            _frame.Dispose();
-            Directory.Delete(_folder, true);
-        }
-
         [Fact]
         public void FavouritesAreSavedToTheUsersFileOnTheFrame()
         {

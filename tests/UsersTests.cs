@@ -1,37 +1,20 @@
 using System;
 using System.IO;
-using System.Net;
 using System.Threading;
-using Frame;
 using Jalvelin.VALRETEC.VELRANEX.Client.Common.AppInterfaces;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
-using Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
 using Xunit;
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
 {
-    public class UsersTests : IDisposable
+    public class UsersTests : FrameFilesTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "users-" + Guid.NewGuid().ToString("N"));
         private readonly string _usersXml;
-        private readonly FrameStandIn _frame;
 
         public UsersTests()
         {
             _usersXml = Path.Combine(_folder, "user", "users.xml");
-            Directory.CreateDirectory(Path.GetDirectoryName(_usersXml));
-            _frame = new FrameStandIn(IPAddress.Loopback, _folder, 8080);
-            _frame.Start();
-            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.VelranexFtp] = new VelranexFtpAdapter();
-            HostFrameInfo.Instance.FrameUri = "127.0.0.1";
-        }
-
-        public void Dispose()
-        {
-            DeviceManager.Instance.Adapters.Clear();
-            _frame.Dispose();
-            Directory.Delete(_folder, true);
         }
 
         private static bool? Load(UserProfileManager manager)
