@@ -558,7 +558,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         Error = FailConnect,
         Failed = Fail,
         Completed = Complete,
-        Done = Complete,
-        Canceled = Cancelled
+        Done = Complete
     }
 }
