@@ -1201,23 +1201,23 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 return false;
 
             int nOriginalState = (param.Value is int) ? (int)param.Value : -1;
-            if (nOriginalState == (int)XcStatus.Mute)
+            if (nOriginalState == (int)DeviceStates.Muted)
                 return false;
 
             int nNewState = -1;
             if (properties.TryGetValue<int>(BindingDictionary.Parameter.Value, out nNewState))
             {
                 // Going into Mute, or being in Mute already, needs no simulation.
-                if (nOriginalState != (int)XcStatus.Mute && nNewState == (int)XcStatus.Mute)
+                if (nOriginalState != (int)DeviceStates.Muted && nNewState == (int)DeviceStates.Muted)
                     return false;
 
-                if (nOriginalState != (int)XcStatus.Mute && nNewState != (int)XcStatus.Mute)
+                if (nOriginalState != (int)DeviceStates.Muted && nNewState != (int)DeviceStates.Muted)
                 {
                     // The model is first forced to Mute, then after 250 ms set to the real new
                     // value, so listeners see the Mute transition. Sleep blocks the calling thread
                     // for that time.
                     PropertyDictionary prop = new PropertyDictionary();
-                    prop.Add(BindingDictionary.Parameter.Value, (int)XcStatus.Mute);
+                    prop.Add(BindingDictionary.Parameter.Value, (int)DeviceStates.Muted);
                     _dataModel.Update<Parameter>(uri, prop);
                     Thread.Sleep(250);
 

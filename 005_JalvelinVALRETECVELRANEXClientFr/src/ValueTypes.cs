@@ -95,15 +95,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
     }
 
     /// <summary>
-    /// Values of the frame controller's "Xc Status" parameter; Mute has the number of
-    /// DeviceStates.Muted.
-    /// </summary>
-    internal enum XcStatus
-    {
-        Mute = 0x03,
-    }
-
-    /// <summary>
     /// OBJTYPE of a pushed table row object ("table.column.row" without a cell value): it carries
     /// no object type, so it reads as 0, unlike a cell which carries its cell type.
     /// </summary>
