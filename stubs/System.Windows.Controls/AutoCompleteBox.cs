@@ -151,7 +151,6 @@ namespace System.Windows.Controls
                 // Opened from outside (not by typing) the drop-down offers every entry.
                 if (box._filter == null)
                 {
-                    box._filter = null;
                     box.FillSelector();
                 }
                 box.OnDropDownOpened(new RoutedPropertyChangedEventArgs<bool>(false, true));

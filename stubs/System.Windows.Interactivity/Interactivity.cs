@@ -54,20 +54,11 @@ namespace System.Windows.Interactivity
     }
 
     /// <summary>
-    /// An action on a target: TargetObject where one is set, else the associated object.
+    /// An action on a target: the associated object.
     /// </summary>
     public abstract class TargetedTriggerAction<T> : TriggerAction<DependencyObject> where T : class
     {
-        public static readonly DependencyProperty TargetObjectProperty =
-            DependencyProperty.Register("TargetObject", typeof(object), typeof(TargetedTriggerAction<T>), new PropertyMetadata(null, OnTargetObjectChanged));
-
         private T _target;
-
-        public object TargetObject
-        {
-            get { return GetValue(TargetObjectProperty); }
-            set { SetValue(TargetObjectProperty, value); }
-        }
 
         protected T Target
         {
@@ -87,16 +78,11 @@ namespace System.Windows.Interactivity
         private void UpdateTarget()
         {
             T oldTarget = _target;
-            _target = (TargetObject ?? base.AssociatedObject) as T;
+            _target = base.AssociatedObject as T;
             if (!ReferenceEquals(oldTarget, _target))
             {
                 OnTargetChanged(oldTarget, _target);
             }
-        }
-
-        private static void OnTargetObjectChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ((TargetedTriggerAction<T>)d).UpdateTarget();
         }
     }
 
@@ -138,21 +124,7 @@ namespace System.Windows.Interactivity
             OnAttached();
         }
 
-        public void Detach()
-        {
-            OnDetaching();
-            foreach (TriggerAction action in Actions)
-            {
-                action.AssociatedObject = null;
-            }
-            AssociatedObject = null;
-        }
-
         protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
         {
         }
 
@@ -171,10 +143,6 @@ namespace System.Windows.Interactivity
     /// </summary>
     public abstract class EventTriggerBase<T> : TriggerBase where T : class
     {
-        private EventInfo _event;
-        private Delegate _handler;
-        private object _source;
-
         protected abstract string GetEventName();
 
         protected virtual void OnEvent(EventArgs eventArgs)
@@ -184,24 +152,14 @@ namespace System.Windows.Interactivity
 
         protected override void OnAttached()
         {
-            _source = AssociatedObject as T;
+            T source = AssociatedObject as T;
             string eventName = GetEventName();
-            _event = _source == null ? null : _source.GetType().GetEvent(eventName);
-            if (_event == null)
+            EventInfo e = source == null ? null : source.GetType().GetEvent(eventName);
+            if (e == null)
             {
                 throw new ArgumentException(String.Format("{0} has no event {1}", AssociatedObject.GetType().Name, eventName));
             }
-            _handler = Delegate.CreateDelegate(_event.EventHandlerType, this, typeof(EventTriggerBase<T>).GetMethod(nameof(OnSourceEvent), BindingFlags.NonPublic | BindingFlags.Instance));
-            _event.AddEventHandler(_source, _handler);
-        }
-
-        protected override void OnDetaching()
-        {
-            if (_event != null)
-            {
-                _event.RemoveEventHandler(_source, _handler);
-                _event = null;
-            }
+            e.AddEventHandler(source, Delegate.CreateDelegate(e.EventHandlerType, this, typeof(EventTriggerBase<T>).GetMethod(nameof(OnSourceEvent), BindingFlags.NonPublic | BindingFlags.Instance)));
         }
 
         private void OnSourceEvent(object sender, EventArgs e)
@@ -235,12 +193,6 @@ namespace System.Windows.Interactivity
         {
             AssociatedObject = associatedObject;
             OnAttached();
-        }
-
-        public void Detach()
-        {
-            OnDetaching();
-            AssociatedObject = null;
         }
 
         protected virtual void OnAttached()
