@@ -15,22 +15,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
     /// found them.
     /// </summary>
     [Collection("CcspFrame")]
-    public class CcspAlarmPresetTests : IDisposable
+    public class CcspAlarmPresetTests : CcspFrameTests
     {
         private const string Alarm1 = Module + ".1.1";
-        private readonly CcspFrameFixture _frame;
 
-        public CcspAlarmPresetTests(CcspFrameFixture frame)
+        public CcspAlarmPresetTests(CcspFrameFixture frame) : base(frame)
         {
-            _frame = frame;
-            DeviceManager.Instance.Adapters.Clear();
-            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = new CcspAdapter(4517);
-        }
-
-        public void Dispose()
-        {
-            DeviceManager.Instance.Terminate();
-            DeviceManager.Instance.Adapters.Clear();
         }
 
         /// <summary>
@@ -227,7 +217,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             }
             finally
             {
-                _frame.Frame.Ccsp.Set("1.0.2", PropType.DEVSTATE, Frame.CcspFrame.StateManaged, false);
+                _frame.Frame.Ccsp.Set("1.0.2", PropType.DEVSTATE, (int)DeviceState.Managed, false);
             }
         }
     }

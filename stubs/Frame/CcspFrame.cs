@@ -13,14 +13,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp;
+using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 
 namespace Frame
 {
     public sealed partial class CcspFrame
     {
-        // DeviceState numbers as the client reads DEVSTATE.
-        public const int StateManaged = 6;
-
         private readonly Dictionary<string, Dictionary<PropType, object>> _objects = new Dictionary<string, Dictionary<PropType, object>>();
         private readonly Dictionary<string, Dictionary<PropType, byte[][]>> _invokes = new Dictionary<string, Dictionary<PropType, byte[][]>>();
 
@@ -40,8 +38,6 @@ namespace Frame
                 PropType.STRVALUE, "Frame 1", PropType.STRMAXLEN, 32);
             _defaults = Values(Devices);
         }
-
-        public object Sync { get { return _objects; } }
 
         /// <summary>
         /// The properties of an object (a copy), or null when there is no such object.
@@ -117,7 +113,7 @@ namespace Frame
         private void AddDevice(string d, string name)
         {
             const int visible = (int)ParamMask.ENABLE;
-            Add(d, PropType.OBJTYPE, (int)ObjType.Device, PropType.NAME, name, PropType.DEVSTATE, StateManaged,
+            Add(d, PropType.OBJTYPE, (int)ObjType.Device, PropType.NAME, name, PropType.DEVSTATE, (int)DeviceState.Managed,
                 PropType.VERSION, "1.0", PropType.SERIALNUM, "SN-" + d, PropType.CUSTOMNAME, "", PropType.DEVFEATURES, 1);
             Invoke(d, PropType.DEVFEATURE_INFO, Encoding.UTF8.GetBytes("HELP:HTTP:127.0.0.1/help"));
             Invoke(d, PropType.DEVICE_INFO, Encoding.UTF8.GetBytes(name + " information"));
@@ -125,8 +121,6 @@ namespace Frame
             // Parameter tree: next folder 1, its parameters 0, 1, 2; leaf to folder 2 beside it, its table 3.
             Invoke(d, PropType.DEV_UI_TOPOLOGY, new byte[] { 0x24, 0, 0, 0, 1, 0x21, 0, 0, 0, 0, 0x31, 0, 0, 0, 1, 0x31, 0, 0, 0, 2, 0x14, 0, 0, 0, 2, 0x21, 0, 0, 0, 3 });
             Invoke(d, PropType.PARAM_TOPOLOGY, new byte[] { 0, 0, 0, 0 });
-            Invoke(d, PropType.ALARM_TOPOLOGY, Concat(Int32(1), Int32(0), Encoding.UTF8.GetBytes("Input loss")),
-                Concat(Int32(2), Int32(0), Encoding.UTF8.GetBytes("Temperature")), Concat(Int32(3), Int32((int)AlarmMask.HIDDEN), Encoding.UTF8.GetBytes("Service")));
             // Priority 6-10 is critical, 1-5 a warning; trigger and clear in tenths.
             AddAlarm(d + ".1.1", "Input loss", 8, 0);
             AddAlarm(d + ".1.2", "Temperature", 3, 0);

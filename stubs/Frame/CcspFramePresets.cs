@@ -4,6 +4,7 @@
 // for all modules; then the id and the name): a preset is a snapshot of the set's parameter values
 // (cells included), listed as "<set>,<id>,<name>"; load restores the values. PRESET_READ on a
 // device answers its values as bytes (lines "<oid>\t<I|S>\t<value>"), PRESET_WRITE sets them again.
+// ALARM_TOPOLOGY lists a device's alarms with their flags as they are now.
 // FACTORYRECALL_METHOD on a module restores its values at start; the frame controller has none.
 // Something that does not exist is answered with null (the protocol's error).
 using System;
@@ -80,6 +81,9 @@ namespace Frame
                             changed.AddRange(Restore(values));
                         }
                         return values == null ? null : new byte[0][];
+                    case PropType.ALARM_TOPOLOGY:
+                        return Devices.Contains(oid) ? _objects.Where(o => o.Key.StartsWith(oid + ".1.")).Select(o => Concat(Int32(int.Parse(o.Key.Substring(oid.Length + 3))),
+                            Int32((int)o.Value[PropType.ALARMFLAGS]), Encoding.UTF8.GetBytes((string)o.Value[PropType.NAME]))).ToArray() : null;
                     case PropType.FACTORYRECALL_METHOD:
                         if (!Devices.Contains(oid) || oid == Devices[0])
                         {
