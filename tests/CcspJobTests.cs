@@ -36,17 +36,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
     public class CcspFrameCollection : ICollectionFixture<CcspFrameFixture> { }
 
     /// <summary>
-    /// Jobs 8-13 and 19 through DeviceManager with the CcspAdapter registered as the program does.
-    /// Each test gets a new adapter, so nothing is cached between tests.
+    /// The tests on the frame stand-in through DeviceManager with the CcspAdapter registered as the
+    /// program does. Each test gets a new adapter, so nothing is cached between tests.
     /// </summary>
-    [Collection("CcspFrame")]
-    public class CcspJobTests : IDisposable
+    public abstract class CcspFrameTests : IDisposable
     {
-        public const string Host = "127.0.0.1";
-        public const string Module = Host + ":1.0.1";
-        private readonly CcspFrameFixture _frame;
+        protected readonly CcspFrameFixture _frame;
 
-        public CcspJobTests(CcspFrameFixture frame)
+        protected CcspFrameTests(CcspFrameFixture frame)
         {
             _frame = frame;
             DeviceManager.Instance.Adapters.Clear();
@@ -57,6 +54,20 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         {
             DeviceManager.Instance.Terminate();
             DeviceManager.Instance.Adapters.Clear();
+        }
+    }
+
+    /// <summary>
+    /// Jobs 8-13 and 19.
+    /// </summary>
+    [Collection("CcspFrame")]
+    public class CcspJobTests : CcspFrameTests
+    {
+        public const string Host = "127.0.0.1";
+        public const string Module = Host + ":1.0.1";
+
+        public CcspJobTests(CcspFrameFixture frame) : base(frame)
+        {
         }
 
         public static object Request(string uri, RequestType type, object arg1 = null)

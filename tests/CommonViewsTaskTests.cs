@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews.Tasks;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
@@ -12,21 +10,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
     /// The views' workflow tasks through DeviceManager against the frame stand-in.
     /// </summary>
     [Collection("CcspFrame")]
-    public class CommonViewsTaskTests : IDisposable
+    public class CommonViewsTaskTests : CcspFrameTests
     {
-        private readonly CcspFrameFixture _frame;
 
-        public CommonViewsTaskTests(CcspFrameFixture frame)
+        public CommonViewsTaskTests(CcspFrameFixture frame) : base(frame)
         {
-            _frame = frame;
-            DeviceManager.Instance.Adapters.Clear();
-            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = new CcspAdapter(4517);
-        }
-
-        public void Dispose()
-        {
-            DeviceManager.Instance.Terminate();
-            DeviceManager.Instance.Adapters.Clear();
         }
 
         private static void Run(params IWorkflowTask[] tasks)

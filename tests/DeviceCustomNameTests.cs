@@ -1,5 +1,3 @@
-using System;
-using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Xunit;
 using static Jalvelin.VALRETEC.VELRANEX.Client.Tests.CcspJobTests;
@@ -11,18 +9,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
     /// display name.
     /// </summary>
     [Collection("CcspFrame")]
-    public class DeviceCustomNameTests : IDisposable
+    public class DeviceCustomNameTests : CcspFrameTests
     {
-        public DeviceCustomNameTests(CcspFrameFixture frame)
+        public DeviceCustomNameTests(CcspFrameFixture frame) : base(frame)
         {
-            DeviceManager.Instance.Adapters.Clear();
-            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = new CcspAdapter(4517);
-        }
-
-        public void Dispose()
-        {
-            DeviceManager.Instance.Terminate();
-            DeviceManager.Instance.Adapters.Clear();
         }
 
         [Fact]
