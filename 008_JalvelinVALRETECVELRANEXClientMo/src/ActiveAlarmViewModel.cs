@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -12,7 +11,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
     /// The active-alarm view's model: the alarms of the event list that are active now, once each,
     /// hidden ones left out; "By Device" orders them by device, "All Alarms" by severity.
     /// </summary>
-    public class ActiveAlarmViewModel : NotifyPropertyChangedBase, IDisposable
+    public class ActiveAlarmViewModel : NotifyPropertyChangedBase
     {
         private const int OptionByDevice = 0;
         private IList<string> _displayTypes = new[] { "By Device", "All Alarms" };
@@ -82,16 +81,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
                 active = active.OrderByDescending(e => e.Alarm.ErrorLevel).ThenBy(e => e.Alarm.Name);
             }
             ActiveAlarms = active.ToList();
-        }
-
-        public void Dispose()
-        {
-            AlarmServices.Instance.AllEventList.CollectionChanged -= AllEventList_CollectionChanged;
-            foreach (IAlarm alarm in _watched)
-            {
-                alarm.PropertyChanged -= Alarm_PropertyChanged;
-            }
-            _watched.Clear();
         }
     }
 }
