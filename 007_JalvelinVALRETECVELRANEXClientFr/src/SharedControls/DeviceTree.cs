@@ -303,7 +303,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         }
 
         /// <summary>
-        /// Depth-first search matching each node's built URI against deviceUri; returns null when a
+        /// Depth-first search matching each node's device URI against deviceUri; returns null when a
         /// container on the path has not been generated yet, so the search retries on a later
         /// layout pass.
         /// </summary>
