@@ -18,7 +18,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
     /// </summary>
     internal enum AlarmQueryTask
     {
-        Topology,
         All,
         Active,
         Group
