@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp;
+using Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services;
@@ -60,17 +61,31 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
-        public void AlarmServicesBecomesReadyAndListsAnAlarmTurningActive()
+        public void AlarmServicesBecomesReadyAndListsAnAlarmTurningActiveAgainAfterALogout()
         {
-            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = new CcspAdapter(4517);
             try
             {
-                Assert.True(CcspJobTests.Request<IConnection>(CcspJobTests.Host, RequestType.Connect).IsConnected);
-                HostFrameInfo.Instance.FrameUri = CcspJobTests.Host;
-                AlarmServices services = AlarmServices.Instance;
-                CcspJobTests.WaitFor(() => services.IsAlarmServiceReady);
-                int events = services.AllEventList.Count;
+                AlarmServices first = ReadyAndFollowingTheFrame();
+                new ApplicationEnvironment().Terminate();
+                Assert.NotSame(first, ReadyAndFollowingTheFrame());
+            }
+            finally
+            {
+                DeviceManager.Instance.Terminate();
+                DeviceManager.Instance.Adapters.Clear();
+            }
+        }
 
+        private AlarmServices ReadyAndFollowingTheFrame()
+        {
+            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = new CcspAdapter(4517);
+            Assert.True(CcspJobTests.Request<IConnection>(CcspJobTests.Host, RequestType.Connect).IsConnected);
+            HostFrameInfo.Instance.FrameUri = CcspJobTests.Host;
+            AlarmServices services = AlarmServices.Instance;
+            CcspJobTests.WaitFor(() => services.IsAlarmServiceReady);
+            int events = services.AllEventList.Count;
+            try
+            {
                 _frame.Frame.Change("1.0.2.1.2", PropType.ALARMACTIVE, 1);
                 CcspJobTests.WaitFor(() => services.AllEventList.Count == events + 1);
                 Assert.Equal("Temperature", services.AllEventList.Last().Alarm.Name);
@@ -79,9 +94,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             finally
             {
                 _frame.Frame.Change("1.0.2.1.2", PropType.ALARMACTIVE, 0);
-                DeviceManager.Instance.Terminate();
-                DeviceManager.Instance.Adapters.Clear();
             }
+            return services;
         }
     }
 }

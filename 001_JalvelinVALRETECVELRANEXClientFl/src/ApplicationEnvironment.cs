@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.LogService;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
+using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services;
 
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
@@ -68,6 +69,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
                 DeviceManager.Instance.Terminate();
                 // Device Manager is static and needs manual cleared if shell changes
                 DeviceManager.Instance.Adapters.Clear();
+                AlarmServices.Reset();
 
                 HtmlPage.Window.Invoke("closePopup");
             }

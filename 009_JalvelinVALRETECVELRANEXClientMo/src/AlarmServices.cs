@@ -76,6 +76,15 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
             }
         }
 
+        /// <summary>
+        /// Drops the service when the adapters it follows are ended (logout), so its next use
+        /// starts anew on the adapters registered then.
+        /// </summary>
+        public static void Reset()
+        {
+            _instance = null;
+        }
+
         public event EventHandler OnAlarmServiceReady;
 
         private Dictionary<string, DeviceTreeNode> _nodes = new Dictionary<string, DeviceTreeNode>();
