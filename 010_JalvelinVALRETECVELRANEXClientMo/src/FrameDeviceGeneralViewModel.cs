@@ -130,7 +130,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
         }
 
         #region Private classes
-        private class FavoritesViewContext : IFavoriteViewContext
+        internal class FavoritesViewContext : IFavoriteViewContext
         {
             public FavoritesViewContext(IDevice device)
             {

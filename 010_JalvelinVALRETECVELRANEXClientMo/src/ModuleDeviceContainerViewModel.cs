@@ -115,7 +115,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
             ModuleDevice.PropertyChanged += OnDevicePropertyChanged;
             UpdateState();
 
-            ConfigurationView = ParameterTreeViewFactory.Create(new FavoritesViewContext(ModuleDevice));
+            ConfigurationView = ParameterTreeViewFactory.Create(new FrameDeviceGeneralViewModel.FavoritesViewContext(ModuleDevice));
             SelectedTabId = String.IsNullOrEmpty(context.SelectedTabId) ? "1" : context.SelectedTabId;
         }
 
@@ -156,19 +156,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
             }
             (ConfigurationView as IDisposable)?.Dispose();
             (AlarmView as IDisposable)?.Dispose();
-        }
-
-        private class FavoritesViewContext : IFavoriteViewContext
-        {
-            public FavoritesViewContext(IDevice device)
-            {
-                Device = device;
-                FavoritesService.Instance.OnFavoritesChanged += () => FavoritesChanged?.Invoke(this, EventArgs.Empty);
-            }
-
-            public IDevice Device { get; private set; }
-
-            public event EventHandler FavoritesChanged;
         }
     }
 }
