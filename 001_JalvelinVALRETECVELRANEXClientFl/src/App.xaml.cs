@@ -54,6 +54,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
         {
             try
             {
+                // The plug-in host's dispatcher is the UI thread's: take it here, before a socket
+                // thread of an adapter first asks for it.
+                _ = Deployment.Current;
+
                 // The parts (shell modules) of every assembly of the program, for MEF imports.
                 AppDomain.CurrentDomain.SetData("CompositionContainer", new CompositionContainer(new DirectoryCatalog(AppDomain.CurrentDomain.BaseDirectory, "Jalvelin.VALRETEC.*.dll")));
 
