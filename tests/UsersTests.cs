@@ -33,7 +33,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             var done = new ManualResetEventSlim();
             manager.OnSaveUsersEvent += r => { result = r; done.Set(); };
             manager.SaveUsers();
-            Assert.True(done.Wait(5000), "no save result");
+            Assert.True(done.Wait(20000), "no save result");
             return result;
         }
 
@@ -71,6 +71,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             Assert.Equal("secret", loaded.Password);
             Assert.Equal(AccessMode.Advanced, loaded.AccessMode);
             Assert.Equal(UserGroup.Operator, loaded.Group);
+        }
+
+        [Fact]
+        public void SaveWithNoConnectionReportsFailure()
+        {
+            var manager = new UserProfileManager();
+            HostFrameInfo.Instance.FrameUri = "127.0.0.2";
+            Assert.False(Save(manager));
         }
 
         [Fact]

@@ -185,6 +185,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
 
             var fto = obj as FileTransferObject;
             if (fto.State == TransferState.Cancelled ||
+                fto.State == TransferState.Error ||
                 fto.State == TransferState.Fail)
             {
                 if (_onSaveUsers != null)
