@@ -76,16 +76,23 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         [Fact]
         public void SaveWithNoConnectionReportsFailure()
         {
+            File.WriteAllText(_usersXml, "<Users><Group Name=\"Operator\"><User><Name>Operator</Name><Password /></User></Group></Users>");
             var manager = new UserProfileManager();
+            Assert.True(Load(manager));
             HostFrameInfo.Instance.FrameUri = "127.0.0.2";
             Assert.False(Save(manager));
         }
 
         [Fact]
-        public void NothingLoadedOrNoGroupsFindsNoUser()
+        public void NothingLoadedOrNoGroupsFindsNoUserAndSavesNothing()
         {
             var manager = new UserProfileManager();
             Assert.Null(manager.GetUser("Administrator"));
+            var saved = new ManualResetEventSlim();
+            manager.OnSaveUsersEvent += r => saved.Set();
+            manager.SaveUsers();
+            Assert.False(saved.Wait(1000));
+            Assert.False(File.Exists(_usersXml));
 
             File.WriteAllText(_usersXml, "<Users />");
             Assert.True(Load(manager));

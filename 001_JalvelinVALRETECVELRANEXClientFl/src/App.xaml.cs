@@ -87,7 +87,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
                 if (InitParams[UserGroupKey] == UserGroupAdministrators || InitParams[UserGroupKey] == UserGroupOperators)
                 {
                     ShellManager.NextShellContent = "FlexShell";
-                    CurrentUserRetriever.Instance.CurrentUser.Profile = new LocalUserProfile();
+                    // The page's user is the group's own account (UserProfileManager's defaults).
+                    bool administrators = InitParams[UserGroupKey] == UserGroupAdministrators;
+                    CurrentUserRetriever.Instance.CurrentUser.Profile = new LocalUserProfile
+                    {
+                        Name = administrators ? "Administrator" : "Operator",
+                        Group = administrators ? UserGroup.Administrator : UserGroup.Operator
+                    };
 
                     string moduleParameter = null;
                     InitParams.TryGetValue(Module, out moduleParameter);

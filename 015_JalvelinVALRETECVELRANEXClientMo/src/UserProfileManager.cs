@@ -150,7 +150,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
                 byte[] fileData = null;
                 lock (_access)
                 {
-                    if (_userGroups == null)
+                    if (_userGroups == null || _userGroups.Groups.Count == 0)
                     {
                         return;
                     }
