@@ -210,17 +210,17 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
-        public void AssignAbsoluteAndRelativeComeBackAsUpdates()
+        public void ChangeAndAdjustValueCommandsAssignAbsoluteAndRelativeAndComeBackAsUpdates()
         {
             Connected(Host + ":1.0.2");
             var range = Request<IParameterRange>(Host + ":1.0.2.0.0", RequestType.Parameter);
             var label = Request<IParameterString>(Host + ":1.0.2.0.2", RequestType.Parameter);
 
-            Assert.True(DeviceManager.Instance.Assign(range.Uri, 42));
+            range.ChangeValueCommand.Execute(42);
             WaitFor(() => Equals(range.Value, 42));
-            Assert.True(DeviceManager.Instance.Assign(range.Uri, 1, true));
+            range.AdjustValueCommand.Execute(0);
             WaitFor(() => Equals(range.Value, 43));
-            Assert.True(DeviceManager.Instance.Assign(label.Uri, "Studio"));
+            label.ChangeValueCommand.Execute("Studio");
             WaitFor(() => Equals(label.Value, "Studio"));
             Assert.Equal(43, _frame.Frame.Ccsp.Query("1.0.2.0.0")[PropType.INTVALUE]);
         }
