@@ -15,7 +15,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
     public abstract class FrameFilesTests : IDisposable
     {
         protected readonly string _folder = Path.Combine(Path.GetTempPath(), "frame-" + Guid.NewGuid().ToString("N"));
-        private readonly FrameStandIn _frame;
+        protected readonly FrameStandIn _frame;
 
         protected FrameFilesTests()
         {

@@ -1,9 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using System.Net;
 using System.Threading;
-using Frame;
 using Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
@@ -12,24 +10,8 @@ using Xunit;
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
 {
     // The version check: version.xml from the frame, read into the current UI version.
-    public class UiVersionTests : IDisposable
+    public class UiVersionTests : FrameFilesTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "version-" + Guid.NewGuid().ToString("N"));
-        private readonly FrameStandIn _frame;
-
-        public UiVersionTests()
-        {
-            Directory.CreateDirectory(_folder);
-            _frame = new FrameStandIn(IPAddress.Loopback, _folder, 8080);
-            _frame.Start();
-        }
-
-        public void Dispose()
-        {
-            _frame.Dispose();
-            Directory.Delete(_folder, true);
-        }
-
         private static string CheckVersion()
         {
             CurrentUiVersion current = new UiVersionRetriever().Version;

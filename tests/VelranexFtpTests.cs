@@ -2,35 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Threading;
-using Frame;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
-using Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp;
 using Xunit;
 
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
 {
-    public class VelranexFtpTests : IDisposable
+    public class VelranexFtpTests : FrameFilesTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "ftp-" + Guid.NewGuid().ToString("N"));
-        private readonly FrameStandIn _frame;
-
-        public VelranexFtpTests()
-        {
-            Directory.CreateDirectory(_folder);
-            _frame = new FrameStandIn(IPAddress.Loopback, _folder, 8080);
-            _frame.Start();
-            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.VelranexFtp] = new VelranexFtpAdapter();
-        }
-
-        public void Dispose()
-        {
-            DeviceManager.Instance.Adapters.Clear();
-            _frame.Dispose();
-            Directory.Delete(_folder, true);
-        }
-
         // A request through DeviceManager; States holds what its callbacks saw, Wait the last of it.
         private sealed class Transfer
         {
