@@ -215,7 +215,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             Connected(Host + ":1.0.2");
             var range = Request<IParameterRange>(Host + ":1.0.2.0.0", RequestType.Parameter);
             var label = Request<IParameterString>(Host + ":1.0.2.0.2", RequestType.Parameter);
+            var mode = Request<IParameterEnum>(Host + ":1.0.2.0.1", RequestType.Parameter);
 
+            mode.ChangeValueCommand.Execute(mode.Items.Single(i => i.ToString() == "Auto"));
+            WaitFor(() => mode.Value.ToString() == "Auto");
             range.ChangeValueCommand.Execute(42);
             WaitFor(() => Equals(range.Value, 42));
             range.AdjustValueCommand.Execute(0);

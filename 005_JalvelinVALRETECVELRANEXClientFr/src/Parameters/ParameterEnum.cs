@@ -56,7 +56,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Parameters
                 {
                     return;
                 }
-                else if (_preferControlType == ControlType.ListBox)
+                else if (_preferControlType == ControlType.ListBox || _preferControlType == ControlType.None)
                 {
                     var k = parameter as KeyedString;
 

@@ -561,7 +561,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                 SetPanelVisualState();
                 _lockUpdates = true;
                 // re-create these collections so that any bindings on them will update
-                ParameterUris = new ObservableCollection<IParameterUriDescription>();
+                SetCurrentValue(ParameterUrisProperty, new ObservableCollection<IParameterUriDescription>());
                 CreateItemsSource();
 
                 // create the new parameters
@@ -1392,7 +1392,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                 // Resetting it would call back into this method.
                 _lockUpdates = true;
                 IsQuerying = true;
-                this.Parameters = new ObservableCollection<IParameterObjectDescription>();
+                SetCurrentValue(ParametersProperty, new ObservableCollection<IParameterObjectDescription>());
                 CreateItemsSource();
                 // Cleared so that IsDiscoveringParameters reports false when there are no URIs to
                 // query.
