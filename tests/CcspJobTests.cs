@@ -210,6 +210,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
+        public void ADeviceQueryOfAnEmptySlotIsAnsweredWithAnErrorAndLaterQueriesStillAnswer()
+        {
+            Connected();
+            Assert.IsType<CcspError>(Request(Host + ":1.0.7", RequestType.Device));
+            Assert.Equal("Module B", Request<IDevice>(Host + ":1.0.2", RequestType.Device).Name);
+        }
+
+        [Fact]
         public void ChangeAndAdjustValueCommandsAssignAbsoluteAndRelativeAndComeBackAsUpdates()
         {
             Connected(Host + ":1.0.2");

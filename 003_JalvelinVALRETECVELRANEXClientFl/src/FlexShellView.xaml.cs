@@ -51,6 +51,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexShell
 
         private void OnConnectionStatusChanged(object sender, ConnectionStatusChangedEventArgs e)
         {
+            // This view's connect has its answer; a later login's view follows its own.
+            _appStatus.ConnectionStatusChanged -= OnConnectionStatusChanged;
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 if (_connectTask.State == TaskState.Done)
@@ -87,7 +89,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexShell
             FlexInfo.Module module = FlexInfo.Instance.ModuleInfo;
             string device = module == null
                 ? HostFrameInfo.Instance.FrameUri + ":1.0.0"
-                : String.Format("{0}:{1}\\{2}.{3}", HostFrameInfo.Instance.FrameUri, module.Slot, module.Family, module.Product);
+                : String.Format("{0}:1.0.{1}", HostFrameInfo.Instance.FrameUri, module.Slot);
             new ShellMessengerRetriever().Messenger.Send<Jalvelin.VALRETEC.VELRANEX.Client.Common.AppInterfaces.IShellMessage>(new ShellMessage(place, device));
             // The start arguments' place opens once, not again after a new login.
             FlexInfo.Instance.Container = null;

@@ -343,6 +343,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
               }
           }
         }
+        else
+        {
+          RemoveQueryContext(uri);
+          NotifyError(uri, new CcspError(ErrorMessage.QueryNoObjectType));
+          return;
+        }
       }
       else if (tc.Command == CmdType.Invoke && tc.Property == PropType.DEVFEATURE_INFO)
       {
