@@ -13,7 +13,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         public void FavouritesAreSavedToTheUsersFileOnTheFrame()
         {
             FavoritesService service = FavoritesService.Instance;
-            service.UpdateFavorite("127.0.0.1:1.0.1.501", true);
+            service.UpdateFavorite("127.0.0.1:1.0.1.0.501", true);
             Assert.True(service.IsSaveFavoritesEnabled);
 
             var done = new ManualResetEventSlim();
@@ -39,13 +39,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             service.OnFavoritesChanged += count;
             try
             {
-                service.UpdateFavorite("127.0.0.1:1.0.2.7", true);
-                service.UpdateFavorite("127.0.0.1:1.0.2.7", true);
-                Assert.True(service.IsFavorite("127.0.0.1:1.0.2.7"));
-                Assert.False(service.IsFavorite("127.0.0.1:1.0.1.7"));
-                service.UpdateFavorite("127.0.0.1:1.0.2.7", false);
+                service.UpdateFavorite("127.0.0.1:1.0.2.0.7", true);
+                service.UpdateFavorite("127.0.0.1:1.0.2.0.7", true);
+                Assert.True(service.IsFavorite("127.0.0.1:1.0.2.0.7"));
+                Assert.False(service.IsFavorite("127.0.0.1:1.0.1.0.7"));
+                service.UpdateFavorite("127.0.0.1:1.0.2.0.7", false);
                 service.UpdateFavorite("127.0.0.1", true);
-                Assert.False(service.IsFavorite("127.0.0.1:1.0.2.7"));
+                Assert.False(service.IsFavorite("127.0.0.1:1.0.2.0.7"));
                 Assert.Equal(2, changes);
             }
             finally

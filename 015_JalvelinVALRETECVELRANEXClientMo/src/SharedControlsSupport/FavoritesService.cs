@@ -20,9 +20,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
     }
 
     /// <summary>
-    /// Keeps favourites in a UserSetting. A parameter uri "frame:oid.slot.parameter" names the
-    /// slot by its second-last id and the parameter by its last. Saving writes the favourites as
-    /// the Favorites xml to the user's file on the frame.
+    /// Keeps favourites in a UserSetting. A parameter uri "frame:1.0.slot.0.parameter" names the
+    /// slot (its device's) by its third id and the parameter by its last. Saving writes the
+    /// favourites as the Favorites xml to the user's file on the frame.
     /// </summary>
     public class FavoritesService : NotifyPropertyChangedBase, IFavoritesService
     {
@@ -145,7 +145,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
                 return false;
             }
             string[] ids = uri.Substring(uri.LastIndexOf(':') + 1).Split('.');
-            return ids.Length >= 2 && int.TryParse(ids[ids.Length - 2], out slotId) && int.TryParse(ids[ids.Length - 1], out parameterId);
+            return ids.Length >= 4 && int.TryParse(ids[2], out slotId) && int.TryParse(ids[ids.Length - 1], out parameterId);
         }
     }
 }
