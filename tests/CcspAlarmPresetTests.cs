@@ -85,10 +85,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
-        public void AnAlarmTurningActiveOrClearReachesTheMonitor()
+        public void AnAlarmTurningActiveOrClearReachesTheMonitorThoughTheModulesQueryCameAfterItsTopology()
         {
             var monitor = Request<AlarmMonitor>(Host + ":1", RequestType.MonitorObject, NotificationType.ActiveAlarmListChanged);
-            Topology();
+            Assert.True(Request<IConnection>(Host, RequestType.Connect).IsConnected);
+            Request<SystemTreeMonitor>(Host + ":1", RequestType.System);
+            Request(Module, RequestType.AlarmTopology);
+            Assert.Equal(3, Topology().Count);
             var alarm = Request<IAlarm>(Alarm1, RequestType.Alarm);
             var changes = new List<NotificationArguments>();
             monitor.OnObjectChanged = (na, obj) => { if (obj == alarm) changes.Add(na); };

@@ -326,7 +326,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Devices
 
         /// <summary>
         /// Clear resets connection-dependent data but keeps identity: name, uri, object id, version
-        /// and product ids. It raises no notifications.
+        /// and product ids, and the alarms its alarm topology found. It raises no notifications.
         /// </summary>
         internal void Clear()
         {
@@ -339,7 +339,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Devices
                 if (PropertyMap != null) PropertyMap.Clear();
                 ParameterMap.Clear();
                 ResourceMap.Clear();
-                AlarmMap.Clear();
                 EnumListMap.Clear();
                 PresetMap.Clear();
             }
