@@ -4,6 +4,7 @@ using System.Linq;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp;
 using Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
+using Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure;
 using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services;
 using Xunit;
@@ -61,7 +62,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
-        public void AlarmServicesBecomesReadyAndListsAnAlarmTurningActiveAgainAfterALogout()
+        public void AlarmServicesBecomesReadyAndListsAVisibleAlarmTurningActiveAgainAfterALogout()
         {
             try
             {
@@ -84,17 +85,25 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             AlarmServices services = AlarmServices.Instance;
             CcspJobTests.WaitFor(() => services.IsAlarmServiceReady);
             int events = services.AllEventList.Count;
+            ActiveAlarmViewModel model;
             try
             {
+                _frame.Frame.Change("1.0.2.1.3", PropType.ALARMACTIVE, 1);
                 _frame.Frame.Change("1.0.2.1.2", PropType.ALARMACTIVE, 1);
-                CcspJobTests.WaitFor(() => services.AllEventList.Count == events + 1);
-                Assert.Equal("Temperature", services.AllEventList.Last().Alarm.Name);
+                CcspJobTests.WaitFor(() => services.AllEventList.Count > events && services.AllEventList.Last().Alarm.Name == "Temperature");
+                Assert.Equal(events + 1, services.AllEventList.Count);
                 Assert.Equal(1, ((AlarmServices.MonitorData)services.FindObjectIDTreeNode(CcspJobTests.Host + ":1.0.2").UserData).MinorAlarmCount);
+                services.AllEventList.Clear();
+                model = new ActiveAlarmViewModel();
+                Assert.Equal("Temperature", model.ActiveAlarms.Single().Alarm.Name);
             }
             finally
             {
+                _frame.Frame.Change("1.0.2.1.3", PropType.ALARMACTIVE, 0);
                 _frame.Frame.Change("1.0.2.1.2", PropType.ALARMACTIVE, 0);
             }
+            // The list follows the alarm clearing (its refresh runs before the logout).
+            CcspJobTests.WaitFor(() => model.ActiveAlarms.Count == 0);
             return services;
         }
     }

@@ -8,8 +8,9 @@ using Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services;
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
 {
     /// <summary>
-    /// The active-alarm view's model: the alarms of the event list that are active now, once each,
-    /// hidden ones left out; "By Device" orders them by device, "All Alarms" by severity.
+    /// The active-alarm view's model: the devices' alarms that are active now, once each (a
+    /// cleared event list leaves them), hidden ones left out; "By Device" orders them by device,
+    /// "All Alarms" by severity.
     /// </summary>
     public class ActiveAlarmViewModel : NotifyPropertyChangedBase
     {
@@ -61,7 +62,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
 
         internal void Refresh()
         {
-            List<IActiveAlarm> events = AlarmServices.Instance.AllEventList.ToList();
+            List<IActiveAlarm> events = AlarmServices.Instance.ActiveAlarms().ToList();
             foreach (IActiveAlarm e in events)
             {
                 if (_watched.Add(e.Alarm))

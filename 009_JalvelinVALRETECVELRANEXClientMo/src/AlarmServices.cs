@@ -11,7 +11,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
     /// Watches the alarms of every device of the frame. On first use it discovers the system,
     /// queries each device's alarm topology and active alarms, then follows the frame's active
     /// alarm notifications: each device's tree node carries its MonitorData (UserData), and each
-    /// alarm that turns active is added to AllEventList.
+    /// alarm that turns active is added to AllEventList. Hidden alarms are left out.
     /// </summary>
     public class AlarmServices
     {
@@ -21,7 +21,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
         /// </summary>
         public class MonitorData : NotifyPropertyChangedBase, IMonitoredDevice
         {
-            private List<IAlarm> _activeAlarms = new List<IAlarm>();
+            internal List<IAlarm> _activeAlarms = new List<IAlarm>();
 
             public MonitorData(IDevice device)
             {
@@ -109,6 +109,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
             return node;
         }
 
+        /// <summary>
+        /// The alarms active now, with their device's tree node; "Clear all" of AllEventList leaves them.
+        /// </summary>
+        internal IEnumerable<IActiveAlarm> ActiveAlarms()
+        {
+            return _nodes.Values.SelectMany(n => ((MonitorData)n.UserData)._activeAlarms.Select(a => new ActiveAlarm(a, n, n, a.ErrorLevel.ToString())));
+        }
+
         private void Start()
         {
             DeviceManager.Instance.Request(new RequestContext(new RequestArguments(HostFrameInfo.Instance.FrameUri + ":1", RequestType.System), OnSystemDiscoveryCallback, this));
@@ -189,7 +197,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
         private void OnActiveAlarmListChanged(NotificationArguments na, object obj)
         {
             DeviceTreeNode node = FindObjectIDTreeNode(na.Uri) as DeviceTreeNode;
-            if (node != null && obj is IAlarm)
+            if (node != null && obj is IAlarm && !(obj as IAlarm).Hidden)
             {
                 OnAlarmChanged(node, obj as IAlarm);
             }
