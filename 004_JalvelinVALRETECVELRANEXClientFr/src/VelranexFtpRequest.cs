@@ -543,15 +543,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
                     Array.Copy(e.Buffer, KeySize, response, 0, LengthSize);
                     Array.Reverse(response);
                     _msgRspSize = System.BitConverter.ToInt32(response, 0);
-                    if (string.IsNullOrEmpty(_msgRspKey) || _msgRspSize < 0 || !IsValidResponseHeader())
+                    if (string.IsNullOrEmpty(_msgRspKey) || _msgRspSize <= 0 || !IsValidResponseHeader())
                     {
                         ReceiveFailed(e);
                         return;
                     }
-                    if (_msgRspSize == 0)
-                        MessageReceived(e);   // a record without a value (Ack, Nack) ends with its header
-                    else
-                        Receive((String)e.UserToken);   //receive payload
+                    Receive((String)e.UserToken);   //receive payload
                 }
                 else
                 {
@@ -567,7 +564,21 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
             {
                 if (_bytesReceived == _msgRspSize)
                 {
-                    MessageReceived(e);
+                    if (_msgRspKey == "Size" && ReadResponseSize(e.Buffer, _msgRspSize) < 0)
+                    {
+                        ReceiveFailed(e);
+                        return;
+                    }
+
+                    // Reset first, keep e: an Ack or Nack sends the next record, which may re-arm this receive at once.
+                    String key = _msgRspKey;
+                    _ReceiveState = ReceiveState.None;
+                    ReceiveComplete(e);
+
+                    if (key != "Nack" && key != ("Ack" + (char)0))
+                    {
+                        Receive((String)e.UserToken); //receive next data if response is not Nack or Ack
+                    }
                 }
                 else
                 {
@@ -581,25 +592,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
             }
         }
         
-        private void MessageReceived(SocketAsyncEventArgs e)
-        {
-            if (_msgRspKey == "Size" && ReadResponseSize(e.Buffer, _msgRspSize) < 0)
-            {
-                ReceiveFailed(e);
-                return;
-            }
-
-            // Reset first: an Ack or Nack sends the next record, which may re-arm this receive at once.
-            String key = _msgRspKey;
-            _ReceiveState = ReceiveState.None;
-            ReceiveComplete(e);
-
-            if (key != "Nack" && key != ("Ack" + (char)0))
-            {
-                Receive((String)e.UserToken); //receive next data if response is not Nack or Ack
-            }
-        }
-
         private bool IsValidResponseHeader()
         {
             switch (_msgRspKey)

@@ -2,7 +2,8 @@
 // TCP 4518 for files and commands, 4519 for upgrade images. One connection per request; records of
 // a 4-byte ASCII key, a 4-byte big-endian length and the value. Each record is answered with
 // "Ack\0"; "FGet" is answered with "Size", "Data" blocks and "Ack\0", or "Nack" when the file is
-// missing. Files put are stored under FileFolder (upgrade images under FileFolder/upgrade), files
+// missing; Ack and Nack carry the answered record's key (the client takes no record without a
+// value). Files put are stored under FileFolder (upgrade images under FileFolder/upgrade), files
 // got are served from there; commands are kept in Commands.
 using System;
 using System.Collections.Generic;
@@ -99,7 +100,7 @@ namespace Frame
                                 string file = LocalPath(folder, text);
                                 if (!File.Exists(file))
                                 {
-                                    WriteRecord(stream, "Nack", new byte[0]);
+                                    WriteRecord(stream, "Nack", Encoding.ASCII.GetBytes(key));
                                     continue;
                                 }
                                 byte[] bytes = File.ReadAllBytes(file);
@@ -108,7 +109,7 @@ namespace Frame
                                     WriteRecord(stream, "Data", bytes.AsSpan(offset, Math.Min(BlockSize, bytes.Length - offset)).ToArray());
                                 break;
                         }
-                        WriteRecord(stream, "Ack\0", new byte[0]);
+                        WriteRecord(stream, "Ack\0", Encoding.ASCII.GetBytes(key));
                     }
                 }
                 catch (IOException) { }
