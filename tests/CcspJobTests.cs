@@ -148,7 +148,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             Assert.Equal(DeviceState.Managed, device.State);
             Assert.Equal("Module A", device.Name);
             Assert.Equal("Slot 01 - Module A", device.DisplayName);
-            Assert.Equal("1.0", device.Version);
+            Assert.Equal("1.4", device.Version);
             Assert.Equal("http://127.0.0.1/help", device.PropertyMap[BindingDictionary.Device.HelpPath]);
             Assert.Same(device, Request(Module, RequestType.Device));
         }

@@ -3,10 +3,12 @@
 // System root "1" holds the frame "1.0"; the frame holds its controller (slot 0) and two modules
 // (slots 1 and 2). Each device "1.0.<slot>" has parameters "<device>.0.<n>": 0 a range, 1 an enum
 // (its labels are the enum object "<device>.2.0"), 2 a string, 3 a table with a key, a range, an
-// enum and a string column and rows 0, 1 and 3 (cells "<table>.<column>.<row>"), and a parameter
-// tree with the folders "Settings" (parameters 0-2) and "Inputs" (the table). Each device also
-// has three alarms "<device>.1.<id>" (1 critical, 2 a warning, 3 hidden) listed by its
-// ALARM_TOPOLOGY invoke: one entry per alarm, a 4-byte id, the 4-byte flags and the name.
+// enum and a string column and rows 0, 1 and 3 (cells "<table>.<column>.<row>"), 4 its child
+// table with a key and a string column and rows 0 and 1 (keys 1 and 2, as the table's rows 0 and
+// 1), and a parameter tree with the folders "Settings" (parameters 0-2) and "Inputs" (the table).
+// Each device reports the version of its FRAME_TOPOLOGY record and has three alarms
+// "<device>.1.<id>" (1 critical, 2 a warning, 3 hidden) listed by its ALARM_TOPOLOGY invoke: one
+// entry per alarm, a 4-byte id, the 4-byte flags and the name.
 // Presets, the preset file and factory recall are in CcspFramePresets.cs.
 using System;
 using System.Collections.Generic;
@@ -28,9 +30,9 @@ namespace Frame
             Invoke("1.0", PropType.SYSTEM_TOPOLOGY, new byte[0]);
             Invoke("1.0", PropType.FRAME_TOPOLOGY, Concat(FrameRecord(0, 100, 1, "2.1", "Frame Controller"),
                 FrameRecord(1, 200, 7, "1.4", "Module A"), FrameRecord(2, 200, 8, "1.5", "Module B")));
-            AddDevice("1.0.0", "Frame Controller");
-            AddDevice("1.0.1", "Module A");
-            AddDevice("1.0.2", "Module B");
+            AddDevice("1.0.0", "Frame Controller", "2.1");
+            AddDevice("1.0.1", "Module A", "1.4");
+            AddDevice("1.0.2", "Module B", "1.5");
             // The frame's description and name, which the device views show beside a custom name.
             Add("1.0.0.0.1287", PropType.OBJTYPE, (int)ObjType.String, PropType.NAME, "Frame Description", PropType.PARAMFLAGS, (int)ParamMask.ENABLE,
                 PropType.STRVALUE, "Studio frame", PropType.STRMAXLEN, 32);
@@ -110,11 +112,11 @@ namespace Frame
             _objects[oid] = o;
         }
 
-        private void AddDevice(string d, string name)
+        private void AddDevice(string d, string name, string version)
         {
             const int visible = (int)ParamMask.ENABLE;
             Add(d, PropType.OBJTYPE, (int)ObjType.Device, PropType.NAME, name, PropType.DEVSTATE, (int)DeviceState.Managed,
-                PropType.VERSION, "1.0", PropType.SERIALNUM, "SN-" + d, PropType.CUSTOMNAME, "", PropType.DEVFEATURES, 1);
+                PropType.VERSION, version, PropType.SERIALNUM, "SN-" + d, PropType.CUSTOMNAME, "", PropType.DEVFEATURES, 1);
             Invoke(d, PropType.DEVFEATURE_INFO, Encoding.UTF8.GetBytes("HELP:HTTP:127.0.0.1/help"));
             Invoke(d, PropType.DEVICE_INFO, Encoding.UTF8.GetBytes(name + " information"));
             Invoke(d, PropType.DEV_L2DICT, Encoding.UTF8.GetBytes(name), Encoding.UTF8.GetBytes("Settings"), Encoding.UTF8.GetBytes("Inputs"));
@@ -151,6 +153,18 @@ namespace Frame
                     PropType.INTVALUE, 10 * r, PropType.RANGELOW, 0, PropType.RANGEHIGH, 100);
                 Add(t + ".2." + r, PropType.OBJTYPE, (int)ObjType.EnumColumnElem, PropType.PARAMFLAGS, visible, PropType.INTVALUE, r % 3, PropType.ENUMENABLELIST, new[] { 0, 1, 2 });
                 Add(t + ".3." + r, PropType.OBJTYPE, (int)ObjType.StrColumnElem, PropType.PARAMFLAGS, visible, PropType.STRVALUE, "Source " + r);
+            }
+
+            string c = d + ".0.4";
+            Add(c, PropType.OBJTYPE, (int)ObjType.ParamTable, PropType.NAME, "Input details", PropType.PARAMFLAGS, visible,
+                PropType.NUMOBJ, 2, PropType.KEY_NAMES, new[] { "Input" }, PropType.MAX_TABLE_ENTRIES, 8);
+            Invoke(c, PropType.TABLE_ROW_TOPOLOGY, new byte[] { 1, 1 });
+            Add(c + ".0", PropType.OBJTYPE, (int)ObjType.KeyColumn);
+            Add(c + ".1", PropType.OBJTYPE, (int)ObjType.StrColumn, PropType.NAME, "Detail");
+            foreach (int r in new[] { 0, 1 })
+            {
+                Add(c + ".0." + r, PropType.OBJTYPE, (int)ObjType.KeyColumnElem, PropType.PARAMFLAGS, visible, PropType.KEY_VALUES, new[] { r + 1 });
+                Add(c + ".1." + r, PropType.OBJTYPE, (int)ObjType.StrColumnElem, PropType.PARAMFLAGS, visible, PropType.STRVALUE, "Detail " + r);
             }
         }
 
