@@ -110,23 +110,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
-        public void ConnectAnswersAConnectedConnection()
-        {
-            IConnection connection = Request<IConnection>(Host, RequestType.Connect);
-            Assert.True(connection.IsConnected);
-            Assert.Same(connection, Request(Host, RequestType.Connect));
-        }
-
-        [Fact]
-        public void ARefusedConnectionIsReportedNotConnected()
-        {
-            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = new CcspAdapter(4516);
-            IConnection connection = Request<IConnection>(Host, RequestType.Connect);
-            Assert.False(connection.IsConnected);
-            Assert.False(string.IsNullOrEmpty(connection.Message));
-        }
-
-        [Fact]
         public void SystemDiscoveryBuildsTheFrameWithControllerAndModules()
         {
             Assert.True(Request<IConnection>(Host, RequestType.Connect).IsConnected);

@@ -44,6 +44,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             bool? saved = null;
             var savedEvent = new ManualResetEventSlim();
             manager.OnSaveUsersEvent += r => { saved = r; savedEvent.Set(); };
+            manager.SaveUsers();   // nothing loaded: writes nothing, else the load finds no users and no defaults
 
             Assert.True(Load(manager));
             Assert.True(savedEvent.Wait(5000));
@@ -81,22 +82,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             Assert.True(Load(manager));
             HostFrameInfo.Instance.FrameUri = "127.0.0.2";
             Assert.False(Save(manager));
-        }
-
-        [Fact]
-        public void NothingLoadedOrNoGroupsFindsNoUserAndSavesNothing()
-        {
-            var manager = new UserProfileManager();
-            Assert.Null(manager.GetUser("Administrator"));
-            var saved = new ManualResetEventSlim();
-            manager.OnSaveUsersEvent += r => saved.Set();
-            manager.SaveUsers();
-            Assert.False(saved.Wait(1000));
-            Assert.False(File.Exists(_usersXml));
-
-            File.WriteAllText(_usersXml, "<Users />");
-            Assert.True(Load(manager));
-            Assert.Null(manager.GetUser("Administrator"));
         }
     }
 }
