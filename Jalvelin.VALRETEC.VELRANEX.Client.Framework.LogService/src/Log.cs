@@ -17,8 +17,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.LogService
             Category.DBG, Category.Debug, Category.DebugMessage, Category.TRACE_DEBUG
         };
 
-        private static readonly Dictionary<string, IProbe> _probes = new Dictionary<string, IProbe>();
-
         private static readonly object _lock = new object();
 
         /// <summary>
@@ -48,15 +46,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.LogService
         }
 
         /// <summary>
-        /// Registers a part that can dump its state under the given name; a later registration
-        /// under the same name replaces the earlier one.
+        /// A part that can dump its state offers itself under the given name; nothing asks for a
+        /// dump, so none is kept.
         /// </summary>
         public static void AddProbe(string name, IProbe probe)
         {
-            lock (_lock)
-            {
-                _probes[name] = probe;
-            }
         }
     }
 }

@@ -40,7 +40,6 @@ namespace System.IO.IsolatedStorage
 
         public object this[string key]
         {
-            get { return _values[key]; }
             set { _values[key] = value; }
         }
 

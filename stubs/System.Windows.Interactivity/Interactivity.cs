@@ -47,10 +47,6 @@ namespace System.Windows.Interactivity
     /// <summary>An action for an associated object of type T.</summary>
     public abstract class TriggerAction<T> : TriggerAction where T : DependencyObject
     {
-        protected new T AssociatedObject
-        {
-            get { return base.AssociatedObject as T; }
-        }
     }
 
     /// <summary>
@@ -176,7 +172,7 @@ namespace System.Windows.Interactivity
             EventName = eventName;
         }
 
-        public string EventName { get; set; }
+        public string EventName { get; private set; }
 
         protected override string GetEventName()
         {

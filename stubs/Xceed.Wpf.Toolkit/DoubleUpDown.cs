@@ -63,7 +63,6 @@ namespace Xceed.Wpf.Toolkit
         public double? Increment
         {
             get { return (double?)GetValue(IncrementProperty); }
-            set { SetValue(IncrementProperty, value); }
         }
 
         public string FormatString
