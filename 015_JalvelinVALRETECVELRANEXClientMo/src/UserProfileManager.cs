@@ -74,8 +74,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
         }
 
         /// <summary>
-        /// Only a FileTransferObject is handled. An error reports false. Any state other than Complete,
-        /// Fail or Cancelled returns without raising anything.
+        /// Only a FileTransferObject is handled. An error reports false. Any state other than Error,
+        /// Complete or Failed returns without raising anything.
         /// </summary>
         private void OnLoadUsersCallback(RequestArguments ra, object obj, object token)
         {
