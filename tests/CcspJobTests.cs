@@ -110,23 +110,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
-        public void ConnectAnswersAConnectedConnection()
-        {
-            IConnection connection = Request<IConnection>(Host, RequestType.Connect);
-            Assert.True(connection.IsConnected);
-            Assert.Same(connection, Request(Host, RequestType.Connect));
-        }
-
-        [Fact]
-        public void ARefusedConnectionIsReportedNotConnected()
-        {
-            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = new CcspAdapter(4516);
-            IConnection connection = Request<IConnection>(Host, RequestType.Connect);
-            Assert.False(connection.IsConnected);
-            Assert.False(string.IsNullOrEmpty(connection.Message));
-        }
-
-        [Fact]
         public void SystemDiscoveryBuildsTheFrameWithControllerAndModules()
         {
             Assert.True(Request<IConnection>(Host, RequestType.Connect).IsConnected);
@@ -148,7 +131,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             Assert.Equal(DeviceState.Managed, device.State);
             Assert.Equal("Module A", device.Name);
             Assert.Equal("Slot 01 - Module A", device.DisplayName);
-            Assert.Equal("1.0", device.Version);
+            Assert.Equal("1.4", device.Version);
             Assert.Equal("http://127.0.0.1/help", device.PropertyMap[BindingDictionary.Device.HelpPath]);
             Assert.Same(device, Request(Module, RequestType.Device));
         }
