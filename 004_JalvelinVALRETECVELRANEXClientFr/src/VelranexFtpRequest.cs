@@ -350,9 +350,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
                         if (_callback != null)
                             _callback(_id, _transferRequestArgs);
                     }
-                    System.Threading.Thread.Sleep(ConnectRetryTime);
-                    _Socket.Close();
-                    Connect();
+                    System.Threading.Tasks.Task.Delay(ConnectRetryTime).ContinueWith(t => Deployment.Current.Dispatcher.BeginInvoke(() =>
+                    {
+                        _Socket.Close();
+                        Connect();
+                    }));
                 }
             });
         }
@@ -530,6 +532,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
             {
                 ReceiveFailed(e);
                 return; 
+            }
+
+            if (e.BytesTransferred == 0)
+            {
+                ReceiveFailed(e);
+                return;
             }
 
             _bytesReceived += e.BytesTransferred;
