@@ -240,11 +240,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Alarms {
                 }
 
                 if (properties.TryGetValue(DeviceManagement.BindingDictionary.Alarm.Priority, out i)) {
-                    // A priority of 0 leaves Update at once, so every field handled after Priority
-                    // (trigger, clear, count, disable, acknowledge, mute, data, time issued) is
-                    // ignored for that whole update, not just the priority.
-                    if (i == 0) return;  //if alarm is inactive; priority value is returned as 0
-                    if (i != _priority) {
+                    // A priority of 0 skips only the priority handling and recomputes the row
+                    // colour; every field handled after Priority (trigger, clear, count, disable,
+                    // acknowledge, mute, data, time issued) is still applied.
+                    if (i == 0) {  //if alarm is inactive; priority value is returned as 0
+                        UpdateActiveAlarmRowColor();
+                    } else if (i != _priority) {
                         // The flag is raised only on a change away from a value already received;
                         // the first priority after construction (-1) does not count as a change,
                         // and an unchanged priority clears the flag again.
