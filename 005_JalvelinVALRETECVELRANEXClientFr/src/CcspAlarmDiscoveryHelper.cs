@@ -186,9 +186,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
 
             QueryContext context = new QueryContext(device, alarm);
             // Registers the context before the send, so a reply that arrives before Send returns
-            // can still find it. This add is not under the lock, so a second Execute for the same
-            // alarm uri between the check above and here makes Add throw.
-            _queryContextMap.Add(alarm.Uri, context);
+            // can still find it. The check is repeated under the lock, so a second Execute for the
+            // same alarm uri between the check above and here is refused.
+            lock (_queryContextMap)
+            {
+                if (_queryContextMap.ContainsKey(alarm.Uri)) { return false; }
+                _queryContextMap.Add(alarm.Uri, context);
+            }
             int txnId = NewTransactionId(alarmUri);
 
             // The alarm uri is passed to the client split on ':'. For example, "a:b:c" becomes
@@ -214,7 +218,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             // Takes the reply only when its transaction id was issued by this helper and is still
             // recorded for the same uri. On a miss, uri is null, so the error callback gets a null
             // uri.
-            if (!_txnIdUriMap.TryGetValue(transactionId, out uri) || uri != alarmUri)
+            bool found;
+            lock (_txnIdUriMap) { found = _txnIdUriMap.TryGetValue(transactionId, out uri); }
+            if (!found || uri != alarmUri)
             {
                 NotifyError(uri, new CcspError(ErrorMessage.QueryUriMismatch));
                 return;
