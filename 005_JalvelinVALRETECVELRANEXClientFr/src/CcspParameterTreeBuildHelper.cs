@@ -193,9 +193,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         private void ResponseHandler(string uri, PropertyDictionary properties, int transactionId)
         {
             string expectedUri;
-            // The map is read without its lock here. A reply with an unknown id reports the error
+            // The map is read under its lock here. A reply with an unknown id reports the error
             // under a null uri.
-            if (!_txnIdUriMap.TryGetValue(transactionId, out expectedUri) || expectedUri != uri)
+            bool found;
+            lock (_txnIdUriMap)
+            {
+                found = _txnIdUriMap.TryGetValue(transactionId, out expectedUri);
+            }
+            if (!found || expectedUri != uri)
             {
                 RemoveFromTxnIdUriMap(transactionId);
                 NotifyError(expectedUri, new CcspError(ErrorMessage.QueryUriMismatch));
@@ -331,6 +336,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                                 if (depth > 0) depth = 1; //skipped intermediate node
                                 else
                                 {
+                                    if (null == node.Parent) continue;
                                     node = node.Parent;
                                     depth = 1;
                                 }
