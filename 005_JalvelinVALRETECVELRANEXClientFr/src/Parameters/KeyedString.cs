@@ -57,10 +57,15 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Parameters
         public override bool Equals(object obj)
         {
             var value = obj as KeyedString;
-            // Non-KeyedString objects fall back to reference equality. GetHashCode is not
-            // overridden, so hash-based collections do not follow this text equality.
+            // Non-KeyedString objects fall back to reference equality. GetHashCode follows Str,
+            // so hash-based collections follow this text equality.
             if (value == null) return base.Equals(obj);
             return Equals(value);
+        }
+
+        public override int GetHashCode()
+        {
+            return Str == null ? 0 : Str.GetHashCode();
         }
         #endregion
     }
