@@ -188,7 +188,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Parameters
                         _decimal = decimalValue;
                         NotifyPropertyChanged(BindingDictionary.ParameterRange.Decimal);
                         // The scaling changed, so the display value is announced again. The cached
-                        // display value itself is not recalculated here.
+                        // display value is recalculated from the current raw value first.
+                        _displayValue = ((double)Convert.ToInt64(_value) / Math.Pow(10, _decimal));
                         NotifyPropertyChanged(BindingDictionary.Parameter.DisplayValue);
                     }
                 }
