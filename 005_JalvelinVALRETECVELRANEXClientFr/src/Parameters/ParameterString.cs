@@ -46,7 +46,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Parameters
                     {
                         SetValue(value);
                     }
-                    else if (value.Equals(_value as string) == false)
+                    else if ((_prefix + value).Equals(_value as string) == false)
                     {
                         SetValue(value);
                     }
