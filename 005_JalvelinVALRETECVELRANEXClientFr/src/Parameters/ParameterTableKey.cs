@@ -88,7 +88,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Parameters
 
                     String displayValue = null;
 
-                    if (keyNames != null)
+                    if (keyNames != null && i < keyNames.Length)
                     {
                         item.SetName(keyNames[i]);
                         // For name "Slot" and value 3 this gives "Slot 3 ", including the trailing
