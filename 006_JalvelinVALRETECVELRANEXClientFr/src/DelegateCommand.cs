@@ -60,6 +60,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         void ICommand.Execute(object parameter)
         {
             // A parameter that is not a T makes this cast throw.
+            if (parameter == null) { this.Execute(default(T)); return; }
             this.Execute((T)parameter);
         }
 
