@@ -204,9 +204,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         /// </param>
         public void Dispose(bool disposing)
         {
-            // A second Dispose call throws instead of returning quietly.
+            // A second Dispose call returns quietly.
             if (_disposed)
-                throw new ObjectDisposedException(GetType().Name);
+                return;
 
             // Children are disposed first, depth first, then the event is raised.
             if (disposing)
@@ -279,14 +279,16 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         public void Insert(int index, T value)
         {
             // An index past the end appends instead of throwing. An index equal to Count is passed
-            // to base.Insert. Nodes inserted through base.Insert keep a null Parent.
+            // to base.Insert. Nodes inserted through base.Insert take this list's Parent.
             if (index > this.Count)
                 {
                     this.Add(new TreeNode<T>(value));
                 }
                 else
                 {
-                    base.Insert(index, new TreeNode<T>(value));
+                    TreeNode<T> node = new TreeNode<T>(value);
+                    base.Insert(index, node);
+                    node.Parent = this.Parent;
                 }
         }
 
