@@ -611,6 +611,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Graph
             if (derailEnd.X > 0)
             {
                 linkSegments.Points.Add(new Point(end.X - 18, end.Y));
+                linkSegments.Points.Add(new Point(end.X - 18, derailEnd.Y));
                 // The shared segment list is edited in place. From here on it only feeds the
                 // transparent hit path, which must follow the same rerouted track.
                 segments.Points.RemoveAt(segments.Points.Count() - 1);
