@@ -201,7 +201,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
             {
                 Boolean breakOut = false;
                 // Stops at the first match; if none matches, _value keeps its previous item.
-                for (int i = 0; i < _enable.Length; ++i)
+                for (int i = 0; i < _enable.Length && i < _items.Length; ++i)
                 {
                     switch (_valueChangeHint)
                     {
@@ -215,7 +215,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                             break;
                         case ValueChangeHint.EnabledLabel:
                             // the value is compared with the label text converted to an integer
-                            if (val == Int32.Parse(_items[i].Str))
+                            int labelValue;
+                            if (Int32.TryParse(_items[i].Str, out labelValue) && val == labelValue)
                             {
                                 breakOut = true;
                                 _value = _items[i];
@@ -300,8 +301,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
                     foreach (KeyValuePair<string, bool> kvp in GroupControlMap)
                     {
                         // The device holds a scaled integer; e.g. 1.25 with precision 2 is sent as
-                        // 125, and the cast truncates toward zero.
-                        DeviceManager.Instance.Assign(kvp.Key, (int)(value * (Math.Pow(10, Precision))), false, PropertyName);
+                        // 125, and the product is rounded to the nearest integer.
+                        DeviceManager.Instance.Assign(kvp.Key, (int)Math.Round(value * (Math.Pow(10, Precision))), false, PropertyName);
                     }
                 }
             }
