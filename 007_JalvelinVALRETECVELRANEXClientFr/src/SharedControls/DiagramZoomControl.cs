@@ -354,9 +354,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         private void OnDiagramViewboxMouseWheel(object sender, MouseWheelEventArgs e)
         {
             e.Handled = true;
-            // Capturing on a wheel turn keeps wheel input on the Viewbox; capture is released only
-            // by a left button release or lost capture.
-            _diagramViewbox.CaptureMouse();
+            // Capturing on a wheel turn while the left button is down keeps wheel input on the
+            // Viewbox; capture is released by the left button release or lost capture.
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                _diagramViewbox.CaptureMouse();
+            }
             // With the default sensitivity of 2500, one 120-delta notch changes Zoom by 0.048.
             Zoom += e.Delta / MouseWheelSensitivity;
         }
