@@ -98,6 +98,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
                 
                 if (rootFolderTree != null)
                 {
+                    RemovePropertyChangedEventListeners();
+                    _visibleParameterFolderList.Clear();
+
                     // With the header shown, the root gets its own "General" entry and the walk
                     // starts at -1, so the root is not listed a second time and its children land
                     // at level 0. Without the header, the root itself is listed at level 0.
