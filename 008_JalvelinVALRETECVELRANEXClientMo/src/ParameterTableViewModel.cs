@@ -173,13 +173,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
 
         #region Helper Funcitons
         /// <summary>
-        /// Clears the grid and the side panel before another table is shown. SelectedRow is not
-        /// cleared here.
+        /// Clears the grid and the side panel before another table is shown. SelectedRow is
+        /// cleared here too.
         /// </summary>
         private void ResetUI()
         {
             ResetViewAndColumns();
             ActiveTable = null;
+            SelectedRow = null;
 
             if (ParameterPanelParameters != null)
             {
