@@ -97,14 +97,15 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
         }
 
         /// <summary>
-        /// Runs once per reply. Failed or unexpected replies keep their URI in the map, so the task
-        /// completes only after every requested alarm has come back as an IAlarm.
+        /// Runs once per reply. Failed or unexpected replies also clear their URI from the map, so the task
+        /// completes once every requested alarm has replied; only IAlarm replies are kept.
         /// </summary>
         private void OnQueryAlarmCallback(RequestArguments ra, object obj, object token)
         {
-            if (_alarmQueryMap.ContainsKey(ra.Uri) && obj is IAlarm)
+            if (_alarmQueryMap.ContainsKey(ra.Uri))
             {
-                _activeAlarmList.Add(obj as IAlarm);
+                if (obj is IAlarm)
+                    _activeAlarmList.Add(obj as IAlarm);
                 _alarmQueryMap.Remove(ra.Uri);
             }
 
