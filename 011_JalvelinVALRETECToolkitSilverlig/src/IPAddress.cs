@@ -119,7 +119,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
             for (int i = 0; i < 4; i++)
             {
                 iHashCode <<= 4;
-                iHashCode += byte.Parse(IpOctets[i]);
+                iHashCode += string.IsNullOrEmpty(IpOctets[i]) ? 0 : byte.Parse(IpOctets[i]);
             }
 
             return iHashCode;
