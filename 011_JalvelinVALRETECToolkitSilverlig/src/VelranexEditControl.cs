@@ -106,8 +106,12 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
                 // The flag is read when the change happens, not when the queued action runs.
                 // Handlers run later on the Dispatcher, after this property change has finished.
                 if(m_bFireValueChanged)
-                    this.Dispatcher.BeginInvoke(new Action(()=>ValueChanged(this, 
-                        new ValueChangedEventArgs<string>(this.Value))));
+                {
+                    GenericEventHandler<string> handler = ValueChanged;
+                    string newValue = (string)e.NewValue;
+                    this.Dispatcher.BeginInvoke(new Action(()=>handler(this, 
+                        new ValueChangedEventArgs<string>(newValue))));
+                }
             }
         }
 
