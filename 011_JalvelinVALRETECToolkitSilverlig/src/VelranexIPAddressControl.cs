@@ -22,6 +22,11 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
 		/// indices.
 		/// </summary>
 		protected IPAddress m_IpAddress;
+
+		/// <summary>
+		/// Set while RedrawIpControls fills the boxes, so the typing handlers leave that text alone.
+		/// </summary>
+		private bool _redrawing = false;
 		#endregion
 
 		#region Template Bindings
@@ -147,10 +152,11 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
 					    || (e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
 						|| (isPeriod(e)))
 					{
-						// With three characters and nothing selected, only Tab, Left, Right and
-						// the period keys pass.
+						// With three characters and nothing selected, only Tab, Home, End, arrows,
+						// Back, Delete and the period keys pass.
 						if (IpOctetFirst.Text.Length == 3
 						    && IpOctetFirst.SelectedText.Length == 0
+						    && e.Key != Key.Back && e.Key != Key.Delete && e.Key != Key.Home && e.Key != Key.End
 						    && e.Key != Key.Tab
 							&& e.Key != Key.Left
 							&& e.Key != Key.Right
@@ -251,6 +257,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
 					{
 						if (IpOctetSecond.Text.Length == 3
 						    && IpOctetSecond.SelectedText.Length == 0
+						    && e.Key != Key.Back && e.Key != Key.Delete && e.Key != Key.Home && e.Key != Key.End
 						    && e.Key != Key.Tab
 						    && e.Key != Key.Left
 						    && e.Key != Key.Right
@@ -379,6 +386,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
 					{
 						if (IpOctetThird.Text.Length == 3
 						    && IpOctetThird.SelectedText.Length == 0
+						    && e.Key != Key.Back && e.Key != Key.Delete && e.Key != Key.Home && e.Key != Key.End
 						    && e.Key != Key.Tab
 						    && e.Key != Key.Left
 						    && e.Key != Key.Right
@@ -502,6 +510,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
 					{
 						if (IpOctetFourth.Text.Length == 3
 						    && IpOctetFourth.SelectedText.Length == 0
+						    && e.Key != Key.Back && e.Key != Key.Delete && e.Key != Key.Home && e.Key != Key.End
 						    && e.Key != Key.Tab
 						    && e.Key != Key.Left
 						    && e.Key != Key.Right
@@ -603,6 +612,10 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
 
         private bool TextChangedEvent(TextBox IpOctet, TextChangedEventArgs e)
         {
+            if (_redrawing)
+            {
+                return true;
+            }
             if (String.IsNullOrEmpty(IpOctet.Text))
             {
                 return true;
@@ -904,6 +917,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
         #region RedrawIPControls
 		private void RedrawIpControls()
 		{
+			_redrawing = true;
 			if (IpOctetFirst != null)
 			{
 				IpOctetFirst.Text = m_IpAddress.IpOctets[0];
@@ -923,6 +937,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
 			{
 				IpOctetFourth.Text = m_IpAddress.IpOctets[3];
 			}
+			_redrawing = false;
 		}
         #endregion
 
