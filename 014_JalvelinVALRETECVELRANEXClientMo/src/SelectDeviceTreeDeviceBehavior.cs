@@ -79,9 +79,13 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Containers
       if (e != null && e.DeviceTree != null && AssociatedObject != null)
       {
         _deviceTree = e.DeviceTree;
-        // An existing selection is kept on discovery; the default item is applied only when
-        // nothing is highlighted yet.
-        if (AssociatedObject.SelectedItem == null)
+        // A selected device is looked up in the discovered tree; otherwise an existing selection
+        // is kept and the default item is applied only when nothing is highlighted yet.
+        if (SelectedDevice != null)
+        {
+          OnSelectedDeviceChanged();
+        }
+        else if (AssociatedObject.SelectedItem == null)
         {
           SelectDeviceTreeItem(GetDefaultSelectedDeviceTreeItem());
         }
