@@ -90,14 +90,15 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
         }
 
         /// <summary>
-        /// Each matching reply removes its URI; the task completes when the map empties, so a reply
-        /// that is not an IAlarm keeps it waiting.
+        /// Each reply removes its URI; the task completes when the map empties, and only IAlarm
+        /// replies are kept.
         /// </summary>
         private void OnQueryAlarmCallback(RequestArguments ra, object obj, object token)
         {
-            if (_alarmQueryMap.ContainsKey(ra.Uri) && obj is IAlarm)
+            if (_alarmQueryMap.ContainsKey(ra.Uri))
             {
-                _allAlarmList.Add(obj as IAlarm);
+                if (obj is IAlarm)
+                    _allAlarmList.Add(obj as IAlarm);
                 _alarmQueryMap.Remove(ra.Uri);
             }
 

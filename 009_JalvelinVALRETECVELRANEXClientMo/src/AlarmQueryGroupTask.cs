@@ -100,13 +100,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Services
         }
 
         /// <summary>
-        /// Completes once every URI on the page has returned as an IAlarm, in reply order.
+        /// Completes once every URI on the page has replied; only IAlarm replies are kept, in reply order.
         /// </summary>
         private void OnQueryAlarmCallback(RequestArguments ra, object obj, object token)
         {
-            if (_alarmQueryMap.ContainsKey(ra.Uri) && obj is IAlarm)
+            if (_alarmQueryMap.ContainsKey(ra.Uri))
             {
-                _groupAlarmList.Add(obj as IAlarm);
+                if (obj is IAlarm)
+                    _groupAlarmList.Add(obj as IAlarm);
                 _alarmQueryMap.Remove(ra.Uri);
             }
 
