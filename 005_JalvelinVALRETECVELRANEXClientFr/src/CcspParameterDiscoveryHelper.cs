@@ -243,6 +243,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 _txnIdUriMap.Remove(txnId);
             }
         }
+
+        private bool TryGetTxnIdUri(int txnId, out string uri)
+        {
+            lock (_txnIdUriMap)
+            {
+                return _txnIdUriMap.TryGetValue(txnId, out uri);
+            }
+        }
         #region Parameter Read Routines
 
         private static class ParameterObjectType
@@ -587,9 +595,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         private void ResponseHandler(string uri, PropertyDictionary properties, int transactionId)
         {
             string queryUri = null;
-            // The map is read without its lock, unlike every write to it. A response whose
+            // The map is read under its lock, as every write to it. A response whose
             // transaction id is unknown reports a null uri.
-            if (!_txnIdUriMap.TryGetValue(transactionId, out queryUri) || queryUri != uri)
+            if (!TryGetTxnIdUri(transactionId, out queryUri) || queryUri != uri)
             {
                 NotifyError(queryUri, new CcspError(ErrorMessage.QueryUriMismatch));
                 return;
@@ -778,7 +786,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             }
 
             string queryUri = null;
-            if (!_txnIdUriMap.TryGetValue(transactionId, out queryUri) || queryUri != enumUri)
+            if (!TryGetTxnIdUri(transactionId, out queryUri) || queryUri != enumUri)
             {
                 NotifyError(queryUri, new CcspError(ErrorMessage.QueryUriMismatch));
                 return;
@@ -871,7 +879,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         private void TableChildTableNamesResponseHandler(string uri, PropertyDictionary properties, int transactionId)
         {
             string queryUri = null;
-            if (!_txnIdUriMap.TryGetValue(transactionId, out queryUri) || queryUri != uri)
+            if (!TryGetTxnIdUri(transactionId, out queryUri) || queryUri != uri)
             {
                 NotifyError(queryUri, new CcspError(ErrorMessage.QueryUriMismatch));
                 return;
@@ -917,7 +925,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         private void TableColumnResponseHandler(string uri, PropertyDictionary properties, int transactionId)
         {
             string queryUri = null;
-            if (!_txnIdUriMap.TryGetValue(transactionId, out queryUri) || queryUri != uri)
+            if (!TryGetTxnIdUri(transactionId, out queryUri) || queryUri != uri)
             {
                 NotifyError(queryUri, new CcspError(ErrorMessage.QueryUriMismatch));
                 return;
@@ -1183,7 +1191,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         private void TableRowCollectionTopologyResponseHandler(string uri, PropertyDictionary properties, int transactionId)
         {
             string queryUri = null;
-            if (!_txnIdUriMap.TryGetValue(transactionId, out queryUri) || queryUri != uri)
+            if (!TryGetTxnIdUri(transactionId, out queryUri) || queryUri != uri)
             {
                 NotifyError(queryUri, new CcspError(ErrorMessage.QueryUriMismatch));
                 return;
@@ -1276,7 +1284,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
         private void TableRowCellsResponseHandler(string uri, PropertyDictionary properties, int transactionId)
         {
             string queryUri = null;
-            if (!_txnIdUriMap.TryGetValue(transactionId, out queryUri) || queryUri != uri)
+            if (!TryGetTxnIdUri(transactionId, out queryUri) || queryUri != uri)
             {
                 NotifyError(queryUri, new CcspError(ErrorMessage.QueryUriMismatch));
                 return;
