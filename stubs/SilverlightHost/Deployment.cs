@@ -1,7 +1,7 @@
 // Stand-in for the Silverlight plug-in host's Deployment.Current.Dispatcher, which WPF lacks:
-// work is queued onto one thread, never run inline. Where a synchronization context is current
-// when the dispatcher is first used (the WPF dispatcher's), work goes there; else onto one worker
-// thread of the dispatcher's own.
+// work is queued onto one thread, never run inline. Where the WPF dispatcher's synchronization
+// context is current when the dispatcher is first used, work goes there; else (another context, as
+// a test runner's, or none) onto one worker thread of the dispatcher's own.
 using System.Collections.Concurrent;
 using System.Threading;
 
@@ -13,7 +13,9 @@ namespace System.Windows
 
         private Deployment()
         {
-            Dispatcher = new HostDispatcher(SynchronizationContext.Current);
+            SynchronizationContext context = SynchronizationContext.Current;
+            bool wpf = context != null && context.GetType().FullName == "System.Windows.Threading.DispatcherSynchronizationContext";
+            Dispatcher = new HostDispatcher(wpf ? context : null);
         }
 
         public static Deployment Current
