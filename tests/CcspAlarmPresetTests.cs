@@ -76,6 +76,16 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             Assert.False(alarm.Acknowledge || alarm.Mute || alarm.Disable || alarm.Hidden);
             Assert.True(hidden.Hidden);
             Assert.Equal(AlarmLevel.Warning, hidden.ErrorLevel);
+            // An inactive alarm may report priority 0; its other fields still count.
+            _frame.Frame.Ccsp.Set("1.0.1.1.2", PropType.EVENTPRIORITY, 0, false);
+            try
+            {
+                Assert.Equal(12.5, Request<IAlarm>(Module + ".1.2", RequestType.Alarm).Trigger);
+            }
+            finally
+            {
+                _frame.Frame.Ccsp.Set("1.0.1.1.2", PropType.EVENTPRIORITY, 3, false);
+            }
 
             int answers = 0;
             DeviceManager.Instance.Request(new RequestContext(new RequestArguments(Alarm1, RequestType.Alarm), (ra, obj, token) => answers++));

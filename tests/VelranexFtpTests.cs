@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement;
 using Xunit;
@@ -82,6 +84,20 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             Assert.Equal(TransferState.Failed, empty.Wait());
             Assert.Equal("Empty file name or data.", empty.Result.TransferMessage);
             Assert.Equal(TransferState.Completed, new Transfer(new RequestArguments("127.0.0.1", RequestType.VelranexFtpCmd, "next")).Wait());
+
+            // A frame that closes the connection unanswered ends the transfer.
+            var closing = new TcpListener(IPAddress.Parse("127.0.0.2"), 4518);
+            closing.Start();
+            closing.BeginAcceptSocket(r => closing.EndAcceptSocket(r).Close(), null);
+            try
+            {
+                var fto = new FileTransferObject { Filename = "/user/users.xml" };
+                Assert.Equal(TransferState.Error, new Transfer(new RequestArguments("127.0.0.2", RequestType.VelranexFtpGet, fto)).Wait());
+            }
+            finally
+            {
+                closing.Stop();
+            }
         }
     }
 }
