@@ -21,10 +21,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             _frame = frame;
         }
 
-        // Answers an alarm topology request at once with a device that has no alarms.
-        private sealed class NoAlarmsAdapter : IProtocalAdapter
+        // Answers an alarm topology request at once with the alarms given (none by default), and
+        // an alarm's query with an error.
+        private sealed class AlarmTopologyAdapter : IProtocalAdapter
         {
-            public void Request(RequestContext rc) { rc.Callback(rc.Argument, new List<IAlarm>(), rc.UserToken); }
+            public readonly List<IAlarm> Alarms = new List<IAlarm>();
+            public void Request(RequestContext rc) { rc.Callback(rc.Argument, rc.Argument.RequestType == RequestType.Alarm ? new Exception("refused") : Alarms, rc.UserToken); }
             public void Request(List<RequestContext> rcList) { rcList.ForEach(Request); }
             public IRequestSession CreateRequestSession(ResponseCallback2 callback, ResponseErrorCallback onError) { return null; }
             public void CancelRequest(object userToken) { }
@@ -36,7 +38,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         [Fact]
         public void QueriesOfADeviceWithoutAlarmsComplete()
         {
-            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = new NoAlarmsAdapter();
+            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = new AlarmTopologyAdapter();
             try
             {
                 var all = new AlarmQueryDescription("127.0.0.1:1.0.0.0.1", AlarmQueryTask.All, null);
@@ -57,6 +59,41 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             }
             finally
             {
+                DeviceManager.Instance.Adapters.Clear();
+            }
+        }
+
+        [Fact]
+        public void ActiveAlarmsQueryEndsThoughAnActiveAlarmIsAnsweredWithAnError()
+        {
+            var ccsp = new CcspAdapter(4517);
+            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = ccsp;
+            _frame.Frame.Change("1.0.2.1.2", PropType.ALARMACTIVE, 1);
+            try
+            {
+                CcspJobTests.Connected(CcspJobTests.Host + ":1.0.2");
+                CcspJobTests.Request(CcspJobTests.Host + ":1.0.2", RequestType.AlarmTopology);
+                var adapter = new AlarmTopologyAdapter();
+                adapter.Alarms.Add(CcspJobTests.Request<IAlarm>(CcspJobTests.Host + ":1.0.2.1.2", RequestType.Alarm));
+                Assert.True(adapter.Alarms[0].Active);
+                DeviceManager.Instance.Adapters[DeviceManager.DeviceType.Ccsp] = adapter;
+                var all = new AlarmQueryDescription(CcspJobTests.Host + ":1.0.2", AlarmQueryTask.All, null);
+                var topology = new AlarmQueryTopologyTask(all, null);
+                var active = new AlarmQueryActiveTask(all, topology, null);
+                bool ended = false;
+                var executer = new BasicSequentialWorkflowExecuter();
+                executer.Completed += (s, e) => ended = true;
+
+                executer.StartTasks(new List<IWorkflowTask> { topology, active });
+
+                Assert.True(ended);
+                Assert.Empty(((AlarmQueryResult)active.Result).Alarms);
+            }
+            finally
+            {
+                _frame.Frame.Change("1.0.2.1.2", PropType.ALARMACTIVE, 0);
+                ccsp.Terminate();
+                DeviceManager.Instance.Terminate();
                 DeviceManager.Instance.Adapters.Clear();
             }
         }
