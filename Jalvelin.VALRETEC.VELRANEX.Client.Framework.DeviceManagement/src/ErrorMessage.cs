@@ -38,7 +38,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.DeviceManagement
         /// Takes one format argument.
         /// </summary>
         public readonly static string FailToDownloadXap = "Failed to donwload xap package [{0}]";
-        public readonly static string FailToGetAppManifest = "Failed to get the AppManifext.xaml file";
+        public readonly static string FailToGetAppManifest = "Failed to get the AppManifest.xaml file";
         public readonly static string FailToGetEntryPoint = "Failed to get the entry point dll name";
         public readonly static string FailToLoadAssembly = "Failed to load the assembly [{0}]";
 

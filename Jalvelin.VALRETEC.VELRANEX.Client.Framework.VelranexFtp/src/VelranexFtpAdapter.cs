@@ -38,7 +38,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
         }
         #endregion
 
-        #region IProtocalAdpater
+        #region IProtocalAdapter
         public DeviceManagement.IRequestSession CreateRequestSession(DeviceManagement.ResponseCallback2 callback, DeviceManagement.ResponseErrorCallback onError)
         {
             // The result of Increment is not used; the shared field is read again below, so

@@ -1746,7 +1746,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         }
         #endregion
 
-        #region IDispose
+        #region IDisposable
         protected bool _disposed = false;
 
         /// <summary>
