@@ -10,7 +10,7 @@ using static Jalvelin.VALRETEC.VELRANEX.Client.Tests.CcspJobTests;
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
 {
     /// <summary>
-    /// Jobs 14-17 (alarms, presets on the frame and in a file, factory recall) through
+    /// Alarms, presets on the frame and in a file, and factory recall, through
     /// DeviceManager with a new CcspAdapter per test. Each test leaves the frame's values as it
     /// found them.
     /// </summary>

@@ -58,7 +58,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
     }
 
     /// <summary>
-    /// Jobs 8-13 and 19.
+    /// Discovery, device and parameter queries, value changes and polls, against the frame.
     /// </summary>
     [Collection("CcspFrame")]
     public class CcspJobTests : CcspFrameTests

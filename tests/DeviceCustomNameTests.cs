@@ -5,7 +5,7 @@ using static Jalvelin.VALRETEC.VELRANEX.Client.Tests.CcspJobTests;
 namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
 {
     /// <summary>
-    /// Job 30: the custom name the device container view gives the selected device shows in its
+    /// The custom name the device container view gives the selected device shows in its
     /// display name.
     /// </summary>
     [Collection("CcspFrame")]
