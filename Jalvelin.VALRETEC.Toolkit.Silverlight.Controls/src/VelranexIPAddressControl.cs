@@ -691,7 +691,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
 				return res;
             };
 
-            Action<UInt32> ip_ipGateWay = delegate(UInt32 octet)
+            Action<UInt32> CheckRange0To255 = delegate(UInt32 octet)
             {
                 if (octet > 255 || octet < 0)
                 {
@@ -705,7 +705,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
                     IpOctet.Text = octet.ToString();
                 }
             };
-            Action<UInt32> ip_Gateway = delegate(UInt32 octet)
+            Action<UInt32> CheckRange1To223 = delegate(UInt32 octet)
             {
                 // Checked on every keystroke. Typing "2", "2", "4" gives 224, which is trimmed
                 // back to "22" with a message. A leading "0" is removed at once.
@@ -730,7 +730,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
                     case NetworkInterfaceRule.NONE:
                     case NetworkInterfaceRule.SUBNET:
                         #region [0,255] range
-                        ip_ipGateWay(tempSelection);
+                        CheckRange0To255(tempSelection);
                         #endregion
                         break;
                         
@@ -742,13 +742,13 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
                         if (IpOctet.Name == "IpOctetFirst")
                         {
                             #region [1,223] range
-                            ip_Gateway(tempSelection);
+                            CheckRange1To223(tempSelection);
                             #endregion
                         }
                         else
                         {
                             #region [0,255] range
-                            ip_ipGateWay(tempSelection);
+                            CheckRange0To255(tempSelection);
                             #endregion
                         }
                         #endregion
@@ -817,7 +817,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
             // On lost focus, out-of-range values are clamped to the nearest limit, not trimmed.
             // For example, 300 is stored as "255". Under IP or GATEWAY, a first octet of 0 becomes
             // "1" and 230 becomes "223".
-            Action<UInt32> ip_ipGateWay = delegate(UInt32 octet)
+            Action<UInt32> CheckRange0To255 = delegate(UInt32 octet)
             {
                 if (octet > 255)
                 {
@@ -832,7 +832,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
                     DispatchErrorMessage(String.Format("{0} is not a valid entry. Please specify a value between 0 and 255.", IpAddress));
                 }
             };
-            Action<UInt32> ip_Gateway = delegate(UInt32 octet)
+            Action<UInt32> CheckRange1To223 = delegate(UInt32 octet)
             {
                 if (octet > 223)
                 {
@@ -860,19 +860,19 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
                         case NetworkInterfaceRule.NONE:
                         case NetworkInterfaceRule.SUBNET:
                             #region [0,255] range
-                            ip_ipGateWay(tempFirstOctetValue);
+                            CheckRange0To255(tempFirstOctetValue);
                             #endregion
                             break;
 
                         case NetworkInterfaceRule.IP:
                         case NetworkInterfaceRule.GATEWAY:
                             #region [1,223] range
-                            ip_Gateway(tempFirstOctetValue);
+                            CheckRange1To223(tempFirstOctetValue);
                             #endregion
                             break;
                         
                         default:
-                            ip_ipGateWay(tempFirstOctetValue);
+                            CheckRange0To255(tempFirstOctetValue);
                             break;
                     }
                     break;
@@ -882,7 +882,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Controls
                     #region validating second, third, fourth octets
                     m_IpAddress.IpOctets[OctetIndex] = String.IsNullOrEmpty(IpOctet.Text) ? "0" : IpOctet.Text;
                     var tempSecondToFourthOctetValue = UInt32.Parse(m_IpAddress.IpOctets[OctetIndex]);
-                    ip_ipGateWay(tempSecondToFourthOctetValue);
+                    CheckRange0To255(tempSecondToFourthOctetValue);
                     break;
                     #endregion
             }

@@ -1092,14 +1092,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                     if (param != null)
                     {
                         ParameterTable pt = param as ParameterTable;
-                        bool rowAvailable, rowDisabled;
+                        bool rowAvailable, rowEnabled;
                         if (pt != null &&
-                            properties.TryGetValue<bool>(BindingDictionary.Parameter.IsEnabled, out rowDisabled) &&
+                            properties.TryGetValue<bool>(BindingDictionary.Parameter.IsEnabled, out rowEnabled) &&
                             properties.TryGetValue<bool>(BindingDictionary.Parameter.IsVisible, out rowAvailable))
                         {
                             // Both flags true marks a row becoming available. A row id the table
                             // does not know yet is fetched. Any other combination deletes the row.
-                            if (rowDisabled == true && rowAvailable == true)
+                            if (rowEnabled == true && rowAvailable == true)
                             {
                                 //this is a new row, and it is being made available
                                 if (!pt.HasRowId(rowId))

@@ -66,12 +66,12 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
     }
 
     // Ccsp To String
-    private static void Add(PropType a, string b)
+    private static void Add(PropType property, string key)
     {
       // Both maps are filled together so the pair stays a one-to-one mapping; a repeated code or
       // key throws in the static constructor.
-      propToStr.Add(a, b);
-      strToProp.Add(b, a);
+      propToStr.Add(property, key);
+      strToProp.Add(key, property);
     }
 
     /// <summary>

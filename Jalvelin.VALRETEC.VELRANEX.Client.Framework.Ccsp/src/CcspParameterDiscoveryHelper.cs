@@ -690,26 +690,26 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
 
                     {
                         parameter = new ParameterTable();
-                        QueryContext tqc = null;
-                        QueryContext tqc2 = null;
+                        QueryContext plainContext = null;
+                        QueryContext tableContext = null;
                         lock (_queryContextMap)
                         {
-                            _queryContextMap.TryGetValue(uri, out tqc);
+                            _queryContextMap.TryGetValue(uri, out plainContext);
                             // The plain context is swapped for a TableQueryContext under the same
                             // uri, keeping the device, because the table steps need the extra
                             // maps. The lookup assumes the context exists; a missing one throws
                             // NullReferenceException.
-                            tqc2 = new TableQueryContext(tqc.ModelDevice);
+                            tableContext = new TableQueryContext(plainContext.ModelDevice);
                             _queryContextMap.Remove(uri);
-                            _queryContextMap.Add(uri, tqc2);
+                            _queryContextMap.Add(uri, tableContext);
                         }
                         parameter.Notify(uri, properties);
 
-                        tqc2.Parameter = parameter;
+                        tableContext.Parameter = parameter;
 
                         //Assume it's a pure table for now, but later, we'll change the Parameter inside
 
-                        ExecuteParameterTable(uri, tqc.ModelDevice.Uri);
+                        ExecuteParameterTable(uri, plainContext.ModelDevice.Uri);
                         // Tables are not reported here; they are reported once their columns and
                         // rows finish.
                         return;

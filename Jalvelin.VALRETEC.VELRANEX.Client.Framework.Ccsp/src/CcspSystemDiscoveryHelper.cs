@@ -207,7 +207,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 int len, objectId;
                 string name;
 
-                // Due to Dev Track Issue 1706, we had to remove the references to status from the parsing of the response arrays.
+                // The status bytes of each record are skipped, not parsed.
                 // The byte array is structured as follows:
                 //      4 byte object id, 6 byte status ignore, 2 byte length of utf-8 object name (<= this length is the first part of the name, terminator and second part)
                 //      4,       6,                                2
@@ -457,21 +457,21 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             /// </summary>
             private class DiscoveryItem
             {
-                private SystemDiscoveryTask _discoveryHelper;
+                private SystemDiscoveryTask _discoveryTask;
                 public TreeNode<IDevice> TreeNode = new TreeNode<IDevice>();
 
                 public DiscoveryItem(SystemDiscoveryTask discoveryTask)
                 {
-                    _discoveryHelper = discoveryTask;
+                    _discoveryTask = discoveryTask;
                 }
 
                 public void Query(string uri)
                 {
                      // The root query counts itself only when the send succeeds. If it fails, no
                      // reply arrives and this run never reports completion.
-                     if (_discoveryHelper._ccspClient.Send( _discoveryHelper._ccspClient.NewTransactionId(), uri.Split(':'), CmdType.Invoke, PropType.SYSTEM_TOPOLOGY, null, OnCallback))
+                     if (_discoveryTask._ccspClient.Send( _discoveryTask._ccspClient.NewTransactionId(), uri.Split(':'), CmdType.Invoke, PropType.SYSTEM_TOPOLOGY, null, OnCallback))
                      {
-						 Interlocked.Increment( ref _discoveryHelper._queryCount );
+						 Interlocked.Increment( ref _discoveryTask._queryCount );
                      } 
                     
                 }
@@ -481,9 +481,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 {
 					// Replies may arrive on different threads. One lock per task serializes the
 					// parsing, the tree edits and the completion check.
-					lock (_discoveryHelper._locker) 
+					lock (_discoveryTask._locker) 
 					{
-						CcspSystemDiscoveryHelper.SystemDiscoveryTask.ProcessResponse(this._discoveryHelper, uri, this.TreeNode, properties );
+						CcspSystemDiscoveryHelper.SystemDiscoveryTask.ProcessResponse(this._discoveryTask, uri, this.TreeNode, properties );
 					}                    
                 }
 

@@ -11,15 +11,15 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
 	public static class ParameterLocatorStringParser
 	{
 		/// <param name="locationInfo">Uri Path Only (Relative)</param>
-		public static IDeviceParameterLocationInfo Parse(string locationInfo, char delimitaror = ';')
+		public static IDeviceParameterLocationInfo Parse(string locationInfo, char delimiter = ';')
 		{
 			DeviceParameterLocationInfo deviceParameterLocationInfo = new DeviceParameterLocationInfo();
 			if (locationInfo != null)
 			{
 				// The whole input is upper-cased here, so every key and value downstream is
 				// uppercase.
-				var spilted1 = locationInfo.ToUpperInvariant().Trim().Split(delimitaror);
-				foreach (string subParams in spilted1)
+				var parts = locationInfo.ToUpperInvariant().Trim().Split(delimiter);
+				foreach (string subParams in parts)
 				{
 					IList<string> param = subParams.Split(':');
 

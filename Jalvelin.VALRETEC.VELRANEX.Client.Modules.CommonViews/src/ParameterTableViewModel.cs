@@ -225,9 +225,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
             if (_activeRows != null)
             {
                 _activeRows.GroupDescriptions.Clear();
-                ICollectionView tempRef_activeRows = _activeRows;
+                ICollectionView previousRows = _activeRows;
                 ActiveRows = null;
-                tempRef_activeRows.Filter = null;
+                previousRows.Filter = null;
             }
             if (ValuesGrid != null)
             {

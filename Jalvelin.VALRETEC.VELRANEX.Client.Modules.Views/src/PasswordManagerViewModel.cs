@@ -155,9 +155,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
             if (_passwordBox.Password == null || user.Password == _passwordBox.Password) return;
 
             user.Password = _passwordBox.Password;
-            IUserProfile user2 = UserProfileManager.Instance.GetUser(CurrentUserRetriever.Instance.CurrentUser.Profile.Name);
-            user2.IsAuthenticated = true;
-            CurrentUserRetriever.Instance.CurrentUser.Profile = user2;
+            IUserProfile currentProfile = UserProfileManager.Instance.GetUser(CurrentUserRetriever.Instance.CurrentUser.Profile.Name);
+            currentProfile.IsAuthenticated = true;
+            CurrentUserRetriever.Instance.CurrentUser.Profile = currentProfile;
 
             UserProfileManager.Instance.OnSaveUsersEvent += OnSaveUsers;
             UserProfileManager.Instance.SaveUsers();

@@ -57,7 +57,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Graph
         {
             // Counts how many of the path's nodes appear in each group's main path and sub paths.
             // The group with the biggest main-path overlap becomes the parent.
-            Func<List<GraphPathGroup>, GraphPath, RepeatingPathNodesStatistics> statFroing =
+            Func<List<GraphPathGroup>, GraphPath, RepeatingPathNodesStatistics> countRepeatingNodes =
                 (List<GraphPathGroup> pgList, GraphPath testPath) =>
                 {
                     RepeatingPathNodesStatistics stat = new RepeatingPathNodesStatistics(testPath);
@@ -112,7 +112,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Graph
             List<GraphPathGroup> groups = new List<GraphPathGroup>();
             foreach (var path in paths)
             {
-                var stat = statFroing(groups, path);
+                var stat = countRepeatingNodes(groups, path);
                 // A path that shares no node with any group starts a new group. Because paths come
                 // longest first, main paths tend to be the longer ones.
                 if (stat.ParentGroup == null)
