@@ -20,7 +20,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Interactions
             DependencyProperty.Register("Binding", typeof(object), typeof(ConditionalSelectableButtonBehavior), new PropertyMetadata(null, new PropertyChangedCallback(OnBindingPropertyChanged)));
         public object Binding
         {
-            get { return (object)GetValue(BindingProperty); }
+            get { return GetValue(BindingProperty); }
             set { SetValue(BindingProperty, value); }
         }
 
@@ -36,7 +36,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Interactions
             DependencyProperty.Register("Value", typeof(object), typeof(ConditionalSelectableButtonBehavior), new PropertyMetadata(null, new PropertyChangedCallback(OnValuePropertyChanged)));
         public object Value
         {
-            get { return (object)GetValue(ValueProperty); }
+            get { return GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
         } 
         #endregion

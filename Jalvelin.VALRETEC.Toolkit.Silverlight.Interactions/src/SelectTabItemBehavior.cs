@@ -21,7 +21,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Interactions
 
         public object TargetValue
         {
-            get { return (object)GetValue(TargetValueProperty); }
+            get { return GetValue(TargetValueProperty); }
             set { SetValue(TargetValueProperty, value); }
         }
 
@@ -30,7 +30,7 @@ namespace Jalvelin.VALRETEC.Toolkit.Silverlight.Interactions
 
         public object ConditionValue
         {
-            get { return (object)GetValue(ConditionValueProperty); }
+            get { return GetValue(ConditionValueProperty); }
             set { SetValue(ConditionValueProperty, value); }
         }
 

@@ -116,7 +116,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
             }
 
             UiVersionRetriever getCurrentUiVersion = new UiVersionRetriever();
-            CurrentUiVersion currentUiVersion = getCurrentUiVersion.Version as CurrentUiVersion;
+            CurrentUiVersion currentUiVersion = getCurrentUiVersion.Version;
 
             // update the local version
             currentUiVersion.UpdateRemoteVersion(retreivedVersion);

@@ -13,7 +13,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.FlexApplication
         {
             get
             {
-                return CurrentUserRetriever.Instance.CurrentUser as ICurrentUser;
+                return CurrentUserRetriever.Instance.CurrentUser;
             }
         }
     }

@@ -1067,7 +1067,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                         }
 
                         if (bContinueUpdate)
-                            (param as Parameter).Notify(uri, properties, bForceUpdate);
+                            param.Notify(uri, properties, bForceUpdate);
                     }
 
                     // Check to see if we need to synchronize the tree node visibility

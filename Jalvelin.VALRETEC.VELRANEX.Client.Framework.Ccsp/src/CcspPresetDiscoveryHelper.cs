@@ -256,7 +256,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                             Preset preset = new Preset();
                             preset.Id = Convert.ToInt32(names[1]);
                             preset.Name = names[2];
-                            preset.Uri = parentUri + "." + (string)names[1];
+                            preset.Uri = parentUri + "." + names[1];
                             presetlist.Add(preset);
                         }
                     }

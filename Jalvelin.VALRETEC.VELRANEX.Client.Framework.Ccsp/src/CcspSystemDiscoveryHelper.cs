@@ -236,7 +236,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                     // check to see if device is already in our map
                 	
 					string sUri = uri + "." + objectId.ToString();
-					Devices.Device device = (Devices.Device)discoveryTask._dataModel.Retrieve<Devices.Device>( sUri ); 
+					Devices.Device device = discoveryTask._dataModel.Retrieve<Devices.Device>( sUri ); 
 					if ( device != null ) 
 					{ 
 						if( Log.CanWrite(LogDictionary.Category.Jalvelin_VALRETEC_VELRANEX_Client_Framework_Ccsp))
@@ -255,7 +255,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
 
                     d1.SetName( name );
                     
-					d1.SetObjectId( (Int32) objectId );                	
+					d1.SetObjectId( objectId );                	
 					d1.SetUri( sUri ); 
 					
                     node.Children.Add(nextItem.TreeNode);
@@ -282,10 +282,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 if (discoveryTask._queryCount == 0)
                 {
 					// assumes one single device at the root
-					TreeNode<IDevice> selection = (TreeNode<IDevice>)discoveryTask._rootItem.TreeNode.Children[0];
+					TreeNode<IDevice> selection = discoveryTask._rootItem.TreeNode.Children[0];
 				    if (discoveryTask.OnSystemDiscoveryCompleted != null) 
 				    {
-				        discoveryTask.OnSystemDiscoveryCompleted(discoveryTask._uri, (TreeNode<IDevice>) selection);
+				        discoveryTask.OnSystemDiscoveryCompleted(discoveryTask._uri, selection);
 				    }
 
                 }
@@ -354,7 +354,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
 					if ( frameIndex> 0 )
 					{
 						// not entirely robust, assumes all frames on single device
-						Devices.Device device = (Devices.Device)discoveryTask._dataModel.Retrieve<Devices.Device>( sUri ); 
+						Devices.Device device = discoveryTask._dataModel.Retrieve<Devices.Device>( sUri ); 
 						if ( device != null ) 
 						{ 
 							if( Log.CanWrite(LogDictionary.Category.Jalvelin_VALRETEC_VELRANEX_Client_Framework_Ccsp))
@@ -380,7 +380,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
 						// equals Count only when no insert happened.
 						for (len = 0; len < node.Children.Count; len++)
 						{
-							child = (TreeNode<IDevice>)node.Children[len];
+							child = node.Children[len];
 							if (child.Value.ObjectId > frameIndex)
 							{
 								node.Children.Insert(len, nextItem.TreeNode);
@@ -438,10 +438,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 if (discoveryTask._queryCount == 0)
                 {
 					// assumes one single device at the root
-					TreeNode<IDevice> selection = (TreeNode<IDevice>)discoveryTask._rootItem.TreeNode.Children[0];
+					TreeNode<IDevice> selection = discoveryTask._rootItem.TreeNode.Children[0];
 				    if (discoveryTask.OnSystemDiscoveryCompleted != null) 
 				    {
-				        discoveryTask.OnSystemDiscoveryCompleted(discoveryTask._uri, (TreeNode<IDevice>) selection);
+				        discoveryTask.OnSystemDiscoveryCompleted(discoveryTask._uri, selection);
 				    }
 
                 }

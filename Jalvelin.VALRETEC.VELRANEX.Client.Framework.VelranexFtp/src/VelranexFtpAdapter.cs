@@ -114,7 +114,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
                             ftpReq.BeginPutFile(pair.Key, UPGRADE_FTP_PORT, (FileTransferObject)rc.Argument.Arg1, new OnVelranexFtpUpdate(this.OnVelranexFtpUpdate));
                             break;
                         case RequestType.VelranexFtpCmd:
-                            ftpReq.BeginCmd(pair.Key, FILE_FTP_PORT, (string)rc.Argument.Command, new OnVelranexFtpUpdate(this.OnVelranexFtpUpdate));
+                            ftpReq.BeginCmd(pair.Key, FILE_FTP_PORT, rc.Argument.Command, new OnVelranexFtpUpdate(this.OnVelranexFtpUpdate));
                             break;
                     }
                     break;

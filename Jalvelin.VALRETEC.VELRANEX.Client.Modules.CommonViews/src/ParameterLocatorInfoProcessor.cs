@@ -103,7 +103,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
 		{
 			for (int i = 0; i < treeNode.Children.Count; i++)
 			{
-				var item = treeNode.Children[i].Value as ParameterFolder;
+				var item = treeNode.Children[i].Value;
 				if (item != null && string.Equals(item.Name.ToUpperInvariant(), name))
 				{
 					return treeNode.Children[i];

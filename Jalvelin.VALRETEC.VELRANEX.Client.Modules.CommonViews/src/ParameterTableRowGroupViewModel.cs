@@ -558,10 +558,10 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
                     var param = keyValuePair.Value as IParameterTableKey;
                     if (param != null)
                     {
-                        ParameterTableKeyItemList itemList = (param as IParameter).Value as ParameterTableKeyItemList;
+                        ParameterTableKeyItemList itemList = param.Value as ParameterTableKeyItemList;
 
                         if (itemList != null && index >= 0 && index < itemList.Count
-                            && (itemList[index] as IParameter).Value.ToString() == key)
+                            && itemList[index].Value.ToString() == key)
                         {
                             return true;
                         }

@@ -102,7 +102,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
             {
                 if (SelectedDevice != null)
                 {
-                    ((INotifyPropertyChanged)SelectedDevice).PropertyChanged -= OnDevicePropertyChanged;
+                    SelectedDevice.PropertyChanged -= OnDevicePropertyChanged;
                     SelectedDevice = null;
                 }
 
@@ -113,11 +113,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
             // subscriptions to this view model.
             if (SelectedDevice != null)
             {
-                ((INotifyPropertyChanged)SelectedDevice).PropertyChanged -= OnDevicePropertyChanged;
+                SelectedDevice.PropertyChanged -= OnDevicePropertyChanged;
             }
 
             SelectedDevice = e.SelectedDevice;
-            ((INotifyPropertyChanged)SelectedDevice).PropertyChanged += OnDevicePropertyChanged;
+            SelectedDevice.PropertyChanged += OnDevicePropertyChanged;
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
             {
                 if (device.State == DeviceState.Inactive || device.State == DeviceState.Unlicensed)
                 {
-                    ((INotifyPropertyChanged)SelectedDevice).PropertyChanged -= OnDevicePropertyChanged;
+                    SelectedDevice.PropertyChanged -= OnDevicePropertyChanged;
                     SelectedDevice = null;
                 }
             }

@@ -253,7 +253,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
 
             if (tnode != null && tnode.Value is IDevice)
             {
-                IDevice device = tnode.Value as IDevice;
+                IDevice device = tnode.Value;
 
                 var arguments = new RequestArguments(device.Uri, RequestType.Device);
                 var rc = new RequestContext(arguments, OnQueryDeviceCallback, this);

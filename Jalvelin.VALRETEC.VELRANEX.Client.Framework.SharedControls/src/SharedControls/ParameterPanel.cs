@@ -476,7 +476,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
             // Editability is decided when containers are prepared, so toggling this property
             // rebuilds every item. The rebuild comes from Parameters if set, otherwise by
             // re-querying the URIs. Nothing is rebuilt while queries are still outstanding.
-            ParameterPanel panel = (ParameterPanel)d as ParameterPanel;
+            ParameterPanel panel = (ParameterPanel)d;
             if (panel != null)
             {
                 if (panel.IsDiscoveringParameters())
@@ -1695,7 +1695,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         /// <param name="e">The <see cref="System.Windows.DependencyPropertyChangedEventArgs"/> instance containing the event data.</param>
         private static void OnParameterUrisPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ParameterPanel panel = (ParameterPanel)d as ParameterPanel;
+            ParameterPanel panel = (ParameterPanel)d;
             if (panel != null)
             {
                 panel.OnParameterUrisChanged();
@@ -1709,7 +1709,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.SharedControls
         /// <param name="e">The <see cref="System.Windows.DependencyPropertyChangedEventArgs"/> instance containing the event data.</param>
         private static void OnParametersPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ParameterPanel panel = (ParameterPanel)d as ParameterPanel;
+            ParameterPanel panel = (ParameterPanel)d;
             if (panel != null)
             {
                 panel.OnParametersChanged(e.OldValue as IList<IParameterObjectDescription>);

@@ -96,9 +96,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews.Tasks
 				_parameterPropertyChangedListener = new WeakEventListener<SetParameterValueTask, object, PropertyChangedEventArgs>(this);
 				// Timing problems can occur if the weak event listener has already been garbage collected
 				// So I will force the OnDetachAction to call
-				_parameterPropertyChangedListener.OnDetachAction = weakEventListener => ((INotifyPropertyChanged)Parameter).PropertyChanged -= weakEventListener.OnEvent;
+				_parameterPropertyChangedListener.OnDetachAction = weakEventListener => Parameter.PropertyChanged -= weakEventListener.OnEvent;
 				_parameterPropertyChangedListener.OnEventAction = (task, parameter, eventArgs) => task.OnParameterPropertyChanged(parameter, eventArgs);
-				((INotifyPropertyChanged)_parameter).PropertyChanged += _parameterPropertyChangedListener.OnEvent;
+				_parameter.PropertyChanged += _parameterPropertyChangedListener.OnEvent;
 				_parameterSetTimeoutTimer = new DispatcherTimer();
 				_parameterSetTimeoutTimer.Interval = _parameterSetTimeout;
 				_parameterSetTimeoutTimer.Tick += new EventHandler(OnParameterSetTimeout);
