@@ -81,8 +81,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Infrastructure
             // processed.
             settings.DtdProcessing = DtdProcessing.Prohibit;
             settings.XmlResolver = null;
-            Users users = (Users)serializer.Deserialize(XmlReader.Create(ms, settings));
-            return users;
+            return (Users)serializer.Deserialize(XmlReader.Create(ms, settings));
         }
     }
 

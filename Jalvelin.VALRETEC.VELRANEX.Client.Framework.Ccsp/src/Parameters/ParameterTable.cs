@@ -553,8 +553,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp.Parameters
                         , Name, rowId, columnId, row.Parameters.Count, row._dbg_ValidParameterCount, row._dbg_InvalidParameterCount, _dbg_CompleteSentContext, TableQueryStatus, properties.ToString());
                     s += this.Dump();
 
-                    Exception e = new Exception(s);
-                    throw e;
+                    throw new Exception(s);
                 }
             }
         }

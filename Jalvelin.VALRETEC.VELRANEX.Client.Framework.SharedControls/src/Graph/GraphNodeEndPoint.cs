@@ -53,8 +53,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Graph
 
         public override string ToString()
         {
-            string ret = string.Format("Id({0}:{1}) {2}:{3}", Id, Direction, Node, EndPointData);
-            return ret;
+            return string.Format("Id({0}:{1}) {2}:{3}", Id, Direction, Node, EndPointData);
         }
     }
 }

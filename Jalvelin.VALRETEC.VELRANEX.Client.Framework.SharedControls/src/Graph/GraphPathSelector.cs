@@ -28,9 +28,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Graph
         private static List<GraphPathGroup> SelectPaths(List<GraphPath> paths)
         {
             var filtered = FilterPartialPaths(paths);
-            var groups = GroupPaths(filtered);
-
-            return groups;
+            return GroupPaths(filtered);
         }
 
         private static List<GraphPath> FilterPartialPaths(IEnumerable<GraphPath> paths)

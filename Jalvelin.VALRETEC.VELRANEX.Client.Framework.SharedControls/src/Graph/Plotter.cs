@@ -753,9 +753,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Graph
             // The wide transparent path is passed where the background path is expected, and the
             // body path takes the next slot. The order of the arguments decides which shape gets
             // which role.
-            LinkControlSet lsc = new LinkControlSet(backgroundLightPath, backgroundPath, linkPath, linkLabel, clippingContainer);
-
-            return lsc;
+            return new LinkControlSet(backgroundLightPath, backgroundPath, linkPath, linkLabel, clippingContainer);
         }
 
         private class RowDimension

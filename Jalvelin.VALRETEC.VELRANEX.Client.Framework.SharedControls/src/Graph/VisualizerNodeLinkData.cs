@@ -55,8 +55,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Graph
 
         public override string ToString()
         {
-            string str = string.Format("{0}:{1} - {2}:{3}, Link data:{4}", SrcNodeData, SrcEndPointData, DstNodeData, DstEndPointData, LinkData);
-            return str;
+            return string.Format("{0}:{1} - {2}:{3}, Link data:{4}", SrcNodeData, SrcEndPointData, DstNodeData, DstEndPointData, LinkData);
         }
     }
 
