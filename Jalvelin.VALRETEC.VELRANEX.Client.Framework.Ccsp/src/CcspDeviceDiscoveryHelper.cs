@@ -263,14 +263,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
       }
 
       // A Query with property 0 (PropType.NULL as set in Execute) is the first stage for a device.
-      if (tc.Command == CmdType.Query && tc.Property == 0)
+      if (tc.Command == CmdType.Query && tc.Property == PropType.NULL)
       {
         //1. Retrieve and check the object-type property.
         int objType = 0;
         if (properties.TryGetValue(PropType.OBJTYPE.ToString(), out objType))
         {
           // Only object type 4 is accepted as a device; anything else ends the query.
-          if (objType != 4)
+          if (objType != (int)ObjType.Device)
           {
             RemoveQueryContext(uri);
             NotifyError(uri, new CcspError(ErrorMessage.QueryWrongObjectType));
