@@ -71,8 +71,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             _frame.Frame.Change("1.0.2.1.2", PropType.ALARMACTIVE, 1);
             try
             {
-                CcspJobTests.Connected(CcspJobTests.Host + ":1.0.2");
-                CcspJobTests.Request(CcspJobTests.Host + ":1.0.2", RequestType.AlarmTopology);
+                CcspAlarmPresetTests.Topology(CcspJobTests.Host + ":1.0.2");
                 var adapter = new AlarmTopologyAdapter();
                 adapter.Alarms.Add(CcspJobTests.Request<IAlarm>(CcspJobTests.Host + ":1.0.2.1.2", RequestType.Alarm));
                 Assert.True(adapter.Alarms[0].Active);

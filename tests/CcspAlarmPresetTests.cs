@@ -43,7 +43,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             return ((PresetList)answer).Single();
         }
 
-        private static List<IAlarm> Topology(string device = Module)
+        internal static List<IAlarm> Topology(string device = Module)
         {
             Connected(device);
             return Request<List<IAlarm>>(device, RequestType.AlarmTopology);
