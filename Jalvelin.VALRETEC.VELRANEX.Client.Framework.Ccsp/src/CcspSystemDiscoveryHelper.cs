@@ -179,8 +179,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
             {
 				byte[][] value;
 				// A reply carrying both properties is treated as system topology only. A reply
-				// with neither property, or an empty array, changes no count and so never triggers
-				// completion.
+				// with neither property, or an empty array (an error reply), still ends its query
+				// as an empty system topology.
 				if (properties.TryGetValue<byte[][]>(PropType.SYSTEM_TOPOLOGY.ToString() , out value) && value.Length > 0)
 				{
 					ProcessSystemTopology(discoveryTask, node, uri, value[0] );
@@ -192,6 +192,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
 					ProcessFrameTopology(discoveryTask, node, uri, value[0] );					
 					return;
 				}                
+
+				ProcessSystemTopology(discoveryTask, node, uri, new byte[0]);
             }
 
 
@@ -278,11 +280,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
 
                 // This check runs after this reply's child queries have been counted, so zero
                 // means no query from any item is still pending. Completion takes the first child
-                // of the root as the system node and throws if the root has no children.
+                // of the root as the system node, or null when the root has no children.
                 if (discoveryTask._queryCount == 0)
                 {
 					// assumes one single device at the root
-					TreeNode<IDevice> selection = discoveryTask._rootItem.TreeNode.Children[0];
+					TreeNode<IDevice> selection = discoveryTask._rootItem.TreeNode.Children.Count > 0 ? discoveryTask._rootItem.TreeNode.Children[0] : null;
 				    if (discoveryTask.OnSystemDiscoveryCompleted != null) 
 				    {
 				        discoveryTask.OnSystemDiscoveryCompleted(discoveryTask._uri, selection);
@@ -468,11 +470,15 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 public void Query(string uri)
                 {
                      // The root query counts itself only when the send succeeds. If it fails, no
-                     // reply arrives and this run never reports completion.
+                     // reply arrives, so the run completes at once with no tree.
                      if (_discoveryTask._ccspClient.Send( _discoveryTask._ccspClient.NewTransactionId(), uri.Split(':'), CmdType.Invoke, PropType.SYSTEM_TOPOLOGY, null, OnCallback))
                      {
 						 Interlocked.Increment( ref _discoveryTask._queryCount );
                      } 
+                     else if (_discoveryTask.OnSystemDiscoveryCompleted != null)
+                     {
+                         _discoveryTask.OnSystemDiscoveryCompleted(_discoveryTask._uri, null);
+                     }
                     
                 }
 
