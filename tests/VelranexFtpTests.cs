@@ -77,6 +77,15 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
+        public void CancellingTheRunningTransferLetsTheNextOneRun()
+        {
+            Transfer put = File(RequestType.VelranexFtpPut, "/user/cancelled.xml", new byte[150000]);
+            Transfer next = new Transfer(new RequestArguments("127.0.0.1", RequestType.VelranexFtpCmd, "next"));
+            DeviceManager.Instance.Adapters[DeviceManager.DeviceType.VelranexFtp].CancelRequest(put);
+            Assert.Equal(TransferState.Completed, next.Wait());
+        }
+
+        [Fact]
         public void AFailedTransferIsReportedAndTheNextOneStillRuns()
         {
             Assert.Equal(TransferState.Failed, File(RequestType.VelranexFtpGet, "/user/none.xml").Wait());

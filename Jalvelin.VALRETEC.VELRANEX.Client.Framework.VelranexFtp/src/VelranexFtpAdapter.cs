@@ -136,16 +136,17 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.VelranexFtp
                     rc = ftpRC.RequestContext;
                     // The transfer goes on changing reqArg before the callback runs: send what it is now.
                     this.SendResponse(rc, Snapshot(reqArg), rc.UserToken);
-                    // Progress updates leave the entry queued and the flag set; only Cancelled,
-                    // Completed, Failed or Error free the slot for the next transfer.
-                    if (reqArg.State == TransferState.Cancelled ||
-                        reqArg.State == TransferState.Error ||
-                        reqArg.State == TransferState.Completed ||
-                        reqArg.State == TransferState.Failed)
-                    {
-                        _requestMap.Remove(requestId);
-                        _executingRequest = false;
-                    }
+                }
+                // Progress updates leave the entry queued and the flag set; only Cancelled,
+                // Completed, Failed or Error free the slot for the next transfer, also when the
+                // running request was cancelled and its entry is already gone.
+                if (reqArg.State == TransferState.Cancelled ||
+                    reqArg.State == TransferState.Error ||
+                    reqArg.State == TransferState.Completed ||
+                    reqArg.State == TransferState.Failed)
+                {
+                    _requestMap.Remove(requestId);
+                    _executingRequest = false;
                 }
             }
             // Called outside the lock and after every update; while a transfer is still running
