@@ -124,6 +124,17 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
         }
 
         [Fact]
+        public void SystemDiscoveryWithoutTopologyIsAnsweredAndTheNextOneRuns()
+        {
+            // Not connected: the root query cannot be sent.
+            Assert.Null(Request<SystemTreeMonitor>(Host + ":1", RequestType.System).Tree);
+            Assert.True(Request<IConnection>(Host, RequestType.Connect).IsConnected);
+            // A module has no system topology: the frame answers with an error.
+            Assert.Null(Request<SystemTreeMonitor>(Host + ":1.0.1", RequestType.System).Tree);
+            Assert.Equal(Host + ":1.0.0", Request<SystemTreeMonitor>(Host + ":1", RequestType.System).Tree.Value.Uri);
+        }
+
+        [Fact]
         public void DeviceQueryAnswersTheDeviceWithItsPropertiesAndState()
         {
             IDevice device = Connected();
@@ -183,6 +194,23 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             Assert.Equal("Source 3", row.Parameters["3"].Value);
             Assert.Equal("Off", row.Parameters["2"].Value.ToString());
             Assert.Equal("Input details", table.ChildTableInfoList.Single().Name);
+        }
+
+        [Fact]
+        public void ATableWithNoRowsCompletesAndCanBeQueriedAgain()
+        {
+            Connected(Host + ":1.0.2");
+            byte[] rows = _frame.Frame.Ccsp.Invoke("1.0.2.0.4", PropType.TABLE_ROW_TOPOLOGY)[0];
+            Array.Clear(rows);
+            try
+            {
+                Assert.Empty(Request<IParameterTable>(Host + ":1.0.2.0.4", RequestType.Parameter).Rows);
+                Assert.Empty(Request<IParameterTable>(Host + ":1.0.2.0.4", RequestType.Parameter, true).Rows);
+            }
+            finally
+            {
+                rows[0] = rows[1] = 1;
+            }
         }
 
         [Fact]

@@ -1266,8 +1266,8 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 }
             }
 
-            // With no live rows, the table completes here. Its query context is not removed in
-            // this branch, whereas TableRowCellsResponseHandler removes it on completion.
+            // With no live rows, the table completes here and its query context is dropped, as
+            // TableRowCellsResponseHandler does on completion.
             if (rowCount == 0)
             {
                 pt.TableQueryStatus = ParameterTable.QueryStatus.Complete;
@@ -1275,6 +1275,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                 {
                     _dataModel.Add<Parameter>(pt.Uri, pt);
                 }
+                RemoveFromQueryContextMap(uri);
                 pt._dbg_CompleteSentContext = "Discovery completed in TableRowCollectionTopologyResponseHandler";
                 NotifyParameter(pt.Uri, pt);
             }
@@ -1540,9 +1541,9 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Ccsp
                     {
                         if (items.Length >= 2)
                         {
-                            // Only the part before the first ':' is kept as the address, so a uri
-                            // whose host itself contains ':' keeps only its first segment.
-                            string addr = uri.Split(':')[0]; //Uri is like [fe80::3633:31ff:fe37:3300]:24#500#1103
+                            // The address is everything before the last ':', so a host that
+                            // itself contains ':' is kept whole.
+                            string addr = uri.Substring(0, uri.LastIndexOf(':')); //Uri is like [fe80::3633:31ff:fe37:3300]:24#500#1103
                             return items[1] + "://" + addr;
                         }
                     }
