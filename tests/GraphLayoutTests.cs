@@ -58,6 +58,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Tests
             Assert.Equal("V2:1 V1:5 H1:1", string.Join(" ", self.RouteList.Select(r => r.Item1.Direction.ToString()[0] + "" + r.Item1.Index + ":" + r.Item2)));
         }
 
+        // A cell's reverse up and self loop outputs leave through the same vertical path, each in a lane of its own.
+        [Fact]
+        public void ACellsLoopOutputsTakeLanesOfTheirOwn()
+        {
+            var fromB = Layout("EC AC CE CA CD BC CB BB", out _, out _).GridLinks.Where(l => (string)l.NodeLink.Source.Node.NodeData == "B");
+            Assert.Equal(new[] { "V3:1", "V3:2" }, fromB.Select(l => l.RouteList.First()).Select(r => r.Item1.Direction.ToString()[0] + "" + r.Item1.Index + ":" + r.Item2).OrderBy(r => r));
+        }
+
         // Paths are sized by the links that route through them, so every lane a link takes exists.
         [Fact]
         public void BusyGraphsRouteEveryLinkInsideItsPaths()

@@ -758,7 +758,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Framework.Graph
             IOrderedEnumerable<GridCellLink> selfLinks = cell.OutputLinkArray.Where(x => x != null && (x.Orientation == LinkOrientation.SelfLoopConnect || x.Orientation == LinkOrientation.LoopConnect)).OrderByDescending(x => x.SourceLinkOrder);
 
             // Assign self loop links lowest to highest - this remsembles a self loop coming from below up connected cell.
-            lane = 0;
+            // They take the lanes after the reverse up links, as the reverse down links after them.
             foreach (GridCellLink selfLink in selfLinks)
             {
                 verticalPath.Lanes[lane] = LaneAvailablity.Occupied;
