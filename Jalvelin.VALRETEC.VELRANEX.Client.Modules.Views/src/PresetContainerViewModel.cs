@@ -242,9 +242,14 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
 
 
             _progressDialogModel.TextMessage = String.Format("Loading preset {0} ...", _importExportFileName);
+            // SelectedDevice is read at send time: a device dropped after the dialog opened ends
+            // the load with an error the dialog shows.
+            if (SelectedDevice == null)
+            {
+                OnClientWritePresetError(null, new InvalidOperationException(NoDeviceMessage));
+                return;
+            }
             var session = DeviceManager.Instance.CreateRequestSession(RequestType.Preset, OnClientWritePresetCallback, OnClientWritePresetError);
-            // SelectedDevice is read at send time and is not null-checked, so a device dropped
-            // after the dialog opened makes this line throw.
             var request = new RequestArguments(SelectedDevice.Uri, RequestType.Preset, PresetCommand.ClientWrite, content, null);
             session.Request(request);
         }
@@ -335,6 +340,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
                 _progressDialogModel.TextMessage = String.Format("Saving preset to {0} ...", _importExportFileName);
             }
 
+            if (SelectedDevice == null)
+            {
+                OnClientReadPresetError(null, new InvalidOperationException(NoDeviceMessage));
+                return;
+            }
             var session = DeviceManager.Instance.CreateRequestSession(RequestType.Preset, OnClientReadPresetCallback, OnClientReadPresetError);
             var request = new RequestArguments(SelectedDevice.Uri, RequestType.Preset, PresetCommand.ClientRead, null, null);
             session.Request(request);
@@ -403,6 +413,7 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.Views
         private WeakEventListener<PresetContainerViewModel, object, SelectedDeviceChangedEventArgs> _selectedDeviceChangedWeakListener;
         private const string ImportProgressTitle = "Load Preset";
         private const string ExportProgressTitle = "Save Preset";
+        private const string NoDeviceMessage = "No device is selected.";
         #endregion
 
         #region Commands
