@@ -353,10 +353,11 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
         /// <summary>
         /// Each key becomes a FilterInfo whose index is its position in the key item list. A "null"
         /// entry ends the list, and a leading "null" yields no filter at all. An empty list throws
-        /// on keys[0].
+        /// on keys[0]. The filters of a previous call are dropped first.
         /// </summary>
         private void ApplyBlockViewFilter(IList<string> keys)
         {
+            _filter.Clear();
             if (keys[0] == "null")
             {
                 keys = new string[0];
@@ -369,8 +370,6 @@ namespace Jalvelin.VALRETEC.VELRANEX.Client.Modules.CommonViews
                     FilterInfo info = new FilterInfo();
                     info.index = index;
                     info.value = key;
-                    // Entries are only appended and never cleared here, so filters from a previous
-                    // call stay in the list.
                     _filter.Add(info);
                     index++;
                 }
